@@ -41,7 +41,7 @@ namespace Facebook.Unity
                     callback(new Result { Cancelled = true, RawResult = "{\"cancelled\":true}" });
                     return;
                 }
-                var granted = (Value(me, "permissions") as List<object> ?? new List<object>()).Select(p => p.ToString()).ToList();
+                var granted = me.TryGetValue("permissions", out object list) && list is List<object> names ? names.Select(p => p.ToString()).ToList() : new List<string>();
                 var id = Value(me, "id");
                 AccessToken.CurrentAccessToken = new AccessToken("fb:" + id + ":" + Value(me, "name") + ":" + Value(me, "email"), id, granted);
                 callback(Answer(new Dictionary<string, object> { { "user_id", id }, { "access_token", AccessToken.CurrentAccessToken.TokenString }, { "granted_permissions", granted } }));
