@@ -3,82 +3,82 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public struct AnimatorStateInfo
-	{
-		internal string state;
+    public struct AnimatorStateInfo
+    {
+        internal string state;
 
-		public bool IsName(string name)
-		{
-			return state == name;
-		}
-	}
+        public bool IsName(string name)
+        {
+            return state == name;
+        }
+    }
 
-	// Plays nothing; it records what it is told. A trigger also becomes the current state.
-	public class Animator : Behaviour
-	{
-		public string state;
-		public string lastTrigger;
-		public List<string> triggers = new List<string>();
-		public Dictionary<string, bool> bools = new Dictionary<string, bool>();
-		public Dictionary<string, int> ints = new Dictionary<string, int>();
+    // Plays nothing; it records what it is told. A trigger also becomes the current state.
+    public class Animator : Behaviour
+    {
+        public string state;
+        public string lastTrigger;
+        public List<string> triggers = new List<string>();
+        public Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        public Dictionary<string, int> ints = new Dictionary<string, int>();
 
-		public void SetTrigger(string name)
-		{
-			lastTrigger = name;
-			state = name;
-			triggers.Add(name);
-		}
+        public void SetTrigger(string name)
+        {
+            lastTrigger = name;
+            state = name;
+            triggers.Add(name);
+        }
 
-		public void ResetTrigger(string name)
-		{
-			if (lastTrigger == name)
-				lastTrigger = null;
-		}
+        public void ResetTrigger(string name)
+        {
+            if (lastTrigger == name)
+                lastTrigger = null;
+        }
 
-		public void SetBool(string name, bool value)
-		{
-			bools[name] = value;
-		}
+        public void SetBool(string name, bool value)
+        {
+            bools[name] = value;
+        }
 
-		public void SetInteger(string name, int value)
-		{
-			ints[name] = value;
-		}
+        public void SetInteger(string name, int value)
+        {
+            ints[name] = value;
+        }
 
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-		{
-			return new AnimatorStateInfo { state = state };
-		}
-	}
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo { state = state };
+        }
+    }
 
-	// No clip ends by itself, so a played source plays until stopped.
-	public class AudioSource : Behaviour
-	{
-		public bool isPlaying { get; private set; }
+    // No clip ends by itself, so a played source plays until stopped.
+    public class AudioSource : Behaviour
+    {
+        public bool isPlaying { get; private set; }
 
-		public void Play()
-		{
-			isPlaying = true;
-		}
+        public void Play()
+        {
+            isPlaying = true;
+        }
 
-		public void Stop()
-		{
-			isPlaying = false;
-		}
-	}
+        public void Stop()
+        {
+            isPlaying = false;
+        }
+    }
 
-	public static class AudioListener
-	{
-		public static float volume { get; set; } = 1;
-	}
+    public static class AudioListener
+    {
+        public static float volume { get; set; } = 1;
+    }
 
-	public class ParticleSystem : Component
-	{
-		public bool isPlaying { get; private set; }
+    public class ParticleSystem : Component
+    {
+        public bool isPlaying { get; private set; }
 
-		public void Play()
-		{
-			isPlaying = true;
-		}
-	}
+        public void Play()
+        {
+            isPlaying = true;
+        }
+    }
 }

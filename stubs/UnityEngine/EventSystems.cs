@@ -1,23 +1,23 @@
 // Stand-in for Unity's UnityEngine.EventSystems, UnityEngine.Events and UnityEngine.SceneManagement namespaces.
 namespace UnityEngine.EventSystems
 {
-	public class BaseEventData
-	{
-	}
+    public class BaseEventData
+    {
+    }
 }
 
 namespace UnityEngine.Events
 {
-	// The files import this namespace but use nothing from it.
-	internal static class Placeholder
-	{
-	}
+    // The files import this namespace but use nothing from it.
+    internal static class Placeholder
+    {
+    }
 }
 
 namespace UnityEngine.SceneManagement
 {
-	// The files import this namespace but use nothing from it.
-	internal static class Placeholder
-	{
-	}
+    // The files import this namespace but use nothing from it.
+    internal static class Placeholder
+    {
+    }
 }

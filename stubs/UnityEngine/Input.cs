@@ -3,48 +3,48 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum KeyCode
-	{
-		Escape = 27,
-		P = 112,
-		S = 115
-	}
+    public enum KeyCode
+    {
+        Escape = 27,
+        P = 112,
+        S = 115
+    }
 
-	public static class Input
-	{
-		private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+    public static class Input
+    {
+        private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
 
-		public static Vector3 mousePosition { get; set; }
+        public static Vector3 mousePosition { get; set; }
 
-		// A pressed key reads as down until the end of the current (or, between frames, the next) frame.
-		public static void PressKey(KeyCode key)
-		{
-			lock (down)
-			{
-				down.Add(key);
-			}
-		}
+        // A pressed key reads as down until the end of the current (or, between frames, the next) frame.
+        public static void PressKey(KeyCode key)
+        {
+            lock (down)
+            {
+                down.Add(key);
+            }
+        }
 
-		public static void EndFrame()
-		{
-			lock (down)
-			{
-				down.Clear();
-			}
-		}
+        public static void EndFrame()
+        {
+            lock (down)
+            {
+                down.Clear();
+            }
+        }
 
-		public static bool GetKeyDown(KeyCode key)
-		{
-			lock (down)
-			{
-				return down.Contains(key);
-			}
-		}
+        public static bool GetKeyDown(KeyCode key)
+        {
+            lock (down)
+            {
+                return down.Contains(key);
+            }
+        }
 
-		// There is no pointer, so no button is held.
-		public static bool GetMouseButton(int button)
-		{
-			return false;
-		}
-	}
+        // There is no pointer, so no button is held.
+        public static bool GetMouseButton(int button)
+        {
+            return false;
+        }
+    }
 }
