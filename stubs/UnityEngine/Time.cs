@@ -44,6 +44,7 @@ namespace UnityEngine
 
         public static bool isShowingSplashScreen { get { return false; } }
         public static string productName { get { return "Cricket Quiz"; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
         public static void LoadLevel(int index) { Engine.LoadLevel(index); }
         public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
