@@ -190,8 +190,8 @@ namespace UnityEngine
             if (o is GameObject go)
             {
                 foreach (var child in go.transform.children.ToArray()) Kill(child.gameObject);
-                foreach (var c in go.components.ToArray()) Kill(c);
-                go.destroyed = true;
+                foreach (var c in go.components.ToArray()) if (!(c is Transform)) Kill(c);
+                go.destroyed = go.transform.destroyed = true;
                 go.transform.parent?.children.Remove(go.transform);
                 objects.Remove(go);
             }
