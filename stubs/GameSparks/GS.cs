@@ -1,0 +1,124 @@
+// Stand-in for GameSparks' GS client entry point.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using GameSparks.Api;
+using GameSparks.Api.Messages;
+using GameSparks.Api.Requests;
+using GameSparks.Platforms;
+using UnityEngine;
+
+namespace GameSparks.Core
+{
+    public static class GS
+    {
+        // The one switch for "the server can't be reached"; GS_OFFLINE=1 starts with it off.
+        public static bool Reachable = Environment.GetEnvironmentVariable("GS_OFFLINE") != "1";
+        public static readonly PlatformBase GSPlatform = new PlatformBase();
+        static Action<bool> availableHandlers;
+        static GSPump pump;
+        static readonly Dictionary<string, Action<GSData>> listeners = new Dictionary<string, Action<GSData>>
+        {
+            { "ScriptMessage", ScriptMessage.Raise },
+            { "TeamChatMessage", TeamChatMessage.Raise },
+            { "ChallengeStartedMessage", ChallengeStartedMessage.Raise },
+            { "ChallengeWonMessage", ChallengeWonMessage.Raise },
+            { "ChallengeLostMessage", ChallengeLostMessage.Raise },
+            { "ChallengeDrawnMessage", ChallengeDrawnMessage.Raise },
+            { "ChallengeDeclinedMessage", ChallengeDeclinedMessage.Raise },
+        };
+
+        public static bool Available { get { return Reachable; } }
+
+        public static bool Authenticated { get { return Available && GSPlatform.UserId != null; } }
+
+        public static event Action<bool> GameSparksAvailable
+        {
+            add
+            {
+                availableHandlers += value;
+                StartPump();
+            }
+            remove
+            {
+                availableHandlers -= value;
+            }
+        }
+
+        static void StartPump()
+        {
+            if (pump == null)
+            {
+                GameObject go = new GameObject("GSPump");
+                UnityEngine.Object.DontDestroyOnLoad(go);
+                pump = go.AddComponent<GSPump>();
+            }
+        }
+
+        // The server answers at once (match-making in the background); the game gets the answer on a later frame.
+        internal static void Send(GSRequest request, Action<GSData> callback)
+        {
+            StartPump();
+            string player = GSPlatform.UserId;
+            Action run = () =>
+            {
+                GSData response = Available ? GameSparksServer.Handle(player, request) : new GSData(new Dictionary<string, object> { { "error", new Dictionary<string, string> { { "connection", "UNAVAILABLE" } } } });
+                Engine.Post(() =>
+                {
+                    if (response.GetString("authToken") != null)
+                    {
+                        GSPlatform.UserId = response.GetString("authToken");
+                    }
+                    callback(response);
+                });
+            };
+            if (request is FindMatchRequest)
+            {
+                Task.Run(run);
+            }
+            else
+            {
+                run();
+            }
+        }
+
+        public class GSPump : MonoBehaviour
+        {
+            bool? wasAvailable;
+            DateTime stamp, lastPoll;
+
+            // Raises availability changes and this player's messages on the listeners.
+            void Update()
+            {
+                if (wasAvailable != Available)
+                {
+                    wasAvailable = Available;
+                    if (availableHandlers != null)
+                    {
+                        availableHandlers(Available);
+                    }
+                }
+                if (!Authenticated)
+                {
+                    return;
+                }
+                DateTime now = File.GetLastWriteTimeUtc(GameSparksServer.FilePath);
+                if (now == stamp && (DateTime.UtcNow - lastPoll).TotalSeconds < 5)
+                {
+                    return;
+                }
+                stamp = now;
+                lastPoll = DateTime.UtcNow;
+                foreach (GSData message in GameSparksServer.TakeMessages(GSPlatform.UserId))
+                {
+                    Action<GSData> raise;
+                    if (listeners.TryGetValue(message.GetString("type"), out raise))
+                    {
+                        raise(message);
+                    }
+                }
+            }
+        }
+    }
+}
