@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading.Tasks;
 using GameSparks.Api;
 using GameSparks.Api.Messages;
 using GameSparks.Api.Requests;
@@ -51,6 +50,7 @@ namespace GameSparks.Core
             if (pump == null)
             {
                 GameObject go = new GameObject("GSPump");
+                go.hideFlags = HideFlags.HideAndDontSave;
                 UnityEngine.Object.DontDestroyOnLoad(go);
                 pump = go.AddComponent<GSPump>();
             }
@@ -61,32 +61,32 @@ namespace GameSparks.Core
         {
             StartPump();
             string player = GSPlatform.UserId;
-            Action run = () =>
+            GSData response = null;
+            Action work = () => response = Available ? GameSparksServer.Handle(player, request) : new GSData(new Dictionary<string, object> { { "error", new Dictionary<string, string> { { "connection", "UNAVAILABLE" } } } });
+            Action deliver = () =>
             {
-                GSData response = Available ? GameSparksServer.Handle(player, request) : new GSData(new Dictionary<string, object> { { "error", new Dictionary<string, string> { { "connection", "UNAVAILABLE" } } } });
-                Engine.Post(() =>
+                if (response.GetString("authToken") != null)
                 {
-                    if (response.GetString("authToken") != null)
-                    {
-                        GSPlatform.UserId = response.GetString("authToken");
-                    }
-                    callback(response);
-                });
+                    GSPlatform.UserId = response.GetString("authToken");
+                }
+                callback(response);
             };
             if (request is FindMatchRequest)
             {
-                Task.Run(run);
+                Engine.Background(work, deliver);
             }
             else
             {
-                run();
+                work();
+                Engine.Post(deliver);
             }
         }
 
         public class GSPump : MonoBehaviour
         {
             bool? wasAvailable;
-            DateTime stamp, lastPoll;
+            string stamp;
+            DateTime lastPoll;
 
             // Raises availability changes and this player's messages on the listeners.
             void Update()
@@ -103,7 +103,8 @@ namespace GameSparks.Core
                 {
                     return;
                 }
-                DateTime now = File.GetLastWriteTimeUtc(GameSparksServer.FilePath);
+                // The state file or the folder (a "maintenance" file appearing) changed, or a while went by.
+                string now = File.GetLastWriteTimeUtc(GameSparksServer.FilePath).Ticks + "/" + Directory.GetLastWriteTimeUtc(GameSparksServer.Folder).Ticks;
                 if (now == stamp && (DateTime.UtcNow - lastPoll).TotalSeconds < 5)
                 {
                     return;
