@@ -11,7 +11,7 @@ using Torlara.Engine;
 using Torlara.Net;
 using Torlara.Glossary;
 using Torlara.Models;
-using Torlara.Models.ActionAd;
+using static Torlara.Models.ActionAd;
 using Torlara.Utils;
 using Torlara.Types;
 using Torlara.QA;
@@ -124,6 +124,7 @@ namespace Torlara{
 
 		private void UseAdServerResponseOffline(){
 			TimeUtil.SetOffset(long.Parse(TorlaraDisk.app.user.clockAdjustment));
+			m_SessionFrag = Properties.FromAdServerResponse(m_SessionFrag, m_AdServerResponse);
 			BeginSDKOperations();
 		}
 
@@ -169,6 +170,7 @@ namespace Torlara{
 			int failureCount = 0;
 
 			for(int i = 0; i < storedFragCount; i++){
+				SessionFrag storedFrag = fragsFromDisk[i];
 				WebFormCall request = ApiCallPresets.CreateSessionUploadCall("storedsessionupload" + i, fragsFromDisk[i], new StubConfiguration());
 				request.Send(5000, 1, (callback) => {
 
@@ -177,6 +179,7 @@ namespace Torlara{
 					}else{
 						failureCount++;
 						deletionIndex++;
+						lock(fragsFromDisk) TorlaraDisk.app.sessionFrags = TorlaraDisk.app.sessionFrags.Add(storedFrag);
 					}
 
 					if(failureCount + successCount == storedFragCount){
@@ -203,7 +206,7 @@ namespace Torlara{
 
 				string tag = CreativeTagGlossary.tags[i];
 
-				if(source.IsNullOrEmpty()) continue;
+				if(source.IsNullOrEmpty() || source == "dummy") continue;
 
 				if(IsInsideDirectory(dirCampaignImage, dest).IsFalse()){
 					Console.Error("Image with tag " + tag + " has a destination outside the campaign directory.");
@@ -270,9 +273,9 @@ namespace Torlara{
 				if(callback.success) {
 					JobQueue.Add(() => {
 						string mode = m_AdServerResponse.action.mode;
-						if(mode == AdServerResponse.ActionAd.BROWSER){
+						if(mode == ActionAd.BROWSER){
 							ShowWebviewAd(url);
-						}else if(mode == AdServerResponse.ActionAd.NATIVE_CLICK){
+						}else if(mode == ActionAd.NATIVE_CLICK){
 							ShowBrowserAd(url);
 						}
 					});

@@ -8,7 +8,7 @@ namespace Torlara.Engine
 	/// </summary>
 	internal class GameObjectUtils
 	{
-		internal static GameObject CreateGameObject(string name, HideFlags hideFlags, bool makePersistent, bool makeDisabled)
+		internal static GameObject CreateGameObject(string name, HideFlags hideFlags = HideFlags.HideAndDontSave, bool makePersistent = true, bool makeDisabled = false)
 		{
 			var go = new GameObject(name);
 			// Kept inactive while flags and persistence are set. Activation is the last step.

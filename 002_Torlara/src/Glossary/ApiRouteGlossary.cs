@@ -9,12 +9,22 @@ namespace Torlara.Glossary
   /// </summary>
   internal static class ApiRouteGlossary
   {
+    /// <summary>
+    /// The ad network's address: the ADNETWORK_URL setting, or else the network's own.
+    /// </summary>
+    internal static readonly string apiBase = (System.Environment.GetEnvironmentVariable("ADNETWORK_URL") ?? "https://api.adnetwork.example").TrimEnd('/');
+
+    /// <summary>
+    /// Connectivity check
+    /// </summary>
+    internal static readonly string pingApi = apiBase + "/v5";
+
     // Api Calls
 
     /// <summary>
     /// AD report-back url (success) 
     /// </summary>
-    internal const string adReportApi = "https://api.adnetwork.example/v5/session";
+    internal static readonly string adReportApi = apiBase + "/v5/session";
 
     /// <summary>
     /// Test AD report-back url (success) 
@@ -24,7 +34,7 @@ namespace Torlara.Glossary
     /// <summary>
     /// Production Ad request AAPI. Use for normal mode.
     /// </summary>
-    internal const string adRequestApi = "https://api.adnetwork.example/v5/get";
+    internal static readonly string adRequestApi = apiBase + "/v5/get";
 
     /// <summary>
     /// Test Ad Request API. Use for test / debug
@@ -34,12 +44,12 @@ namespace Torlara.Glossary
     /// <summary>
     /// AD Video Result report-back
     /// </summary>
-    internal const string videoReportApi = "https://api.adnetwork.example/v5/videoSession";
+    internal static readonly string videoReportApi = apiBase + "/v5/videoSession";
 
     /// <summary>
     /// Handles Clicks on image Ads as it is a browser-based redirection job.
     /// </summary>
-    internal const string clickResponseApi = "https://api.adnetwork.example/v5/clickResponse";
+    internal static readonly string clickResponseApi = apiBase + "/v5/clickResponse";
 
     // Other Links
     internal const string telegramBotApiBase = "https://api.telegram.org/bot<BOT_TOKEN>/sendmessage?chat_id=<CHAT_ID>&text=";

@@ -56,6 +56,8 @@ namespace Torlara.Models
 	[Serializable]
 	public class ActionAd
 	{
+		internal const string BROWSER = "BROWSER", NATIVE_CLICK = "NATIVE_CLICK";
+
 		[JSONItem("mode", typeof(string))]
 		public string mode = "";
 		

@@ -1,5 +1,6 @@
 using System;
 using Torlara.Device;
+using Torlara.Glossary;
 using Torlara.Models;
 using Torlara.QA;
 using Torlara.Utils;
@@ -20,7 +21,7 @@ namespace Torlara.Net
         internal static WebFormCall CreateLinkReportCall(string metaInfo, AdServerResponse adServerResponse,
             string clickUrl, string clickSourceTag, StubConfiguration stubConfig)
         {
-            const string url = "https://api.adnetwork.example/v5/clickResponse";
+            string url = ApiRouteGlossary.clickResponseApi;
 
             WebFormCall call = WebFormCall.Create(url, metaInfo);
             call.AddParam("gameId", Sdk.config.gameId);
@@ -47,7 +48,7 @@ namespace Torlara.Net
         internal static WebFormCall CreateVideoReportCall(string metaInfo, AdServerResponse adServerResponse,
             float percentage, float played, bool completed, StubConfiguration stub)
         {
-            const string url = "https://api.adnetwork.example/v5/videoSession";
+            string url = ApiRouteGlossary.videoReportApi;
 
             WebFormCall call = WebFormCall.Create(url, metaInfo);
             call.AddParam("dtStamp", TimeUtil.GetUnixUtcNowUsingOffset());
@@ -67,7 +68,7 @@ namespace Torlara.Net
 
         internal static WebFormCall CreateAdRequestCall(string metaInfo, StubConfiguration stubConfig)
         {
-            const string url = "https://api.adnetwork.example/v5/get";
+            string url = ApiRouteGlossary.adRequestApi;
 
             WebFormCall call = WebFormCall.Create(url, metaInfo);
             // Collections are flattened to one comma-separated value because a form field holds a
@@ -94,9 +95,7 @@ namespace Torlara.Net
 
         internal static WebFormCall CreateSessionUploadCall(string metaInfo, SessionFrag session, StubConfiguration stubConfig)
         {
-            // Unlike the other presets this url is a local variable rather than a const; the value
-            // is used the same way.
-            string url = "https://api.adnetwork.example/v5/session";
+            string url = ApiRouteGlossary.adReportApi;
 
             WebFormCall call = WebFormCall.Create(url, metaInfo);
             // Every entry of the session becomes a form field, so the field names come from

@@ -1,4 +1,5 @@
 using Torlara.Engine;
+using Torlara.Glossary;
 using UnityEngine;
 
 namespace Torlara.Net
@@ -9,7 +10,7 @@ namespace Torlara.Net
     /// </summary>
     internal class ConnectivityChecker : MonoBehaviour
     {
-        private const string k_PingUrl = "https://api.adnetwork.example/v5";
+        private static readonly string k_PingUrl = ApiRouteGlossary.pingApi;
         private const long k_TimeoutMS = 5000;
         private const float k_RecheckDelay = 1;
 
