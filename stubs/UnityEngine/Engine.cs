@@ -99,7 +99,9 @@ namespace UnityEngine
             else
             {
                 double now = clock.Elapsed.TotalSeconds;
-                dt = (float)Math.Min(0.25, Math.Max(0.001, now - lastReal));
+                if (now - lastReal < 1 / 60.0) Thread.Sleep(TimeSpan.FromSeconds(1 / 60.0 - (now - lastReal)));
+                now = clock.Elapsed.TotalSeconds;
+                dt = (float)Math.Min(0.25, now - lastReal);
                 lastReal = now;
             }
             Time.Advance(dt);
