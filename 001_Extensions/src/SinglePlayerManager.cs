@@ -31,6 +31,7 @@ public class SinglePlayerManager : MonoBehaviour {
 
 		runs = 0;
 		scoreText.text = "0";
+		qManager.GetNewQuestion(true, 0, false, null);
 	}
 
 	void GameOver() {
@@ -50,6 +51,7 @@ public class SinglePlayerManager : MonoBehaviour {
 		} else {
 			runs += r;
 			scoreText.text = runs.ToString ();
+			qManager.GetNewQuestion(true, 0, false, null);
 		}
 	}
 }

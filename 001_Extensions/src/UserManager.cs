@@ -859,7 +859,7 @@ public class UserManager : MonoBehaviour {
 		levelText_pvp.text = "Level " + level;
 	}
 
-	public void UpdateGuestStats_Pvp(bool won, bool tied, int runs, bool perfect) {
+	public void UpdateGuestStats_Pvp(bool won, bool tied, int runs, bool perfect = false) {
 		inningsPvp += 1;
 
 		if (won) {
