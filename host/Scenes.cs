@@ -1,0 +1,129 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// Builds the game's two scenes in code, as Unity would load them: scene 0 holds ComsManager, scene 1 one object
+    /// per game script, with every scene reference filled by a blank object named after its field.
+    /// </summary>
+    public static class Scenes
+    {
+        static readonly Assembly game = typeof(ComsManager).Assembly;
+
+        // Scripts that only live on prefabs or are not scene scripts.
+        static readonly HashSet<string> notInScene = new HashSet<string> { "ComsManager", "Test", "PlayerPrefsX", "ChatScript", "ChatMessage",
+            "PartnershipGame", "CompletedPartnershipGame", "PvpChallenge_Recieved", "PvpSentPrefab", "PvpSummary", "PvpBoardEntry",
+            "PartnershipBoardEntry", "PartnershipSetPrefab", "SearchEntry", "AlphabetElement", "RateUsScript", "ScreenshotScript", "FriendEntryPvP" };
+
+        // The script each prefab or scene object carries, where the code takes it from the object.
+        static readonly Dictionary<string, string> carries = new Dictionary<string, string> {
+            { "partnershipPrefab_YourTurn", "PartnershipGame" }, { "partnershipPrefab_TheirTurn", "PartnershipGame" },
+            { "partnershipPrefab_Completed", "CompletedPartnershipGame" }, { "pvpPrefab_Challenge", "PvpChallenge_Recieved" },
+            { "pvpPrefab_Sent", "PvpSentPrefab" }, { "pvpPrefab_Completed", "PvpSummary" }, { "recievedMessagePrefab", "ChatMessage" },
+            { "sentMessagePrefab", "ChatMessage" }, { "chatInstancePrefab", "ChatScript" }, { "pvpBoardPrefab", "PvpBoardEntry" },
+            { "partnershipBoardPrefab", "PartnershipBoardEntry" }, { "setPrefab", "PartnershipSetPrefab" }, { "entryPrefab", "SearchEntry" },
+            { "Letter", "AlphabetElement" }, { "rateUsPopup", "RateUsScript" }, { "friendEntryPrefab", "FriendEntryPvP" },
+            { "friendEntryPvpPrefab", "FriendEntryPvP" } };
+
+        // Array lengths the code indexes.
+        static readonly Dictionary<string, int> lengths = new Dictionary<string, int> {
+            { "HomeAdsButton1", 4 }, { "HomeAdsButton2", 4 }, { "playerMarkers", 4 }, { "opponentMarkers", 4 }, { "buttonImages", 4 },
+            { "optionTexts", 4 }, { "scoreCards", 6 }, { "screenshots", 6 }, { "dots", 5 } };
+
+        static Dictionary<string, Object> shared;
+        static Dictionary<Type, Component> scripts;
+
+        public static void Load(int level)
+        {
+            shared = new Dictionary<string, Object>();
+            scripts = new Dictionary<Type, Component>();
+            var root = new GameObject(level == 0 ? "Loading" : "Main");
+            root.SetActive(false);
+            var types = level == 0 ? new[] { game.GetType("ComsManager") } : game.GetTypes().Where(t => t.Namespace == null
+                && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !notInScene.Contains(t.Name)).ToArray();
+            foreach (var t in types)
+            {
+                var go = Child(t.Name, root.transform);
+                scripts[t] = go.AddComponent(t);
+                go.AddComponent<Animator>();
+            }
+            if (level == 1) Child("OneAudience", root.transform).AddComponent<OneAudienceUnity>();
+            foreach (var script in scripts.Values.ToArray()) Fill(script);
+            SetValues();
+            root.SetActive(true);
+        }
+
+        static GameObject Child(string name, Transform parent)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        /// <summary>Fills every public or [SerializeField] engine-object field of a script.</summary>
+        static void Fill(Component script)
+        {
+            for (Type t = script.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
+                    object value = Make(f.Name, f.FieldType, script.transform, script.gameObject.transform.root.gameObject.activeSelf == false
+                        && !script.gameObject.asset());
+                    if (value != null) f.SetValue(script, value);
+                }
+        }
+
+        static object Make(string name, Type type, Transform parent, bool inScene)
+        {
+            if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()))
+            {
+                var array = Array.CreateInstance(type.GetElementType(), lengths.TryGetValue(name, out int n) ? n : 6);
+                for (int i = 0; i < array.Length; i++) array.SetValue(Make(name + i, type.GetElementType(), parent, inScene), i);
+                return array;
+            }
+            if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
+            if (inScene && scripts.TryGetValue(type, out var existing)) return existing;
+            string key = name + ":" + type.Name;
+            if (inScene && shared.TryGetValue(key, out var made)) return made;
+            var go = Child(name, parent);
+            go.AddComponent<Animator>();
+            if (carries.TryGetValue(name, out var scriptName))
+            {
+                var script = go.AddComponent(game.GetType(scriptName));
+                Fill(script);
+            }
+            if (name.Contains("Prefab") || name == "Letter") Engine.MakeAsset(go);
+            else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name));
+            Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);
+            if (inScene) shared[key] = result;
+            return result;
+        }
+
+        static bool StartsHidden(string name)
+        {
+            string n = name.ToLowerInvariant();
+            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary" }.Any(n.Contains);
+        }
+
+        /// <summary>The few plain values the scripts take from the scene.</summary>
+        static void SetValues()
+        {
+            foreach (var s in scripts.Values)
+            {
+                if (s is QuestionManager q)
+                {
+                    q.maxTime = 10; q.sixTime = 8; q.fourTime = 6; q.threeTime = 4; q.twoTime = 2;
+                    q.green = new Color(0, 1, 0, 1); q.red = new Color(1, 0, 0, 1);
+                }
+                if (s is MainMenuScript m) m.images = new[] { "Backgrounds/1", "Backgrounds/2", "Backgrounds/3", "Backgrounds/4", "Backgrounds/5" };
+            }
+        }
+    }
+}
