@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 namespace Host
 {
@@ -28,13 +29,15 @@ namespace Host
             { "pvpPrefab_Sent", "PvpSentPrefab" }, { "pvpPrefab_Completed", "PvpSummary" }, { "recievedMessagePrefab", "ChatMessage" },
             { "sentMessagePrefab", "ChatMessage" }, { "chatInstancePrefab", "ChatScript" }, { "pvpBoardPrefab", "PvpBoardEntry" },
             { "partnershipBoardPrefab", "PartnershipBoardEntry" }, { "setPrefab", "PartnershipSetPrefab" }, { "entryPrefab", "SearchEntry" },
-            { "Letter", "AlphabetElement" }, { "rateUsPopup", "RateUsScript" }, { "friendEntryPrefab", "FriendEntryPvP" },
-            { "friendEntryPvpPrefab", "FriendEntryPvP" } };
+            { "Letter", "AlphabetElement" }, { "rateUsPopup", "RateUsScript" }, { "FriendManager.entryPrefab", "FriendEntryPvP" } };
 
         // Array lengths the code indexes.
         static readonly Dictionary<string, int> lengths = new Dictionary<string, int> {
             { "HomeAdsButton1", 4 }, { "HomeAdsButton2", 4 }, { "playerMarkers", 4 }, { "opponentMarkers", 4 }, { "buttonImages", 4 },
             { "optionTexts", 4 }, { "scoreCards", 6 }, { "screenshots", 6 }, { "dots", 5 } };
+
+        // Fields the code fills at run time, left empty in the scene.
+        static readonly HashSet<string> empty = new HashSet<string> { "ChatsManager.currentChat" };
 
         static Dictionary<string, Object> shared;
         static Dictionary<Type, Component> scripts;
@@ -54,7 +57,7 @@ namespace Host
                 go.AddComponent<Animator>();
             }
             if (level == 1) Child("OneAudience", root.transform).AddComponent<OneAudienceUnity>();
-            foreach (var script in scripts.Values.ToArray()) Fill(script);
+            foreach (var script in scripts.Values.ToArray()) Fill(script, true);
             SetValues();
             root.SetActive(true);
         }
@@ -67,39 +70,43 @@ namespace Host
         }
 
         /// <summary>Fills every public or [SerializeField] engine-object field of a script.</summary>
-        static void Fill(Component script)
+        static void Fill(Component script, bool inScene)
         {
             for (Type t = script.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
-                    object value = Make(f.Name, f.FieldType, script.transform, script.gameObject.transform.root.gameObject.activeSelf == false
-                        && !script.gameObject.asset());
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || empty.Contains(t.Name + "." + f.Name)) continue;
+                    object value = Make(t.Name + "." + f.Name, f.Name, f.FieldType, script.transform, inScene);
                     if (value != null) f.SetValue(script, value);
                 }
         }
 
-        static object Make(string name, Type type, Transform parent, bool inScene)
+        static object Make(string qualified, string name, Type type, Transform parent, bool inScene)
         {
             if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()))
             {
                 var array = Array.CreateInstance(type.GetElementType(), lengths.TryGetValue(name, out int n) ? n : 6);
-                for (int i = 0; i < array.Length; i++) array.SetValue(Make(name + i, type.GetElementType(), parent, inScene), i);
+                for (int i = 0; i < array.Length; i++) array.SetValue(Make(qualified + i, name + i, type.GetElementType(), parent, inScene), i);
                 return array;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(type.GetGenericArguments()[0])
+                && type.GetGenericArguments()[0].Assembly != game)
+            {
+                var list = (IList)Activator.CreateInstance(type);
+                for (int i = 0; i < (lengths.TryGetValue(name, out int n) ? n : 6); i++) list.Add(Make(qualified + i, name + i, type.GetGenericArguments()[0], parent, inScene));
+                return list;
             }
             if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
             if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
-            if (inScene && scripts.TryGetValue(type, out var existing)) return existing;
+            if (scripts.TryGetValue(type, out var existing)) return existing;
             string key = name + ":" + type.Name;
             if (inScene && shared.TryGetValue(key, out var made)) return made;
             var go = Child(name, parent);
             go.AddComponent<Animator>();
-            if (carries.TryGetValue(name, out var scriptName))
-            {
-                var script = go.AddComponent(game.GetType(scriptName));
-                Fill(script);
-            }
-            if (name.Contains("Prefab") || name == "Letter") Engine.MakeAsset(go);
+            bool prefab = name.Contains("Prefab") || name == "Letter";
+            if (carries.TryGetValue(qualified, out var scriptName) || carries.TryGetValue(name, out scriptName))
+                Fill(go.AddComponent(game.GetType(scriptName)), inScene && !prefab);
+            if (prefab) Engine.MakeAsset(go);
             else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name));
             Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);
             if (inScene) shared[key] = result;

@@ -157,7 +157,11 @@ namespace UnityEngine
 
         static bool Live(MonoBehaviour mb) { return !mb.destroyed && mb.enabledField && mb.gameObject.activeInHierarchy; }
 
-        static List<MonoBehaviour> Behaviours()
+        /// <summary>Every object alive now, for the host.</summary>
+        public static GameObject[] Objects { get { return objects.ToArray(); } }
+
+        /// <summary>Every script alive now, for the host.</summary>
+        public static List<MonoBehaviour> Behaviours()
         {
             var list = new List<MonoBehaviour>();
             foreach (var go in objects.ToArray())
