@@ -60,6 +60,7 @@ namespace Host
             foreach (var script in scripts.Values.ToArray()) Fill(script, true);
             SetValues();
             root.SetActive(true);
+            Console.WriteLine("Scene " + level + " loaded: " + root.name);
         }
 
         static GameObject Child(string name, Transform parent)

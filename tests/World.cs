@@ -1,24 +1,72 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using GameSparks.Core;
+using Host;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>A fresh engine and data folder for each test.</summary>
+/// <summary>A fresh engine and data folder for each test, and the game started as the host starts it.</summary>
 public abstract class World : IDisposable
 {
     protected readonly string dataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+    protected readonly StringWriter log = new StringWriter();
+    readonly TextWriter console = Console.Out;
 
     protected World()
     {
         Engine.Reset();
         Engine.Fast = true;
         Application.persistentDataPath = dataFolder;
+        ResetStatics();
+        Facebook.Unity.FB.Identity = "";
+        Console.SetOut(TextWriter.Synchronized(log));
     }
+
+    /// <summary>What a new process starts with: no message listeners, no session.</summary>
+    static void ResetStatics()
+    {
+        foreach (var t in typeof(GS).Assembly.GetTypes().Where(t => t.Namespace != null && t.Namespace.StartsWith("GameSparks") && !t.ContainsGenericParameters))
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                f.SetValue(null, null);
+        GS.GSPlatform.UserId = null;
+        GS.Reachable = true;
+    }
+
+    /// <summary>Starts the loading scene and runs until the main scene has started.</summary>
+    protected void StartGame()
+    {
+        Engine.LevelLoader = Scenes.Load;
+        Scenes.Load(0);
+        Assert.True(Engine.RunUntil(() => Script<LoginManager>() != null && LoginManager.Instance != null, 30f));
+    }
+
+    /// <summary>Quits and starts again on the same data folder, as a second launch of the app.</summary>
+    protected void Restart()
+    {
+        Do("quit");
+        Engine.Reset();
+        ResetStatics();
+        StartGame();
+    }
+
+    protected void Do(string command) { Commands.Run(command); }
+
+    protected string Screen() { return Commands.Screen(); }
+
+    protected T Script<T>() where T : MonoBehaviour
+    {
+        return Engine.Behaviours().OfType<T>().FirstOrDefault(s => s.gameObject.activeInHierarchy);
+    }
+
+    protected bool RunUntil(Func<bool> done, float seconds = 60f) { return Engine.RunUntil(done, seconds); }
 
     public void Dispose()
     {
+        Console.SetOut(console);
         Engine.Reset();
         try { Directory.Delete(dataFolder, true); } catch (IOException) { }
     }
