@@ -55,6 +55,7 @@ namespace Host
                 var go = Child(t.Name, root.transform);
                 scripts[t] = go.AddComponent(t);
                 go.AddComponent<Animator>();
+                if (t == typeof(ClipScript) || t == typeof(OpponentClipPlayer)) go.AddComponent<ClipEvents>();
             }
             if (level == 1) Child("OneAudience", root.transform).AddComponent<OneAudienceUnity>();
             foreach (var script in scripts.Values.ToArray()) Fill(script, true);
