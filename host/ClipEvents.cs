@@ -17,7 +17,8 @@ namespace Host
             { "Bowl", new[] { "ShowFreezeFrame", "ContinueGame" } },
             { "BowlFast", new[] { "ShowFreezeFrame", "ContinueGame" } },
             { "Out", new[] { "SendBallToBackLayer", "PlayBoo", "BringBallToFrontLayer", "PlayScoreCard", "ContinueGame", "Deactivate" } },
-            { "Bat", new[] { "PlayCheer", "PlayScoreCard", "ContinueGame", "Deactivate" } } };
+            { "Bat", new[] { "PlayCheer", "PlayScoreCard", "ContinueGame", "Deactivate" } },
+            { "OpenSummary", new[] { "ScorecardLoaded" } } };
 
         int seen;
 

@@ -20,7 +20,7 @@ namespace Host
         // Scripts that only live on prefabs or are not scene scripts.
         static readonly HashSet<string> notInScene = new HashSet<string> { "ComsManager", "Test", "PlayerPrefsX", "ChatScript", "ChatMessage",
             "PartnershipGame", "CompletedPartnershipGame", "PvpChallenge_Recieved", "PvpSentPrefab", "PvpSummary", "PvpBoardEntry",
-            "PartnershipBoardEntry", "PartnershipSetPrefab", "SearchEntry", "AlphabetElement", "RateUsScript", "ScreenshotScript", "FriendEntryPvP" };
+            "PartnershipBoardEntry", "PartnershipSetPrefab", "SearchEntry", "AlphabetElement", "RateUsScript", "ScreenshotScript", "FriendEntryPvP", "PopupScript" };
 
         // The script each prefab or scene object carries, where the code takes it from the object.
         static readonly Dictionary<string, string> carries = new Dictionary<string, string> {
@@ -55,7 +55,7 @@ namespace Host
                 var go = Child(t.Name, root.transform);
                 scripts[t] = go.AddComponent(t);
                 go.AddComponent<Animator>();
-                if (t == typeof(ClipScript) || t == typeof(OpponentClipPlayer)) go.AddComponent<ClipEvents>();
+                if (t == typeof(ClipScript) || t == typeof(OpponentClipPlayer) || t == typeof(PartnershipSummary)) go.AddComponent<ClipEvents>();
             }
             if (level == 1) Child("OneAudience", root.transform).AddComponent<OneAudienceUnity>();
             foreach (var script in scripts.Values.ToArray()) Fill(script, true);
@@ -108,6 +108,7 @@ namespace Host
             bool prefab = name.Contains("Prefab") || name == "Letter";
             if (carries.TryGetValue(qualified, out var scriptName) || carries.TryGetValue(name, out scriptName))
                 Fill(go.AddComponent(game.GetType(scriptName)), inScene && !prefab);
+            else if (type.Assembly == game) Fill(go.AddComponent(type), inScene && !prefab);
             if (prefab) Engine.MakeAsset(go);
             else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name));
             Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);

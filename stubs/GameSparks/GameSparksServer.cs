@@ -349,7 +349,7 @@ namespace GameSparks
                     else if (Now >= b.GetDouble("at"))
                     {
                         long runs = b.GetLong("runs") ?? 0;
-                        c.Put("bot", b.GetString("bot"), "BOTruns", runs, "BOTturns", 3, "BOTrunsSet", new List<long> { runs }, "totalRuns", c.Get("totalRuns") + runs, "lastTurnTime", Now);
+                        c.Put("bot", b.GetString("bot"), Bot + "runs", runs, Bot + "turns", 3, Bot + "runsSet", new List<long> { runs }, "totalRuns", c.Get("totalRuns") + runs, "lastTurnTime", Now);
                         c.Accepted.Add(Bot);
                         c.State = "RUNNING";
                         c.NextPlayer = c.Challenger;
@@ -656,9 +656,9 @@ namespace GameSparks
                         s.JoinBots();
                         return null;
                     case "botPartnershipTakeTurn":
-                        List<int> set = c.Data.GetIntList("BOTrunsSet") ?? new List<int>();
+                        List<int> set = c.Data.GetIntList(Bot + "runsSet") ?? new List<int>();
                         set.Add((int)N("runs"));
-                        c.Put("BOTruns", c.Get("BOTruns") + N("runs"), "BOTturns", c.Get("BOTturns") + 3, "BOTrunsSet", set, "totalRuns", c.Get("totalRuns") + N("runs"), "lastTurnTime", Now);
+                        c.Put(Bot + "runs", c.Get(Bot + "runs") + N("runs"), Bot + "turns", c.Get(Bot + "turns") + 3, Bot + "runsSet", set, "totalRuns", c.Get("totalRuns") + N("runs"), "lastTurnTime", Now);
                         c.NextPlayer = c.Challenger;
                         return null;
                     case "pvpInit":

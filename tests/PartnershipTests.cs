@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using GameSparks;
+using GameSparks.Api;
+using GameSparks.Api.Requests;
+using GameSparks.Core;
+using UnityEngine;
+using Xunit;
+
+public class PartnershipTests : World
+{
+    static object Field(object o, string name)
+    {
+        return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+    }
+
+    // Waits for the answer buttons, then taps the right option or a wrong one.
+    void Answer(bool right)
+    {
+        var q = QuestionManager.Instance;
+        Assert.True(RunUntil(() => q.answers.activeSelf && (bool)Field(q, "canTap")));
+        int correct = (int)Field(q, "correctAnswer");
+        Do("click QuestionManager.SelectAnswer " + ((right ? correct : correct + 1) % 4 + 1));
+        Engine.RunFor(1f);
+    }
+
+    void Answers(params bool[] right)
+    {
+        foreach (bool r in right) Answer(r);
+        Engine.RunFor(8f);
+    }
+
+    static GSData As(string player, GSRequest request) { return GameSparksServer.Handle(player, request); }
+
+    static GSData Challenge(string id) { return As(GS.GSPlatform.UserId, new GetChallengeRequest().SetChallengeInstanceId(id)).GetGSData("challenge"); }
+
+    // A second player on the server, signed in to Facebook when fbId is given.
+    static string Other(string name, string fbId = null)
+    {
+        string id = As(null, new RegistrationRequest().SetUserName(name).SetPassword("p").SetDisplayName(name)).GetString("userId");
+        if (fbId != null) As(id, new FacebookConnectRequest().SetAccessToken("fb:" + fbId + ":" + name + ":" + name + "@x"));
+        return id;
+    }
+
+    // The other player's first set: a public game, or a private one for `to`.
+    static string OtherFirstSet(string other, string code, string to, int runs)
+    {
+        var create = new CreateChallengeRequest().SetChallengeShortCode(code).SetMaxPlayers(2).SetAccessType(to == null ? "PUBLIC" : "PRIVATE").SetEndTime(DateTime.Now.AddDays(30));
+        if (to != null) create.SetUsersToChallenge(new List<string> { to });
+        string id = As(other, create).GetString("challengeInstanceId");
+        As(other, new LogEventRequest().SetEventKey("challengeInit").SetEventAttribute("ID", id).SetEventAttribute("Data", new GSRequestData(new Dictionary<string, object> {
+            { "lastPlayer", other }, { "runs", runs }, { "runsSet", new List<int> { runs } }, { "turns", 3 }, { "sixes", 0 }, { "fours", 0 }, { "totalRuns", runs } })));
+        return id;
+    }
+
+    static void OtherTurn(string other, string id, int runs, int total)
+    {
+        As(other, new LogChallengeEventRequest().SetChallengeInstanceId(id).SetEventKey("takeTurn_Partnership").SetEventAttribute("myTotalRuns", runs).SetEventAttribute("myTotalTurns", 6)
+            .SetEventAttribute("runsSet", new List<int> { runs }).SetEventAttribute("runs", runs).SetEventAttribute("lastPlayer", other).SetEventAttribute("totalRuns", total));
+    }
+
+    void Guest()
+    {
+        StartGame();
+        Do("click LoginManager.LoginAsGuest");
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Cameo")));
+    }
+
+    void Ann()
+    {
+        Facebook.Unity.FB.Identity = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@x\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"],\"friends\":[{\"id\":\"1002\",\"name\":\"Bob\"}]}";
+        StartGame();
+        Do("click LoginManager.LoginWithFacebook");
+        Assert.True(RunUntil(() => UserManager.instance.facebookId == "1001" && Screen().Contains("userNameLabel: Ann Lee")));
+    }
+
+    void Lobby(Func<bool> shows)
+    {
+        Do("click MainMenuScript.ShowPartnershipGamesPanel");
+        Assert.True(RunUntil(shows, 10f));
+    }
+
+    PartnershipGame Row(Func<PartnershipGame, bool> which)
+    {
+        return Engine.Behaviours().OfType<PartnershipGame>().FirstOrDefault(g => g.gameObject.activeInHierarchy && which(g));
+    }
+
+    [Fact]
+    public void GuestRandomPartnershipGetsTheBotPartnerAndIsEndedOnQuit()
+    {
+        GameSparksServer.BotJoinSeconds = 0;
+        Guest();
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 1");
+        Answers(true, true, true);
+        Assert.Contains("statusText_firstTurn: Hold on now!", Screen());
+        string id = ChallengeManager.instance.guest_Partnerships.Single();
+        Do("click PartnerhipFirstTurn.CloseGameOverPanel");
+        Lobby(() => Row(g => g.isBot) != null);
+        Assert.Equal(Challenge(id).GetGSData("scriptData").GetString("bot"), Row(g => g.isBot).partnerName);
+
+        Do("quit");
+        Assert.True(Challenge(id) == null);
+    }
+}
