@@ -99,8 +99,58 @@ public class PartnershipTests : World
         Do("click PartnerhipFirstTurn.CloseGameOverPanel");
         Lobby(() => Row(g => g.isBot) != null);
         Assert.Equal(Challenge(id).GetGSData("scriptData").GetString("bot"), Row(g => g.isBot).partnerName);
+        Do("click PartnershipGame.StartTurn");
+        Answers(true, true, true);
+        Assert.Equal(2, Challenge(id).GetGSData("scriptData").GetIntList(GameSparksServer.Bot + "runsSet").Count);
+        Assert.Equal(GS.GSPlatform.UserId, Challenge(id).GetString("nextPlayer"));
 
         Do("quit");
         Assert.True(Challenge(id) == null);
+    }
+
+    [Fact]
+    public void TurnOfThreeBallsPassesToThePartnerAndAZeroBallEndsIt()
+    {
+        GameSparksServer.BotJoinSeconds = -1;
+        string bob = Other("Bob");
+        string id = OtherFirstSet(bob, "guestpartnership", null, 10);
+        Guest();
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 1");
+        Assert.True(RunUntil(() => Screen().Contains("player2Name: Bob")));
+        Answers(true, true, true);
+        var c = Challenge(id).GetGSData("scriptData");
+        string me = GS.GSPlatform.UserId;
+        Assert.Equal(bob, Challenge(id).GetString("nextPlayer"));
+        Assert.Equal(10 + c.GetInt(me + "runs"), c.GetInt("totalRuns"));
+        Assert.Equal(3, c.GetInt(me + "turns"));
+
+        OtherTurn(bob, id, 15, 15 + c.GetInt(me + "runs").Value);
+        Lobby(() => Row(g => g.partnerName == "Bob") != null);
+        Do("click PartnershipGame.StartTurn");
+        Answers(false);
+        Assert.Equal("COMPLETE", Challenge(id).GetString("state"));
+        Assert.Equal(1, Challenge(id).GetGSData("scriptData").GetInt(me + "out"));
+        Assert.Contains("inningsText_partnership: 1", Screen());
+        Assert.Contains("partnershipScoreText: " + (15 + c.GetInt(me + "runs")), Screen());
+    }
+
+    [Fact]
+    public void FriendGetsThePartnershipUnderReceivedAndAcceptsByPlaying()
+    {
+        string bob = Other("Bob", "1002");
+        Ann();
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 1");
+        Do("click MainMenuScript.ToggleOpponentType 1");
+        Do("click ChallengeManager.StartGame");
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Bob"), 10f));
+        Do("click FriendEntryPvP.Challenge");
+        Answers(true, true, true);
+        var received = As(bob, new ListChallengeRequest().SetShortCode("partnership").SetState("RECEIVED")).GetGSDataList("challengeInstances").Single();
+        Assert.Equal(GS.GSPlatform.UserId, received.GetGSData("challenger").GetString("id"));
+
+        string id = OtherFirstSet(bob, "partnership", GS.GSPlatform.UserId, 12);
+        Lobby(() => Row(g => !g.isAccepted) != null);
+        Do("click PartnershipGame.StartTurn");
+        Assert.True(RunUntil(() => Challenge(id).GetString("state") == "RUNNING", 5f));
     }
 }
