@@ -20,7 +20,9 @@ public class PartnershipTests : World
     void Answer(bool right)
     {
         var q = QuestionManager.Instance;
-        Assert.True(RunUntil(() => q.answers.activeSelf && (bool)Field(q, "canTap")));
+        bool ok = RunUntil(() => q.answers.activeSelf && (bool)Field(q, "canTap"));
+        if (!ok) System.IO.File.WriteAllText("/tmp/pship/out2.txt", log.ToString());
+        Assert.True(ok);
         int correct = (int)Field(q, "correctAnswer");
         Do("click QuestionManager.SelectAnswer " + ((right ? correct : correct + 1) % 4 + 1));
         Engine.RunFor(1f);
@@ -72,8 +74,9 @@ public class PartnershipTests : World
     {
         Facebook.Unity.FB.Identity = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@x\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"],\"friends\":[{\"id\":\"1002\",\"name\":\"Bob\"}]}";
         StartGame();
+        Engine.RunFor(4f);
         Do("click LoginManager.LoginWithFacebook");
-        Assert.True(RunUntil(() => UserManager.instance.facebookId == "1001" && Screen().Contains("userNameLabel: Ann Lee")));
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Ann Lee") && Field(QuestionManager.Instance, "questionData") != null));
     }
 
     void Lobby(Func<bool> shows)
@@ -152,5 +155,35 @@ public class PartnershipTests : World
         Lobby(() => Row(g => !g.isAccepted) != null);
         Do("click PartnershipGame.StartTurn");
         Assert.True(RunUntil(() => Challenge(id).GetString("state") == "RUNNING", 5f));
+    }
+
+    [Fact]
+    public void EndOfAPartnershipPaysBailsAndExpAndPostsTheBoardAndStats()
+    {
+        string bob = Other("Bob", "1002");
+        Ann();
+        string me = GS.GSPlatform.UserId;
+        string id = OtherFirstSet(bob, "partnership", me, 40);
+        Lobby(() => Row(g => !g.isAccepted) != null);
+        Do("click PartnershipGame.StartTurn");
+        Answers(true, true, true);
+        int mine = Challenge(id).GetGSData("scriptData").GetInt(me + "runs").Value;
+        OtherTurn(bob, id, 50, 50 + mine);
+        int bails = IAPManager.Instance.GetBails(), exp = UserManager.instance.GetExp();
+        Lobby(() => Row(g => g.partnerName == "Bob") != null);
+        Do("click PartnershipGame.StartTurn");
+        Answers(false);
+
+        // 50 or more together: 1 bail, and any draw gives 2; out, so exp comes from the turn alone.
+        Assert.Equal(bails + 3, IAPManager.Instance.GetBails());
+        Assert.Equal(exp + (int)((mine + 10) * UserManager.instance.GetMultiplier()), UserManager.instance.GetExp());
+        var board = As(bob, new LogEventRequest().SetEventKey("partnershipLeaderboardData").SetEventAttribute("EntryCount", 10)).GetGSData("scriptData").GetGSDataList("Data").Single();
+        Assert.Equal(me, board.GetString("player1"));
+        Assert.Equal(50 + mine, board.GetInt("score"));
+        var stats = As(bob, new LogEventRequest().SetEventKey("viewProfile").SetEventAttribute("Id", me)).GetGSData("scriptData").GetGSData("Data");
+        Assert.Equal(1, stats.GetInt("innings_partnership"));
+        Assert.Equal(50 + mine, stats.GetInt("high_score_partnership"));
+        Assert.Equal(0, stats.GetInt("not_out"));
+        Assert.Equal(bob, stats.GetString("favoured_partner"));
     }
 }
