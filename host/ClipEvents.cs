@@ -18,7 +18,7 @@ namespace Host
             { "BowlFast", new[] { "ShowFreezeFrame", "ContinueGame" } },
             { "Out", new[] { "SendBallToBackLayer", "PlayBoo", "BringBallToFrontLayer", "PlayScoreCard", "ContinueGame", "Deactivate" } },
             { "Bat", new[] { "PlayCheer", "PlayScoreCard", "ContinueGame", "Deactivate" } },
-            { "OpenSummary", new[] { "ScorecardLoaded" } } };
+            { "OpenSummary", new[] { "ScorecardLoaded" } }, { "Stop", new[] { "SetTargetLetter" } } };
 
         int seen;
 

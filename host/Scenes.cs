@@ -106,6 +106,7 @@ namespace Host
             var go = Child(name, parent);
             go.AddComponent<Animator>();
             bool prefab = name.Contains("Prefab") || name == "Letter";
+            if (name == "Letter") go.AddComponent<ClipEvents>();
             if (carries.TryGetValue(qualified, out var scriptName) || carries.TryGetValue(name, out scriptName))
                 Fill(go.AddComponent(game.GetType(scriptName)), inScene && !prefab);
             else if (type.Assembly == game) Fill(go.AddComponent(type), inScene && !prefab);

@@ -20,9 +20,7 @@ public class PartnershipTests : World
     void Answer(bool right)
     {
         var q = QuestionManager.Instance;
-        bool ok = RunUntil(() => q.answers.activeSelf && (bool)Field(q, "canTap"));
-        if (!ok) System.IO.File.WriteAllText("/tmp/pship/out2.txt", log.ToString());
-        Assert.True(ok);
+        Assert.True(RunUntil(() => q.answers.activeSelf && (bool)Field(q, "canTap")));
         int correct = (int)Field(q, "correctAnswer");
         Do("click QuestionManager.SelectAnswer " + ((right ? correct : correct + 1) % 4 + 1));
         Engine.RunFor(1f);
@@ -61,6 +59,15 @@ public class PartnershipTests : World
     {
         As(other, new LogChallengeEventRequest().SetChallengeInstanceId(id).SetEventKey("takeTurn_Partnership").SetEventAttribute("myTotalRuns", runs).SetEventAttribute("myTotalTurns", 6)
             .SetEventAttribute("runsSet", new List<int> { runs }).SetEventAttribute("runs", runs).SetEventAttribute("lastPlayer", other).SetEventAttribute("totalRuns", total));
+    }
+
+    // A game the other player started for `me`, played to the end on the server.
+    static string Ended(string other, string me)
+    {
+        string id = OtherFirstSet(other, "partnership", me, 20);
+        As(me, new AcceptChallengeRequest().SetChallengeInstanceId(id));
+        OtherTurn(me, id, 0, 20);
+        return id;
     }
 
     void Guest()
@@ -185,5 +192,67 @@ public class PartnershipTests : World
         Assert.Equal(50 + mine, stats.GetInt("high_score_partnership"));
         Assert.Equal(0, stats.GetInt("not_out"));
         Assert.Equal(bob, stats.GetString("favoured_partner"));
+    }
+
+    [Fact]
+    public void LobbyListsInvitesTurnsAndCompletedGamesWithShowMoreRefreshAndClear()
+    {
+        string bob = Other("Bob", "1002"), cid = Other("Cid");
+        Ann();
+        string me = GS.GSPlatform.UserId;
+        Ended(bob, me);
+        Ended(cid, me);
+        Ended(bob, me);
+        string theirs = OtherFirstSet(cid, "partnership", me, 8);
+        As(me, new AcceptChallengeRequest().SetChallengeInstanceId(theirs));
+        OtherTurn(me, theirs, 5, 13);
+        string yours = OtherFirstSet(bob, "partnership", me, 9);
+        As(me, new AcceptChallengeRequest().SetChallengeInstanceId(yours));
+        OtherFirstSet(cid, "partnership", me, 7);
+        Engine.RunFor(6f);
+        PlayerPrefs.SetInt("Partnerships", 2);
+
+        var cm = ChallengeManager.instance;
+        Lobby(() => cm.completedGames.Count == 2 && cm.showMorePshipButton.activeSelf);
+        Assert.Single(cm.gameInvites);
+        Assert.Equal(yours, cm.runningGames_YourTurn.Single().GetComponent<PartnershipGame>().challengeInstanceId);
+        Assert.NotEmpty(cm.runningGames_TheirTurn.Single().GetComponent<PartnershipGame>().lastTurnTimeText.text);
+        Do("click ChallengeManager.ShowMore_Pship");
+        Assert.True(RunUntil(() => cm.completedGames.Count == 3, 5f));
+
+        OtherFirstSet(bob, "partnership", me, 11);
+        Input.mousePosition = new Vector3(0, 100, 0);
+        cm.BeginDrag_Partnership(null);
+        Input.mousePosition = Vector3.zero;
+        cm.EndDrag_Partnership(null);
+        Assert.True(RunUntil(() => cm.gameInvites.Count == 2, 5f));
+
+        Do("click ChallengeManager.ClearCompletedPartnershipHistory");
+        Engine.RunFor(1f);
+        Assert.Empty(Engine.Behaviours().OfType<CompletedPartnershipGame>().Where(g => g.gameObject.activeInHierarchy));
+        Assert.Equal(0, PlayerPrefs.GetInt("Partnerships"));
+    }
+
+    [Fact]
+    public void SummaryOfACompletedGameOpensDetailsClosesAndLeadsToChatAndAnotherGame()
+    {
+        string bob = Other("Bob", "1002");
+        Ann();
+        Ended(bob, GS.GSPlatform.UserId);
+        Lobby(() => Script<CompletedPartnershipGame>() != null);
+        Do("click CompletedPartnershipGame.ViewSummary");
+        Assert.True(RunUntil(() => Screen().Contains("partnershipScoreText: 20"), 5f));
+        Engine.RunFor(6f);
+        Assert.Matches("^SCORE0P'SHIP BONUS0MULTIPLIER.*TOTAL0$", string.Concat(Engine.Behaviours().OfType<AlphabetElement>().Where(a => a.gameObject.activeInHierarchy).Select(a => a.text.text)));
+        Do("click PartnershipSummary.OpenDetails");
+        Assert.Equal("PartnershipDetails", MainMenuScript.currentMenu);
+        Do("click PartnershipSummary.Close");
+        Assert.Equal("PartnershipSummary", MainMenuScript.currentMenu);
+        Do("click PartnershipSummary.Chat");
+        Assert.True(RunUntil(() => ChatsManager.Instance.currentChat != null, 5f));
+        Do("click PartnershipSummary.CloseSummary");
+        Assert.True(MainMenuScript.Instance.partnershipGamesPanel.activeSelf);
+        Do("click PartnershipSummary.AnotherOpponent");
+        Assert.True(RunUntil(() => Screen().Contains("player2Name: Random"), 5f));
     }
 }
