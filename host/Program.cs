@@ -100,6 +100,7 @@ namespace Host
             var method = script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
                 .First(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == given.Length);
             var values = method.GetParameters().Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, given[i], true)
+                : p.ParameterType == typeof(Vector2) ? new Vector2(float.Parse(given[i].Split(',')[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(given[i].Split(',')[1], System.Globalization.CultureInfo.InvariantCulture))
                 : Convert.ChangeType(given[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             method.Invoke(script, values);
         }

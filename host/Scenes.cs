@@ -39,6 +39,9 @@ namespace Host
         // Fields the code fills at run time, left empty in the scene.
         static readonly HashSet<string> empty = new HashSet<string> { "ChatsManager.currentChat" };
 
+        // Fields naming objects of their script's own panel, not shared with same-named fields of other scripts.
+        static readonly string[] own = { "ProfileView.", "LeaderboardScript.partnershipPreloader" };
+
         static Dictionary<string, Object> shared;
         static Dictionary<Type, Component> scripts;
 
@@ -78,6 +81,8 @@ namespace Host
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || empty.Contains(t.Name + "." + f.Name)) continue;
+                    // Unity's scene loading gives serialized strings "" rather than null.
+                    if (f.FieldType == typeof(string) && f.GetValue(script) == null) f.SetValue(script, "");
                     object value = Make(t.Name + "." + f.Name, f.Name, f.FieldType, script.transform, inScene);
                     if (value != null) f.SetValue(script, value);
                 }
@@ -101,7 +106,7 @@ namespace Host
             if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
             if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
             if (scripts.TryGetValue(type, out var existing)) return existing;
-            string key = name + ":" + type.Name;
+            string key = (carries.ContainsKey(qualified) || own.Any(qualified.StartsWith) ? qualified : name) + ":" + type.Name;
             if (inScene && shared.TryGetValue(key, out var made)) return made;
             var go = Child(name, parent);
             go.AddComponent<Animator>();
@@ -118,7 +123,7 @@ namespace Host
         static bool StartsHidden(string name)
         {
             string n = name.ToLowerInvariant();
-            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary" }.Any(n.Contains);
+            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary", "interface", "display" }.Any(n.Contains);
         }
 
         /// <summary>The few plain values the scripts take from the scene.</summary>

@@ -30,7 +30,7 @@ public abstract class World : IDisposable
     static void ResetStatics()
     {
         foreach (var t in typeof(GS).Assembly.GetTypes().Where(t => t.Namespace != null && t.Namespace.StartsWith("GameSparks") && !t.ContainsGenericParameters))
-            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
                 f.SetValue(null, null);
         GS.GSPlatform.UserId = null;
         GS.Reachable = true;

@@ -88,6 +88,14 @@ namespace GameSparks.Core
             string stamp;
             DateTime lastPoll;
 
+            void OnApplicationQuit()
+            {
+                if (Authenticated)
+                {
+                    GameSparksServer.Disconnect(GSPlatform.UserId);
+                }
+            }
+
             // Raises availability changes and this player's messages on the listeners.
             void Update()
             {

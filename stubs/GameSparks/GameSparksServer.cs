@@ -66,6 +66,20 @@ namespace GameSparks
             });
         }
 
+        // The player's session ends (the app quits): remembered as the last disconnect.
+        public static void Disconnect(string playerId)
+        {
+            Run(s =>
+            {
+                Player p = s.Find(playerId);
+                if (p != null)
+                {
+                    p.LastDisconnect = Now;
+                }
+                return 0;
+            });
+        }
+
         public static void StartMaintenance()
         {
             Run(s =>
