@@ -118,7 +118,7 @@ namespace Host
         static bool StartsHidden(string name)
         {
             string n = name.ToLowerInvariant();
-            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary" }.Any(n.Contains);
+            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary", "failed" }.Any(n.Contains);
         }
 
         /// <summary>The few plain values the scripts take from the scene.</summary>

@@ -48,6 +48,6 @@ namespace UnityEngine
 
         public static void LoadLevel(int index) { Engine.LoadLevel(index); }
         public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
-        public static void Quit() { Engine.QuitRequested = true; }
+        public static void Quit() { Engine.Broadcast("OnApplicationQuit"); Engine.QuitRequested = true; }
     }
 }
