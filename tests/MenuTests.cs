@@ -17,14 +17,13 @@ public class MenuTests : World
         MainMenuScript.currentMenu = "None";
     }
 
-    /// <summary>Starts, logs in (as guest, or as the Facebook identity given) and closes the first-start help.</summary>
-    void LogIn(string identity = null)
+    /// <summary>Starts, logs in as a guest once the screen is up, and closes the first-start help.</summary>
+    void LogIn()
     {
         StartGame();
         Engine.RunFor(3f);
-        Facebook.Unity.FB.Identity = identity ?? "";
-        Do(identity == null ? "click LoginManager.LoginAsGuest" : "click LoginManager.LoginWithFacebook");
-        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: " + (identity == null ? "Cameo" : "Ann Lee")) && Menu.helpPanel.activeSelf && Downloaded()));
+        Do("click LoginManager.LoginAsGuest");
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Cameo") && Menu.helpPanel.activeSelf && Downloaded()));
         Do("click MainMenuScript.CloseHelp");
     }
 
