@@ -121,6 +121,7 @@ namespace Host
                 if (!go.activeInHierarchy) continue;
                 string text = go.GetComponent<Text>()?.text ?? go.GetComponent<InputField>()?.text;
                 if (!string.IsNullOrEmpty(text)) lines.Add(go.name + ": " + text);
+                else if (Scenes.Panels.Contains(go)) lines.Add(go.name + " (shown)");
             }
             return string.Join(Environment.NewLine, lines);
         }

@@ -39,6 +39,9 @@ namespace Host
         // Fields the code fills at run time, left empty in the scene.
         static readonly HashSet<string> empty = new HashSet<string> { "ChatsManager.currentChat" };
 
+        // Panels and popups shown from the start; `screen` names every panel or popup that shows.
+        static readonly HashSet<string> startsShown = new HashSet<string> { "loginPanel", "loadingPreloader" };
+        public static readonly HashSet<GameObject> Panels = new HashSet<GameObject>();
         static Dictionary<string, Object> shared;
         static Dictionary<Type, Component> scripts;
 
@@ -109,7 +112,8 @@ namespace Host
             if (carries.TryGetValue(qualified, out var scriptName) || carries.TryGetValue(name, out scriptName))
                 Fill(go.AddComponent(game.GetType(scriptName)), inScene && !prefab);
             if (prefab) Engine.MakeAsset(go);
-            else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name));
+            else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name) || startsShown.Contains(name));
+            if (!prefab && type == typeof(GameObject) && StartsHidden(name)) Panels.Add(go);
             Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);
             if (inScene) shared[key] = result;
             return result;
