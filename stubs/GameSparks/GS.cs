@@ -28,7 +28,8 @@ namespace GameSparks.Core
             { "ChallengeDeclinedMessage", ChallengeDeclinedMessage.Raise },
         };
 
-        public static bool Available { get { return Reachable; } }
+        // A file named "offline" in the server folder cuts the connection while it is there.
+        public static bool Available { get { return Reachable && !File.Exists(Path.Combine(GameSparksServer.Folder, "offline")); } }
 
         public static bool Authenticated { get { return Available && GSPlatform.UserId != null; } }
 

@@ -597,6 +597,7 @@ namespace GameSparks
                         if (S("partner") != null)
                         {
                             p.Partners[S("partner")] = (p.Partners.ContainsKey(S("partner")) ? p.Partners[S("partner")] : 0) + 1;
+                            s.Script(S("partner"), "updateYourData", new JsonObject());
                         }
                         if (c != null)
                         {
@@ -709,6 +710,10 @@ namespace GameSparks
                         return null;
                     case "sendPvpRequest":
                         s.Script(S("ID"), "friendPvpRequest", Obj("Opponent", me, "Name", p.DisplayName, "FbId", p.FbId, "RequestTime", N("RequestTime")));
+                        if (s.Find(S("ID")) == null || Now - s.Find(S("ID")).Seen >= 15000)
+                        {
+                            s.Script(me, "busyMessage", new JsonObject());
+                        }
                         return null;
                     case "rejectFriendPvp":
                         s.Script(S("ID"), "friendPvpReject", Obj("Opponent", me));
