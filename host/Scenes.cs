@@ -42,6 +42,9 @@ namespace Host
         // Fields naming objects of their script's own panel, not shared with same-named fields of other scripts.
         static readonly string[] own = { "ProfileView.", "LeaderboardScript.partnershipPreloader" };
 
+        // Panels and popups shown from the start; `screen` names every panel or popup that shows.
+        static readonly HashSet<string> startsShown = new HashSet<string> { "loginPanel", "loadingPreloader" };
+        public static readonly HashSet<GameObject> Panels = new HashSet<GameObject>();
         static Dictionary<string, Object> shared;
         static Dictionary<Type, Component> scripts;
 
@@ -114,7 +117,8 @@ namespace Host
             if (carries.TryGetValue(qualified, out var scriptName) || carries.TryGetValue(name, out scriptName))
                 Fill(go.AddComponent(game.GetType(scriptName)), inScene && !prefab);
             if (prefab) Engine.MakeAsset(go);
-            else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name));
+            else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name) || startsShown.Contains(name));
+            if (!prefab && type == typeof(GameObject) && StartsHidden(name)) Panels.Add(go);
             Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);
             if (inScene) shared[key] = result;
             return result;
@@ -123,7 +127,7 @@ namespace Host
         static bool StartsHidden(string name)
         {
             string n = name.ToLowerInvariant();
-            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary", "interface", "display" }.Any(n.Contains);
+            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary", "failed", "interface", "display" }.Any(n.Contains);
         }
 
         /// <summary>The few plain values the scripts take from the scene.</summary>
