@@ -39,6 +39,11 @@ namespace Host
         // Fields the code fills at run time, left empty in the scene.
         static readonly HashSet<string> empty = new HashSet<string> { "ChatsManager.currentChat" };
 
+        // Texts that sit inside a panel, so they show only while it does.
+        static readonly Dictionary<string, string> inside = new Dictionary<string, string> { { "bailsText", "bailsHolder" },
+            { "checkInMessage", "checkInPopup" }, { "checkInMultiplier", "checkInPopup" }, { "timerText1", "videoAdBlocker1" },
+            { "timerText2", "videoAdBlocker2" }, { "timerText3", "videoAdBlocker3" } };
+
         static Dictionary<string, Object> shared;
         static Dictionary<Type, Component> scripts;
 
@@ -59,6 +64,7 @@ namespace Host
             }
             if (level == 1) Child("OneAudience", root.transform).AddComponent<OneAudienceUnity>();
             foreach (var script in scripts.Values.ToArray()) Fill(script, true);
+            if (level == 1) foreach (var kv in inside) ((Text)shared[kv.Key + ":Text"]).transform.SetParent(((GameObject)shared[kv.Value + ":GameObject"]).transform, false);
             SetValues();
             root.SetActive(true);
             Console.WriteLine("Scene " + level + " loaded: " + root.name);
@@ -118,6 +124,7 @@ namespace Host
         static bool StartsHidden(string name)
         {
             string n = name.ToLowerInvariant();
+            if (n == "failedtoloadad") return true;
             return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary" }.Any(n.Contains);
         }
 

@@ -12,8 +12,8 @@ namespace UnityEngine.Advertisements
 
     public static class Advertisement
     {
-        /// <summary>Whether an ad is ready; tests set false for "no ad ready".</summary>
-        public static bool Ready = true;
+        /// <summary>Whether an ad is ready; tests set false for "no ad ready", the host takes ADS_READY=0.</summary>
+        public static bool Ready = Environment.GetEnvironmentVariable("ADS_READY") != "0";
 
         public static bool IsReady(string placementId)
         {
