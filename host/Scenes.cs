@@ -43,7 +43,9 @@ namespace Host
         static readonly Dictionary<string, string> inside = new Dictionary<string, string> { { "bailsText", "bailsHolder" },
             { "checkInMessage", "checkInPopup" }, { "checkInMultiplier", "checkInPopup" }, { "timerText1", "videoAdBlocker1" },
             { "timerText2", "videoAdBlocker2" }, { "timerText3", "videoAdBlocker3" } };
-
+        // Panels and popups shown from the start; `screen` names every panel or popup that shows.
+        static readonly HashSet<string> startsShown = new HashSet<string> { "loginPanel", "loadingPreloader" };
+        public static readonly HashSet<GameObject> Panels = new HashSet<GameObject>();
         static Dictionary<string, Object> shared;
         static Dictionary<Type, Component> scripts;
 
@@ -115,7 +117,8 @@ namespace Host
             if (carries.TryGetValue(qualified, out var scriptName) || carries.TryGetValue(name, out scriptName))
                 Fill(go.AddComponent(game.GetType(scriptName)), inScene && !prefab);
             if (prefab) Engine.MakeAsset(go);
-            else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name));
+            else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name) || startsShown.Contains(name));
+            if (!prefab && type == typeof(GameObject) && StartsHidden(name)) Panels.Add(go);
             Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);
             if (inScene) shared[key] = result;
             return result;
@@ -124,8 +127,7 @@ namespace Host
         static bool StartsHidden(string name)
         {
             string n = name.ToLowerInvariant();
-            if (n == "failedtoloadad") return true;
-            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary" }.Any(n.Contains);
+            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary", "failed" }.Any(n.Contains);
         }
 
         /// <summary>The few plain values the scripts take from the scene.</summary>
