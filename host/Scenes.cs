@@ -42,6 +42,10 @@ namespace Host
         // Fields naming objects of their script's own panel, not shared with same-named fields of other scripts.
         static readonly string[] own = { "ProfileView.", "LeaderboardScript.partnershipPreloader" };
 
+        // Texts that sit inside a panel, so they show only while it does.
+        static readonly Dictionary<string, string> inside = new Dictionary<string, string> { { "bailsText", "bailsHolder" },
+            { "checkInMessage", "checkInPopup" }, { "checkInMultiplier", "checkInPopup" }, { "timerText1", "videoAdBlocker1" },
+            { "timerText2", "videoAdBlocker2" }, { "timerText3", "videoAdBlocker3" } };
         // Panels and popups shown from the start; `screen` names every panel or popup that shows.
         static readonly HashSet<string> startsShown = new HashSet<string> { "loginPanel", "loadingPreloader" };
         public static readonly HashSet<GameObject> Panels = new HashSet<GameObject>();
@@ -65,6 +69,7 @@ namespace Host
             }
             if (level == 1) Child("OneAudience", root.transform).AddComponent<OneAudienceUnity>();
             foreach (var script in scripts.Values.ToArray()) Fill(script, true);
+            if (level == 1) foreach (var kv in inside) ((Text)shared[kv.Key + ":Text"]).transform.SetParent(((GameObject)shared[kv.Value + ":GameObject"]).transform, false);
             SetValues();
             root.SetActive(true);
             Console.WriteLine("Scene " + level + " loaded: " + root.name);

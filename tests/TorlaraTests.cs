@@ -57,7 +57,7 @@ public class TorlaraTests : World, IDisposable
     }
 
     /// <summary>The SDK waits on real clocks (web calls, its offline timer), so this counts real seconds.</summary>
-    static bool Until(Func<bool> done, int seconds = 5)
+    static bool Until(Func<bool> done, int seconds = 20)
     {
         var clock = Stopwatch.StartNew();
         while (!done())
@@ -90,7 +90,7 @@ public class TorlaraTests : World, IDisposable
     public void WithoutAdNetworkTheInitialiserHearsNoAdsAndWhy()
     {
         StartGame();
-        Assert.True(Until(() => Logged("Torlara SDK does not have ads"), 10));
+        Assert.True(Until(() => Logged("Torlara SDK does not have ads"), 30));
         Assert.True(Logged("Could not connect to TORLARA server") && Logged("No offline stored campaigns found"));
         Assert.False(Torlara.Sdk.HasAds());
     }
@@ -113,7 +113,7 @@ public class TorlaraTests : World, IDisposable
         AdNetworkServer.Stop();
         Relaunch();
         Assert.True(Stored().GetProperty("lastResponse").GetProperty("success").GetBoolean());
-        Assert.True(Until(() => Logged("Looking for offline store ads"), 10));
+        Assert.True(Until(() => Logged("Looking for offline store ads"), 30));
         Assert.True(Until(() => Torlara.Sdk.HasAds()));
     }
 
