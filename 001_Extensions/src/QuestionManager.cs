@@ -132,7 +132,7 @@ public class QuestionManager : MonoBehaviour
         try
         {
             string newText = File.ReadAllText(Application.persistentDataPath + "/Questions" + version + ".xml");
-            questionData = QuestionData.LoadFromText(newText);
+            questionData = QuestionData.LoadFromText(newText) ?? throw new InvalidDataException();
         }
         catch (System.Exception)
         {
