@@ -36,9 +36,10 @@ namespace Host
             { "HomeAdsButton1", 4 }, { "HomeAdsButton2", 4 }, { "playerMarkers", 4 }, { "opponentMarkers", 4 }, { "buttonImages", 4 },
             { "optionTexts", 4 }, { "scoreCards", 6 }, { "screenshots", 6 }, { "dots", 5 } };
 
-        // Scene objects that sit inside a panel (by field name, array elements by the array's name), so they show with it.
+        // Scene objects that sit inside a panel (by field name, array elements by the array's name), so they show with it;
+        // "" is the scene root, for a panel that must not hide with the script's own object.
         static readonly Dictionary<string, string> parents = new Dictionary<string, string> {
-            { "questionText", "questionPanel" }, { "optionTexts", "answers" }, { "scoreText_GameOver", "gameOverPanel_SP" } };
+            { "questionText", "questionPanel" }, { "optionTexts", "answers" }, { "gameOverPanel_SP", "" }, { "scoreText_GameOver", "gameOverPanel_SP" } };
 
         // Fields the code fills at run time, left empty in the scene.
         static readonly HashSet<string> empty = new HashSet<string> { "ChatsManager.currentChat" };
@@ -107,8 +108,8 @@ namespace Host
             if (scripts.TryGetValue(type, out var existing)) return existing;
             string key = name + ":" + type.Name;
             if (inScene && shared.TryGetValue(key, out var made)) return made;
-            var go = Child(name, parents.TryGetValue(name.TrimEnd("0123456789".ToCharArray()), out var panel)
-                && shared.TryGetValue(panel + ":GameObject", out var within) ? ((GameObject)within).transform : parent);
+            var go = Child(name, !parents.TryGetValue(name.TrimEnd("0123456789".ToCharArray()), out var panel) ? parent : panel == "" ? parent.root
+                : shared.TryGetValue(panel + ":GameObject", out var within) ? ((GameObject)within).transform : parent);
             go.AddComponent<Animator>();
             bool prefab = name.Contains("Prefab") || name == "Letter";
             if (carries.TryGetValue(qualified, out var scriptName) || carries.TryGetValue(name, out scriptName))
