@@ -36,10 +36,12 @@ namespace Host
             { "HomeAdsButton1", 4 }, { "HomeAdsButton2", 4 }, { "playerMarkers", 4 }, { "opponentMarkers", 4 }, { "buttonImages", 4 },
             { "optionTexts", 4 }, { "scoreCards", 6 }, { "screenshots", 6 }, { "dots", 5 } };
 
-        // Scene objects that sit inside a panel (by field name, array elements by the array's name), so they show with it;
-        // "" is the scene root, for a panel that must not hide with the script's own object.
+        // Scene objects that sit inside a panel (by field name, array elements by the array's name), so they show only while
+        // it does; "" is the scene root, for a panel that must not hide with the script's own object.
         static readonly Dictionary<string, string> parents = new Dictionary<string, string> {
-            { "questionText", "questionPanel" }, { "optionTexts", "answers" }, { "gameOverPanel_SP", "" }, { "scoreText_GameOver", "gameOverPanel_SP" } };
+            { "questionText", "questionPanel" }, { "optionTexts", "answers" }, { "gameOverPanel_SP", "" }, { "scoreText_GameOver", "gameOverPanel_SP" },
+            { "bailsText", "bailsHolder" }, { "checkInMessage", "checkInPopup" }, { "checkInMultiplier", "checkInPopup" },
+            { "timerText1", "videoAdBlocker1" }, { "timerText2", "videoAdBlocker2" }, { "timerText3", "videoAdBlocker3" } };
 
         // Fields the code fills at run time, left empty in the scene.
         static readonly HashSet<string> empty = new HashSet<string> { "ChatsManager.currentChat" };
@@ -47,10 +49,6 @@ namespace Host
         // Fields naming objects of their script's own panel, not shared with same-named fields of other scripts.
         static readonly string[] own = { "ProfileView.", "LeaderboardScript.partnershipPreloader" };
 
-        // Texts that sit inside a panel, so they show only while it does.
-        static readonly Dictionary<string, string> inside = new Dictionary<string, string> { { "bailsText", "bailsHolder" },
-            { "checkInMessage", "checkInPopup" }, { "checkInMultiplier", "checkInPopup" }, { "timerText1", "videoAdBlocker1" },
-            { "timerText2", "videoAdBlocker2" }, { "timerText3", "videoAdBlocker3" } };
         // Panels and popups shown from the start; `screen` names every panel or popup that shows.
         static readonly HashSet<string> startsShown = new HashSet<string> { "loginPanel", "loadingPreloader" };
         public static readonly HashSet<GameObject> Panels = new HashSet<GameObject>();
@@ -74,7 +72,13 @@ namespace Host
             }
             if (level == 1) Child("OneAudience", root.transform).AddComponent<OneAudienceUnity>();
             foreach (var script in scripts.Values.ToArray()) Fill(script, true);
-            if (level == 1) foreach (var kv in inside) ((Text)shared[kv.Key + ":Text"]).transform.SetParent(((GameObject)shared[kv.Value + ":GameObject"]).transform, false);
+            foreach (var made in shared)
+            {
+                string name = made.Key.Substring(made.Key.LastIndexOf('.') + 1).Split(':')[0];
+                if (parents.TryGetValue(name, out var panel) || parents.TryGetValue(name.TrimEnd("0123456789".ToCharArray()), out panel))
+                    (made.Value is GameObject go ? go.transform : ((Component)made.Value).transform)
+                        .SetParent(panel == "" ? root.transform : ((GameObject)shared[panel + ":GameObject"]).transform, false);
+            }
             SetValues();
             root.SetActive(true);
             Console.WriteLine("Scene " + level + " loaded: " + root.name);
@@ -121,8 +125,7 @@ namespace Host
             if (scripts.TryGetValue(type, out var existing)) return existing;
             string key = (carries.ContainsKey(qualified) || own.Any(qualified.StartsWith) ? qualified : name) + ":" + type.Name;
             if (inScene && shared.TryGetValue(key, out var made)) return made;
-            var go = Child(name, !parents.TryGetValue(name.TrimEnd("0123456789".ToCharArray()), out var panel) ? parent : panel == "" ? parent.root
-                : shared.TryGetValue(panel + ":GameObject", out var within) ? ((GameObject)within).transform : parent);
+            var go = Child(name, parent);
             go.AddComponent<Animator>();
             bool prefab = name.Contains("Prefab") || name == "Letter";
             if (carries.TryGetValue(qualified, out var scriptName) || carries.TryGetValue(name, out scriptName))
