@@ -36,9 +36,22 @@ namespace Host
             { "HomeAdsButton1", 4 }, { "HomeAdsButton2", 4 }, { "playerMarkers", 4 }, { "opponentMarkers", 4 }, { "buttonImages", 4 },
             { "optionTexts", 4 }, { "scoreCards", 6 }, { "screenshots", 6 }, { "dots", 5 } };
 
+        // Scene objects that sit inside a panel (by field name, array elements by the array's name), so they show only while
+        // it does; "" is the scene root, for a panel that must not hide with the script's own object.
+        static readonly Dictionary<string, string> parents = new Dictionary<string, string> {
+            { "questionText", "questionPanel" }, { "optionTexts", "answers" }, { "gameOverPanel_SP", "" }, { "scoreText_GameOver", "gameOverPanel_SP" },
+            { "bailsText", "bailsHolder" }, { "checkInMessage", "checkInPopup" }, { "checkInMultiplier", "checkInPopup" },
+            { "timerText1", "videoAdBlocker1" }, { "timerText2", "videoAdBlocker2" }, { "timerText3", "videoAdBlocker3" } };
+
         // Fields the code fills at run time, left empty in the scene.
         static readonly HashSet<string> empty = new HashSet<string> { "ChatsManager.currentChat" };
 
+        // Fields naming objects of their script's own panel, not shared with same-named fields of other scripts.
+        static readonly string[] own = { "ProfileView.", "LeaderboardScript.partnershipPreloader" };
+
+        // Panels and popups shown from the start; `screen` names every panel or popup that shows.
+        static readonly HashSet<string> startsShown = new HashSet<string> { "loginPanel", "loadingPreloader" };
+        public static readonly HashSet<GameObject> Panels = new HashSet<GameObject>();
         static Dictionary<string, Object> shared;
         static Dictionary<Type, Component> scripts;
 
@@ -59,6 +72,13 @@ namespace Host
             }
             if (level == 1) Child("OneAudience", root.transform).AddComponent<OneAudienceUnity>();
             foreach (var script in scripts.Values.ToArray()) Fill(script, true);
+            foreach (var made in shared)
+            {
+                string name = made.Key.Substring(made.Key.LastIndexOf('.') + 1).Split(':')[0];
+                if (parents.TryGetValue(name, out var panel) || parents.TryGetValue(name.TrimEnd("0123456789".ToCharArray()), out panel))
+                    (made.Value is GameObject go ? go.transform : ((Component)made.Value).transform)
+                        .SetParent(panel == "" ? root.transform : ((GameObject)shared[panel + ":GameObject"]).transform, false);
+            }
             SetValues();
             root.SetActive(true);
             Console.WriteLine("Scene " + level + " loaded: " + root.name);
@@ -78,6 +98,8 @@ namespace Host
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || empty.Contains(t.Name + "." + f.Name)) continue;
+                    // Unity's scene loading gives serialized strings "" rather than null.
+                    if (f.FieldType == typeof(string) && f.GetValue(script) == null) f.SetValue(script, "");
                     object value = Make(t.Name + "." + f.Name, f.Name, f.FieldType, script.transform, inScene);
                     if (value != null) f.SetValue(script, value);
                 }
@@ -101,7 +123,7 @@ namespace Host
             if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
             if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
             if (scripts.TryGetValue(type, out var existing)) return existing;
-            string key = name + ":" + type.Name;
+            string key = (carries.ContainsKey(qualified) || own.Any(qualified.StartsWith) ? qualified : name) + ":" + type.Name;
             if (inScene && shared.TryGetValue(key, out var made)) return made;
             var go = Child(name, parent);
             go.AddComponent<Animator>();
@@ -111,7 +133,8 @@ namespace Host
                 Fill(go.AddComponent(game.GetType(scriptName)), inScene && !prefab);
             else if (type.Assembly == game) Fill(go.AddComponent(type), inScene && !prefab);
             if (prefab) Engine.MakeAsset(go);
-            else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name));
+            else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name) || startsShown.Contains(name));
+            if (!prefab && type == typeof(GameObject) && StartsHidden(name)) Panels.Add(go);
             Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);
             if (inScene) shared[key] = result;
             return result;
@@ -120,7 +143,7 @@ namespace Host
         static bool StartsHidden(string name)
         {
             string n = name.ToLowerInvariant();
-            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary" }.Any(n.Contains);
+            return new[] { "panel", "popup", "indicator", "view", "blocker", "preloader", "confirm", "invite", "screen", "summary", "failed", "interface", "display" }.Any(n.Contains);
         }
 
         /// <summary>The few plain values the scripts take from the scene.</summary>

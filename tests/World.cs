@@ -45,10 +45,11 @@ public abstract class World : IDisposable
     }
 
     /// <summary>Quits and starts again on the same data folder, as a second launch of the app.</summary>
-    protected void Restart()
+    protected void Restart(Action whileClosed = null)
     {
         Do("quit");
         Engine.Reset();
+        whileClosed?.Invoke();
         ResetStatics();
         StartGame();
     }

@@ -66,6 +66,20 @@ namespace GameSparks
             });
         }
 
+        // The player's session ends (the app quits): remembered as the last disconnect.
+        public static void Disconnect(string playerId)
+        {
+            Run(s =>
+            {
+                Player p = s.Find(playerId);
+                if (p != null)
+                {
+                    p.LastDisconnect = Now;
+                }
+                return 0;
+            });
+        }
+
         public static void StartMaintenance()
         {
             Run(s =>
@@ -597,6 +611,7 @@ namespace GameSparks
                         if (S("partner") != null)
                         {
                             p.Partners[S("partner")] = (p.Partners.ContainsKey(S("partner")) ? p.Partners[S("partner")] : 0) + 1;
+                            s.Script(S("partner"), "updateYourData", new JsonObject());
                         }
                         if (c != null)
                         {
@@ -709,6 +724,10 @@ namespace GameSparks
                         return null;
                     case "sendPvpRequest":
                         s.Script(S("ID"), "friendPvpRequest", Obj("Opponent", me, "Name", p.DisplayName, "FbId", p.FbId, "RequestTime", N("RequestTime")));
+                        if (s.Find(S("ID")) == null || Now - s.Find(S("ID")).Seen >= 15000)
+                        {
+                            s.Script(me, "busyMessage", new JsonObject());
+                        }
                         return null;
                     case "rejectFriendPvp":
                         s.Script(S("ID"), "friendPvpReject", Obj("Opponent", me));
