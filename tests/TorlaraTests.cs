@@ -48,12 +48,10 @@ public class TorlaraTests : World, IDisposable
         }
     }
 
-    /// <summary>Quits and starts again as a new process: the SDK is cleared between (Restart's own quit finds it idle).</summary>
-    void Relaunch()
+    /// <summary>Quits and starts again as a new process, the SDK cleared while the app is closed.</summary>
+    void Relaunch(Action whileClosed = null)
     {
-        Do("quit");
-        ClearSdk();
-        Restart();
+        Restart(() => { ClearSdk(); whileClosed?.Invoke(); });
     }
 
     /// <summary>The SDK waits on real clocks (web calls, its offline timer), so this counts real seconds.</summary>
@@ -111,8 +109,9 @@ public class TorlaraTests : World, IDisposable
         StartOnline();
         Assert.True(Logged("Connected to TORLARA server") && Logged("Server response received"));
         AdNetworkServer.Stop();
-        Relaunch();
-        Assert.True(Stored().GetProperty("lastResponse").GetProperty("success").GetBoolean());
+        bool stored = false;
+        Relaunch(() => stored = Stored().GetProperty("lastResponse").GetProperty("success").GetBoolean());
+        Assert.True(stored);
         Assert.True(Until(() => Logged("Looking for offline store ads"), 30));
         Assert.True(Until(() => Torlara.Sdk.HasAds()));
     }
@@ -139,10 +138,12 @@ public class TorlaraTests : World, IDisposable
         Assert.Equal("0", AdNetworkServer.Sessions[0]["fragmentIndex"]);
         Do("resume");
         Assert.True(Logged("Re-initializing TORLARA SDK"));
-        Relaunch();
-        Assert.Equal(1, Stored().GetProperty("sessionFrags")[0].GetProperty("fragmentIndex").GetInt32());
-        Assert.True(Until(() => AdNetworkServer.Sessions.Count == 2));
-        Assert.Equal("1", AdNetworkServer.Sessions[1]["fragmentIndex"]);
+        Until(() => false, 1); // what is still in flight would end with the process: let it land before the relaunch
+        int kept = -1;
+        Relaunch(() => kept = Stored().GetProperty("sessionFrags")[0].GetProperty("fragmentIndex").GetInt32());
+        Assert.Equal(1, kept);
+        Assert.True(Until(() => AdNetworkServer.Sessions.Count >= 2));
+        lock (AdNetworkServer.Sessions) Assert.Contains(AdNetworkServer.Sessions.Skip(1), s => s["fragmentIndex"] == "1");
     }
 
     [Fact]

@@ -30,6 +30,9 @@ namespace UnityEngine
         public static Action<int> LevelLoader;
         public static bool QuitRequested;
 
+        // Web calls that block a pool thread each (the SDK's WebClients) must not wait on a pool that grows slowly.
+        static Engine() { ThreadPool.SetMinThreads(32, 32); }
+
         public static bool IsMainThread { get { return Thread.CurrentThread == mainThread; } }
 
         public static void Post(Action action) { posted.Enqueue(action); }
