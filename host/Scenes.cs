@@ -110,6 +110,8 @@ namespace Host
                 Fill(go.AddComponent(game.GetType(scriptName)), inScene && !prefab);
             if (prefab) Engine.MakeAsset(go);
             else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name));
+            if (type == typeof(GameObject) && name.EndsWith("Button")) go.AddComponent<Button>();
+            if (type.Assembly == game && go.GetComponent(type) == null) Fill(go.AddComponent(type), inScene && !prefab);
             Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);
             if (inScene) shared[key] = result;
             return result;
