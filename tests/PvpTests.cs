@@ -53,4 +53,53 @@ public class PvpTests : World
         Assert.False(BotPvp.Instance.view.activeSelf);
         Assert.True(MainMenuScript.Instance.homePanel.activeSelf);
     }
+
+    /// <summary>The other side of a live over: sends ball k once this client has played k-1 (k as challenger), scoring one a ball.</summary>
+    bool PeerPlays(string peer, string me, string challenge, bool peerChallenges)
+    {
+        var data = As(peer, new GetChallengeRequest().SetChallengeInstanceId(challenge)).GetGSData("challenge").GetGSData("scriptData");
+        long mine = data.GetLong(me + "BallCount") ?? 0, theirs = data.GetLong(peer + "BallCount") ?? 0;
+        if (theirs < 6 && mine >= theirs + (peerChallenges ? 1 : 0))
+        {
+            As(peer, new LogChallengeEventRequest().SetChallengeInstanceId(challenge).SetEventKey("takeTurn_pvp").SetEventAttribute("runs", theirs + 1)
+                .SetEventAttribute("answer", "1").SetEventAttribute("ballCount", theirs + 1).SetEventAttribute("opponent", me).SetEventAttribute("four", 0).SetEventAttribute("six", 0));
+        }
+        return PvPManager.Instance.resultText2.text != "";
+    }
+
+    [Fact]
+    public void RandomMatchPairsTwoWaitingPlayersAndPlaysALiveOverToAWin()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        var search = Task.Run(() => As(bob, new FindMatchRequest().SetMatchShortCode("pvpmatch").SetMatchGroup("Active").SetSkill(0).SetMaxResponseTimeInSeconds(6)));
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
+        Do("click MainMenuScript.ToggleOpponentType 0");
+        Do("click ChallengeManager.StartGame");
+        Assert.True(RunUntil(() => search.IsCompleted, 30));
+        Assert.Equal(me, search.Result.GetGSDataList("opponents")[0].GetString("id"));
+        bool bobCreates = me.CompareTo(bob) < 0;
+        if (bobCreates)
+        {
+            string id = As(bob, new CreateChallengeRequest().SetChallengeShortCode("pvp").SetMaxPlayers(2).SetAccessType("PUBLIC").SetAutoStartJoinedChallengeOnMaxPlayers(true).SetEndTime(DateTime.Now.AddHours(1))).GetString("challengeInstanceId");
+            As(bob, new LogEventRequest().SetEventKey("pvpInit").SetEventAttribute("ChallengeID", id).SetEventAttribute("Player2", me).SetEventAttribute("MaxQuestionCount", 20));
+        }
+        Assert.True(RunUntil(() => PvPManager.Instance.view.activeSelf && PvPManager.Instance.challengeId != "x", 30));
+        Assert.Contains("nameOpponent: Bob Roy", Screen());
+        string challenge = PvPManager.Instance.challengeId;
+
+        Assert.True(RunUntil(() => { AnswerRight(); return PeerPlays(bob, me, challenge, bobCreates); }, 300));
+        System.IO.File.WriteAllText("/tmp/pvplog", log.ToString() + Screen());
+        Assert.Equal("YOU WIN!", PvPManager.Instance.resultText2.text);
+        Assert.Contains("scoreOpponent: 6/0", Screen());
+        Assert.Contains("scoreSelf: 42/0", Screen());
+        Engine.RunFor(5);
+        Assert.Equal(5, IAPManager.Instance.GetBails());
+        var board = As(bob, new LeaderboardDataRequest().SetLeaderboardShortCode("perfectBoard").SetEntryCount(16).SetOffset(0)).GetGSDataList("data");
+        Assert.Equal(me, board[0].GetString("userId"));
+        var profile = As(bob, new LogEventRequest().SetEventKey("viewProfile").SetEventAttribute("Id", me)).GetGSData("scriptData").GetGSData("Data");
+        Assert.Equal(1, profile.GetInt("wins"));
+        Assert.Equal(42, profile.GetInt("runs_pvp"));
+    }
 }
