@@ -23,7 +23,7 @@ public class PvpTests : World
 
     void LogIn(bool facebook)
     {
-        Facebook.Unity.FB.Identity = facebook ? Ann : "";
+        Facebook.Unity.FB.Identity = facebook ? Ann.Replace("]}", "],\"friends\":[{\"id\":\"1002\",\"name\":\"Bob Roy\"}]}") : "";
         StartGame();
         Do(facebook ? "click LoginManager.LoginWithFacebook" : "click LoginManager.LoginAsGuest");
         Assert.True(RunUntil(() => Screen().Contains(facebook ? "nameText_pvp: Ann Lee" : "nameText_pvp: Cameo")));
@@ -101,5 +101,33 @@ public class PvpTests : World
         var profile = As(bob, new LogEventRequest().SetEventKey("viewProfile").SetEventAttribute("Id", me)).GetGSData("scriptData").GetGSData("Data");
         Assert.Equal(1, profile.GetInt("wins"));
         Assert.Equal(42, profile.GetInt("runs_pvp"));
+    }
+
+    [Fact]
+    public void HeadToHeadWithAFriendListsFriendsWhoPlay()
+    {
+        Player("Bob Roy", "1002");
+        LogIn(true);
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
+        Do("click MainMenuScript.ToggleOpponentType 1");
+        Do("click ChallengeManager.StartGame");
+        Assert.True(MainMenuScript.Instance.friendsPanelPvp.activeSelf);
+        Assert.True(RunUntil(() => Script<FriendEntryPvP>() != null, 10));
+        Assert.Equal("Bob Roy", Script<FriendEntryPvP>().userName);
+    }
+
+    [Fact]
+    public void CancellingTheSearchReturnsToTheLobbyWithoutABot()
+    {
+        LogIn(false);
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
+        Assert.True(ChallengeManager.instance.pvpPreloader.activeSelf);
+        Assert.Equal(0, As(UserManager.instance.userId, new LogEventRequest().SetEventKey("getData").SetEventAttribute("playerid", UserManager.instance.userId)).GetGSData("scriptData").GetInt("available"));
+        Do("click ChallengeManager.CancelPvP");
+        Engine.RunFor(12);
+        Assert.False(ChallengeManager.instance.pvpPreloader.activeSelf);
+        Assert.False(BotPvp.Instance.view.activeSelf);
+        Assert.True(MainMenuScript.Instance.pvpGamesPanel.activeSelf);
+        Assert.Equal(1, As(UserManager.instance.userId, new LogEventRequest().SetEventKey("getData").SetEventAttribute("playerid", UserManager.instance.userId)).GetGSData("scriptData").GetInt("available"));
     }
 }
