@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Threading.Tasks;
 using GameSparks;
@@ -129,5 +130,48 @@ public class PvpTests : World
         Assert.False(BotPvp.Instance.view.activeSelf);
         Assert.True(MainMenuScript.Instance.pvpGamesPanel.activeSelf);
         Assert.Equal(1, As(UserManager.instance.userId, new LogEventRequest().SetEventKey("getData").SetEventAttribute("playerid", UserManager.instance.userId)).GetGSData("scriptData").GetInt("available"));
+    }
+
+    /// <summary>An offline challenge from one player to another, with a played over (six a ball, 42 in all).</summary>
+    static string Offline(string from, string to)
+    {
+        string id = As(from, new CreateChallengeRequest().SetChallengeShortCode("pvp").SetMaxPlayers(2).SetAccessType("PRIVATE").SetUsersToChallenge(new List<string> { to }).SetEndTime(DateTime.Now.AddDays(2))).GetString("challengeInstanceId");
+        As(from, new LogEventRequest().SetEventKey("pvpOfflineInit").SetEventAttribute("ID", id).SetEventAttribute("pvpdata", new GSRequestData(new Dictionary<string, object> {
+            { "questions", new[] { 0, 1, 2, 3, 4, 5 } }, { "scorePerBall", new[] { 6, 12, 18, 24, 30, 42 } }, { "answers", new[] { "1", "1", "1", "1", "1", "1" } },
+            { "fours", 0 }, { "sixes", 6 }, { "level", 1 }, { "multiplier", 1f } })));
+        return id;
+    }
+
+    [Fact]
+    public void LobbyListsReceivedSentAndFinishedChallengesAndClearsHistory()
+    {
+        string bob = Player("Bob Roy", "1002"), carl = Player("Carl Ng", "1003"), dan = Player("Dan Ox", "1004");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        Offline(bob, me);
+        Offline(me, carl);
+        As(dan, new DeclineChallengeRequest().SetChallengeInstanceId(Offline(me, dan)));
+        string won = Offline(me, bob);
+        As(bob, new AcceptChallengeRequest().SetChallengeInstanceId(won));
+        As(bob, new LogEventRequest().SetEventKey("pvpOfflineComplete").SetEventAttribute("ID", won).SetEventAttribute("pvpdata", new GSRequestData(new Dictionary<string, object> {
+            { "answers", new[] { "2", "2", "2", "2", "2", "2" } }, { "winner", me }, { "level", 1 }, { "multiplier", 1f }, { "scorePerBall", new[] { 0, 0, 0, 0, 6, 12 } } })));
+        Engine.RunFor(2);
+        PlayerPrefs.SetInt("Pvps", 1);
+
+        Do("click MainMenuScript.ShowPVPGamesPanel");
+        Assert.True(RunUntil(() => Screen().Contains("won by"), 20));
+        string screen = Screen();
+        Assert.Contains("Bob Roy challenged you", screen);
+        Assert.Contains("Awaiting result", screen);
+        Assert.Contains("won by 30 runs against Bob Roy", screen);
+        Assert.DoesNotContain("declined", screen);
+        Assert.True(ChallengeManager.instance.showMorePvpButton.activeSelf);
+        Do("click ChallengeManager.ShowMore_Pvp");
+        Assert.True(RunUntil(() => Screen().Contains("Dan Ox declined your challenge"), 20));
+
+        Do("click ChallengeManager.ClearCompletedPvpHistory");
+        Engine.RunFor(1);
+        Assert.DoesNotContain("won by", Screen());
+        Assert.DoesNotContain("declined", Screen());
     }
 }
