@@ -174,4 +174,25 @@ public class PvpTests : World
         Assert.DoesNotContain("won by", Screen());
         Assert.DoesNotContain("declined", Screen());
     }
+
+    [Fact]
+    public void ReceivedOfflineChallengeIsPlayedOnTheSameQuestionsOrDeclined()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        string played = Offline(bob, me), declined = Offline(bob, me);
+        Do("click MainMenuScript.ShowPVPGamesPanel");
+        Assert.True(RunUntil(() => Script<PvpChallenge_Recieved>() != null, 20));
+        Do("click PvpChallenge_Recieved[0].Decline");
+        Engine.RunFor(1);
+        Assert.Equal("DECLINED", As(bob, new GetChallengeRequest().SetChallengeInstanceId(declined)).GetGSData("challenge").GetString("state"));
+
+        Do("click PvpChallenge_Recieved.Accept");
+        Assert.True(RunUntil(() => { AnswerRight(); return PvPManager.Instance.resultText2.text != ""; }, 200));
+        Assert.Equal("DRAW", PvPManager.Instance.resultText2.text);
+        var done = As(bob, new GetChallengeRequest().SetChallengeInstanceId(played)).GetGSData("challenge");
+        Assert.Equal("COMPLETE", done.GetString("state"));
+        Assert.Equal(42, done.GetGSData("scriptData").GetIntList(me + "scorePerBall")[5]);
+    }
 }
