@@ -195,4 +195,26 @@ public class PvpTests : World
         Assert.Equal("COMPLETE", done.GetString("state"));
         Assert.Equal(42, done.GetGSData("scriptData").GetIntList(me + "scorePerBall")[5]);
     }
+
+    [Fact]
+    public void LiveInviteFromAFriendIsDeclinedThenAcceptedIntoAMatch()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        long sent = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        As(bob, new LogEventRequest().SetEventKey("sendPvpRequest").SetEventAttribute("ID", me).SetEventAttribute("RequestTime", sent));
+        Assert.True(RunUntil(() => ChallengeManager.instance.incomingInvite.activeSelf, 10));
+        Assert.Contains("Bob Roy is challenging you", Screen());
+        Do("click ChallengeManager.DeclineChallenge");
+        Engine.RunFor(1);
+        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetGSData("data").GetString("Opponent") == me && m.GetString("extCode") == "friendPvpReject");
+
+        As(bob, new LogEventRequest().SetEventKey("sendPvpRequest").SetEventAttribute("ID", me).SetEventAttribute("RequestTime", sent));
+        Assert.True(RunUntil(() => ChallengeManager.instance.incomingInvite.activeSelf, 10));
+        Do("click ChallengeManager.AcceptChallenge");
+        Assert.True(RunUntil(() => PvPManager.Instance.view.activeSelf, 10));
+        Assert.Contains("nameOpponent: Bob Roy", Screen());
+        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("type") == "ChallengeStartedMessage");
+    }
 }
