@@ -111,7 +111,7 @@ namespace Host
             if (prefab) Engine.MakeAsset(go);
             else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name));
             if (type == typeof(GameObject) && name.EndsWith("Button")) go.AddComponent<Button>();
-            if (type.Assembly == game && go.GetComponent(type) == null) Fill(go.AddComponent(type), inScene && !prefab);
+            if (type.Assembly == game && go.GetComponent(type) == null) Fill(go.AddComponent(type), false);
             Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);
             if (inScene) shared[key] = result;
             return result;

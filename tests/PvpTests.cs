@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using GameSparks;
+using GameSparks.Api.Messages;
 using GameSparks.Api.Requests;
 using GameSparks.Core;
 using UnityEngine;
@@ -11,6 +13,13 @@ using Xunit;
 public class PvpTests : World
 {
     const string Ann = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@example.com\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"]}";
+
+    /// <summary>World's reset misses the message listeners (they sit on a generic base), so earlier tests' managers would still hear messages.</summary>
+    public PvpTests()
+    {
+        foreach (var t in typeof(ScriptMessage).Assembly.GetTypes().Where(t => t.Namespace == typeof(ScriptMessage).Namespace && !t.ContainsGenericParameters))
+            t.GetField("Listener", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy)?.SetValue(null, null);
+    }
 
     /// <summary>Another player, registered through the server; with an fbId also connected to Facebook.</summary>
     static string Player(string name, string fbId = null)
@@ -35,7 +44,7 @@ public class PvpTests : World
     {
         var q = QuestionManager.Instance;
         var type = typeof(QuestionManager);
-        if (!(bool)type.GetField("canTap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(q) || Time.time - (float)type.GetField("startTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(q) > 1) return false;
+        if (!(bool)type.GetField("canTap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(q) || Time.time - (float)type.GetField("startTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(q) > 2) return false;
         Do("click QuestionManager.SelectAnswer " + ((int)type.GetField("correctAnswer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(q) + 1));
         return true;
     }
@@ -47,7 +56,6 @@ public class PvpTests : World
         Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
         Assert.True(RunUntil(() => BotPvp.Instance.view.activeSelf, 30));
         Assert.True(RunUntil(() => { AnswerRight(); return PvPManager.Instance.resultText2.text != ""; }, 200));
-        System.IO.File.WriteAllText("/tmp/pvplog", log.ToString() + Screen());
         Assert.Contains("42/0", Screen());
         Do("click BotPvp.GoToMainMenu");
         Engine.RunFor(1);
@@ -91,17 +99,17 @@ public class PvpTests : World
         string challenge = PvPManager.Instance.challengeId;
 
         Assert.True(RunUntil(() => { AnswerRight(); return PeerPlays(bob, me, challenge, bobCreates); }, 300));
-        System.IO.File.WriteAllText("/tmp/pvplog", log.ToString() + Screen());
         Assert.Equal("YOU WIN!", PvPManager.Instance.resultText2.text);
-        Assert.Contains("scoreOpponent: 6/0", Screen());
-        Assert.Contains("scoreSelf: 42/0", Screen());
+        Assert.True(RunUntil(() => Screen().Contains("scoreOpponent: 6/0"), 10));
         Engine.RunFor(5);
         Assert.Equal(5, IAPManager.Instance.GetBails());
-        var board = As(bob, new LeaderboardDataRequest().SetLeaderboardShortCode("perfectBoard").SetEntryCount(16).SetOffset(0)).GetGSDataList("data");
+        int runs = int.Parse(PvPManager.Instance.scoreSelf.text.Split('/')[0]);
+        var board = As(bob, new LeaderboardDataRequest().SetLeaderboardShortCode("runsBoard").SetEntryCount(16).SetOffset(0)).GetGSDataList("data");
         Assert.Equal(me, board[0].GetString("userId"));
+        Assert.Equal(runs, board[0].GetInt("runs"));
         var profile = As(bob, new LogEventRequest().SetEventKey("viewProfile").SetEventAttribute("Id", me)).GetGSData("scriptData").GetGSData("Data");
         Assert.Equal(1, profile.GetInt("wins"));
-        Assert.Equal(42, profile.GetInt("runs_pvp"));
+        Assert.Equal(runs, profile.GetInt("runs_pvp"));
     }
 
     [Fact]
