@@ -28,7 +28,8 @@ namespace GameSparks.Core
             { "ChallengeDeclinedMessage", ChallengeDeclinedMessage.Raise },
         };
 
-        public static bool Available { get { return Reachable; } }
+        // A file named "offline" in the server folder cuts the connection while it is there.
+        public static bool Available { get { return Reachable && !File.Exists(Path.Combine(GameSparksServer.Folder, "offline")); } }
 
         public static bool Authenticated { get { return Available && GSPlatform.UserId != null; } }
 
@@ -87,6 +88,14 @@ namespace GameSparks.Core
             bool? wasAvailable;
             string stamp;
             DateTime lastPoll;
+
+            void OnApplicationQuit()
+            {
+                if (Authenticated)
+                {
+                    GameSparksServer.Disconnect(GSPlatform.UserId);
+                }
+            }
 
             // Raises availability changes and this player's messages on the listeners.
             void Update()

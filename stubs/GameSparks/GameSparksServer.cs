@@ -66,6 +66,20 @@ namespace GameSparks
             });
         }
 
+        // The player's session ends (the app quits): remembered as the last disconnect.
+        public static void Disconnect(string playerId)
+        {
+            Run(s =>
+            {
+                Player p = s.Find(playerId);
+                if (p != null)
+                {
+                    p.LastDisconnect = Now;
+                }
+                return 0;
+            });
+        }
+
         public static void StartMaintenance()
         {
             Run(s =>
@@ -349,7 +363,7 @@ namespace GameSparks
                     else if (Now >= b.GetDouble("at"))
                     {
                         long runs = b.GetLong("runs") ?? 0;
-                        c.Put("bot", b.GetString("bot"), "BOTruns", runs, "BOTturns", 3, "BOTrunsSet", new List<long> { runs }, "totalRuns", c.Get("totalRuns") + runs, "lastTurnTime", Now);
+                        c.Put("bot", b.GetString("bot"), Bot + "runs", runs, Bot + "turns", 3, Bot + "runsSet", new List<long> { runs }, "totalRuns", c.Get("totalRuns") + runs, "lastTurnTime", Now);
                         c.Accepted.Add(Bot);
                         c.State = "RUNNING";
                         c.NextPlayer = c.Challenger;
@@ -597,6 +611,7 @@ namespace GameSparks
                         if (S("partner") != null)
                         {
                             p.Partners[S("partner")] = (p.Partners.ContainsKey(S("partner")) ? p.Partners[S("partner")] : 0) + 1;
+                            s.Script(S("partner"), "updateYourData", new JsonObject());
                         }
                         if (c != null)
                         {
@@ -656,9 +671,9 @@ namespace GameSparks
                         s.JoinBots();
                         return null;
                     case "botPartnershipTakeTurn":
-                        List<int> set = c.Data.GetIntList("BOTrunsSet") ?? new List<int>();
+                        List<int> set = c.Data.GetIntList(Bot + "runsSet") ?? new List<int>();
                         set.Add((int)N("runs"));
-                        c.Put("BOTruns", c.Get("BOTruns") + N("runs"), "BOTturns", c.Get("BOTturns") + 3, "BOTrunsSet", set, "totalRuns", c.Get("totalRuns") + N("runs"), "lastTurnTime", Now);
+                        c.Put(Bot + "runs", c.Get(Bot + "runs") + N("runs"), Bot + "turns", c.Get(Bot + "turns") + 3, Bot + "runsSet", set, "totalRuns", c.Get("totalRuns") + N("runs"), "lastTurnTime", Now);
                         c.NextPlayer = c.Challenger;
                         return null;
                     case "pvpInit":
@@ -709,6 +724,10 @@ namespace GameSparks
                         return null;
                     case "sendPvpRequest":
                         s.Script(S("ID"), "friendPvpRequest", Obj("Opponent", me, "Name", p.DisplayName, "FbId", p.FbId, "RequestTime", N("RequestTime")));
+                        if (s.Find(S("ID")) == null || Now - s.Find(S("ID")).Seen >= 15000)
+                        {
+                            s.Script(me, "busyMessage", new JsonObject());
+                        }
                         return null;
                     case "rejectFriendPvp":
                         s.Script(S("ID"), "friendPvpReject", Obj("Opponent", me));
