@@ -135,6 +135,7 @@ namespace Host
             if (prefab) Engine.MakeAsset(go);
             else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name) || startsShown.Contains(name));
             if (!prefab && type == typeof(GameObject) && StartsHidden(name)) Panels.Add(go);
+            if (type == typeof(GameObject) && name.EndsWith("Button")) go.AddComponent<Button>();
             Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);
             if (inScene) shared[key] = result;
             return result;

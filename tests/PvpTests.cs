@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using GameSparks;
+using GameSparks.Api.Messages;
+using GameSparks.Api.Requests;
+using GameSparks.Core;
+using UnityEngine;
+using Xunit;
+
+public class PvpTests : World
+{
+    const string Ann = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@example.com\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"]}";
+
+    /// <summary>World's reset misses the message listeners (they sit on a generic base), so earlier tests' managers would still hear messages.</summary>
+    public PvpTests()
+    {
+        foreach (var t in typeof(ScriptMessage).Assembly.GetTypes().Where(t => t.Namespace == typeof(ScriptMessage).Namespace && !t.ContainsGenericParameters))
+            t.GetField("Listener", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy)?.SetValue(null, null);
+    }
+
+    /// <summary>Another player, registered through the server; with an fbId also connected to Facebook.</summary>
+    static string Player(string name, string fbId = null)
+    {
+        string id = GameSparksServer.Handle(null, new RegistrationRequest().SetUserName(name).SetPassword("password").SetDisplayName(name)).GetString("userId");
+        if (fbId != null) GameSparksServer.Handle(id, new FacebookConnectRequest().SetAccessToken("fb:" + fbId + ":" + name + ":" + name + "@example.com"));
+        return id;
+    }
+
+    static GSData As(string player, GameSparks.Api.GSRequest request) { return GameSparksServer.Handle(player, request); }
+
+    void LogIn(bool facebook)
+    {
+        Facebook.Unity.FB.Identity = facebook ? Ann.Replace("]}", "],\"friends\":[{\"id\":\"1002\",\"name\":\"Bob Roy\"}]}") : "";
+        StartGame();
+        Do(facebook ? "click LoginManager.LoginWithFacebook" : "click LoginManager.LoginAsGuest");
+        Assert.True(RunUntil(() => Screen().Contains(facebook ? "nameText_pvp: Ann Lee" : "nameText_pvp: Cameo")));
+    }
+
+    /// <summary>Taps the right option (quickly: a six) whenever a question is open; false when none is.</summary>
+    bool AnswerRight()
+    {
+        var q = QuestionManager.Instance;
+        var type = typeof(QuestionManager);
+        if (!(bool)type.GetField("canTap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(q) || Time.time - (float)type.GetField("startTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(q) > 2) return false;
+        Do("click QuestionManager.SelectAnswer " + ((int)type.GetField("correctAnswer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(q) + 1));
+        return true;
+    }
+
+    [Fact]
+    public void NoOpponentGivesABotMatchPlayedToItsResult()
+    {
+        LogIn(false);
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
+        Assert.True(RunUntil(() => BotPvp.Instance.view.activeSelf, 30));
+        Assert.True(RunUntil(() => { AnswerRight(); return PvPManager.Instance.resultText2.text != ""; }, 200));
+        Assert.Contains("42/0", Screen());
+        Do("click BotPvp.GoToMainMenu");
+        Engine.RunFor(1);
+        Assert.False(BotPvp.Instance.view.activeSelf);
+        Assert.True(MainMenuScript.Instance.homePanel.activeSelf);
+    }
+
+    /// <summary>The other side of a live over: sends ball k once this client has played k-1 (k as challenger), scoring one a ball.</summary>
+    bool PeerPlays(string peer, string me, string challenge, bool peerChallenges)
+    {
+        var data = As(peer, new GetChallengeRequest().SetChallengeInstanceId(challenge)).GetGSData("challenge").GetGSData("scriptData");
+        long mine = data.GetLong(me + "BallCount") ?? 0, theirs = data.GetLong(peer + "BallCount") ?? 0;
+        if (theirs < 6 && mine >= theirs + (peerChallenges ? 1 : 0))
+        {
+            As(peer, new LogChallengeEventRequest().SetChallengeInstanceId(challenge).SetEventKey("takeTurn_pvp").SetEventAttribute("runs", theirs + 1)
+                .SetEventAttribute("answer", "1").SetEventAttribute("ballCount", theirs + 1).SetEventAttribute("opponent", me).SetEventAttribute("four", 0).SetEventAttribute("six", 0));
+        }
+        return PvPManager.Instance.resultText2.text != "";
+    }
+
+    [Fact]
+    public void RandomMatchPairsTwoWaitingPlayersAndPlaysALiveOverToAWin()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        var search = Task.Run(() => As(bob, new FindMatchRequest().SetMatchShortCode("pvpmatch").SetMatchGroup("Active").SetSkill(0).SetMaxResponseTimeInSeconds(6)));
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
+        Do("click MainMenuScript.ToggleOpponentType 0");
+        Do("click ChallengeManager.StartGame");
+        Assert.True(RunUntil(() => search.IsCompleted, 30));
+        Assert.Equal(me, search.Result.GetGSDataList("opponents")[0].GetString("id"));
+        bool bobCreates = me.CompareTo(bob) < 0;
+        if (bobCreates)
+        {
+            string id = As(bob, new CreateChallengeRequest().SetChallengeShortCode("pvp").SetMaxPlayers(2).SetAccessType("PUBLIC").SetAutoStartJoinedChallengeOnMaxPlayers(true).SetEndTime(DateTime.Now.AddHours(1))).GetString("challengeInstanceId");
+            As(bob, new LogEventRequest().SetEventKey("pvpInit").SetEventAttribute("ChallengeID", id).SetEventAttribute("Player2", me).SetEventAttribute("MaxQuestionCount", 20));
+        }
+        Assert.True(RunUntil(() => PvPManager.Instance.view.activeSelf && PvPManager.Instance.challengeId != "x", 30));
+        Assert.Contains("nameOpponent: Bob Roy", Screen());
+        string challenge = PvPManager.Instance.challengeId;
+
+        Assert.True(RunUntil(() => { AnswerRight(); return PeerPlays(bob, me, challenge, bobCreates); }, 300));
+        Assert.Equal("YOU WIN!", PvPManager.Instance.resultText2.text);
+        Assert.True(RunUntil(() => Screen().Contains("scoreOpponent: 6/0"), 10));
+        Engine.RunFor(5);
+        Assert.Equal(5, IAPManager.Instance.GetBails());
+        int runs = int.Parse(PvPManager.Instance.scoreSelf.text.Split('/')[0]);
+        var board = As(bob, new LeaderboardDataRequest().SetLeaderboardShortCode("runsBoard").SetEntryCount(16).SetOffset(0)).GetGSDataList("data");
+        Assert.Equal(me, board[0].GetString("userId"));
+        Assert.Equal(runs, board[0].GetInt("runs"));
+        var profile = As(bob, new LogEventRequest().SetEventKey("viewProfile").SetEventAttribute("Id", me)).GetGSData("scriptData").GetGSData("Data");
+        Assert.Equal(1, profile.GetInt("wins"));
+        Assert.Equal(runs, profile.GetInt("runs_pvp"));
+    }
+
+    [Fact]
+    public void HeadToHeadWithAFriendListsFriendsWhoPlay()
+    {
+        Player("Bob Roy", "1002");
+        LogIn(true);
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
+        Do("click MainMenuScript.ToggleOpponentType 1");
+        Do("click ChallengeManager.StartGame");
+        Assert.True(MainMenuScript.Instance.friendsPanelPvp.activeSelf);
+        Assert.True(RunUntil(() => Script<FriendEntryPvP>() != null, 10));
+        Assert.Equal("Bob Roy", Script<FriendEntryPvP>().userName);
+    }
+
+    [Fact]
+    public void CancellingTheSearchReturnsToTheLobbyWithoutABot()
+    {
+        LogIn(false);
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
+        Assert.True(ChallengeManager.instance.pvpPreloader.activeSelf);
+        Assert.Equal(0, As(UserManager.instance.userId, new LogEventRequest().SetEventKey("getData").SetEventAttribute("playerid", UserManager.instance.userId)).GetGSData("scriptData").GetInt("available"));
+        Do("click ChallengeManager.CancelPvP");
+        Engine.RunFor(12);
+        Assert.False(ChallengeManager.instance.pvpPreloader.activeSelf);
+        Assert.False(BotPvp.Instance.view.activeSelf);
+        Assert.True(MainMenuScript.Instance.pvpGamesPanel.activeSelf);
+        Assert.Equal(1, As(UserManager.instance.userId, new LogEventRequest().SetEventKey("getData").SetEventAttribute("playerid", UserManager.instance.userId)).GetGSData("scriptData").GetInt("available"));
+    }
+
+    /// <summary>An offline challenge from one player to another, with a played over (six a ball, 42 in all).</summary>
+    static string Offline(string from, string to)
+    {
+        string id = As(from, new CreateChallengeRequest().SetChallengeShortCode("pvp").SetMaxPlayers(2).SetAccessType("PRIVATE").SetUsersToChallenge(new List<string> { to }).SetEndTime(DateTime.Now.AddDays(2))).GetString("challengeInstanceId");
+        As(from, new LogEventRequest().SetEventKey("pvpOfflineInit").SetEventAttribute("ID", id).SetEventAttribute("pvpdata", new GSRequestData(new Dictionary<string, object> {
+            { "questions", new[] { 0, 1, 2, 3, 4, 5 } }, { "scorePerBall", new[] { 6, 12, 18, 24, 30, 42 } }, { "answers", new[] { "1", "1", "1", "1", "1", "1" } },
+            { "fours", 0 }, { "sixes", 6 }, { "level", 1 }, { "multiplier", 1f } })));
+        return id;
+    }
+
+    [Fact]
+    public void LobbyListsReceivedSentAndFinishedChallengesAndClearsHistory()
+    {
+        string bob = Player("Bob Roy", "1002"), carl = Player("Carl Ng", "1003"), dan = Player("Dan Ox", "1004");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        Offline(bob, me);
+        Offline(me, carl);
+        As(dan, new DeclineChallengeRequest().SetChallengeInstanceId(Offline(me, dan)));
+        string won = Offline(me, bob);
+        As(bob, new AcceptChallengeRequest().SetChallengeInstanceId(won));
+        As(bob, new LogEventRequest().SetEventKey("pvpOfflineComplete").SetEventAttribute("ID", won).SetEventAttribute("pvpdata", new GSRequestData(new Dictionary<string, object> {
+            { "answers", new[] { "2", "2", "2", "2", "2", "2" } }, { "winner", me }, { "level", 1 }, { "multiplier", 1f }, { "scorePerBall", new[] { 0, 0, 0, 0, 6, 12 } } })));
+        Engine.RunFor(2);
+        PlayerPrefs.SetInt("Pvps", 1);
+
+        Do("click MainMenuScript.ShowPVPGamesPanel");
+        Assert.True(RunUntil(() => Screen().Contains("won by"), 20));
+        string screen = Screen();
+        Assert.Contains("Bob Roy challenged you", screen);
+        Assert.Contains("Awaiting result", screen);
+        Assert.Contains("won by 30 runs against Bob Roy", screen);
+        Assert.DoesNotContain("declined", screen);
+        Assert.True(ChallengeManager.instance.showMorePvpButton.activeSelf);
+        Do("click ChallengeManager.ShowMore_Pvp");
+        Assert.True(RunUntil(() => Screen().Contains("Dan Ox declined your challenge"), 20));
+
+        Do("click ChallengeManager.ClearCompletedPvpHistory");
+        Engine.RunFor(1);
+        Assert.DoesNotContain("won by", Screen());
+        Assert.DoesNotContain("declined", Screen());
+    }
+
+    [Fact]
+    public void ReceivedOfflineChallengeIsPlayedOnTheSameQuestionsOrDeclined()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        string played = Offline(bob, me), declined = Offline(bob, me);
+        Do("click MainMenuScript.ShowPVPGamesPanel");
+        Assert.True(RunUntil(() => Script<PvpChallenge_Recieved>() != null, 20));
+        Do("click PvpChallenge_Recieved[0].Decline");
+        Engine.RunFor(1);
+        Assert.Equal("DECLINED", As(bob, new GetChallengeRequest().SetChallengeInstanceId(declined)).GetGSData("challenge").GetString("state"));
+
+        Do("click PvpChallenge_Recieved.Accept");
+        Assert.True(RunUntil(() => { AnswerRight(); return PvPManager.Instance.resultText2.text != ""; }, 200));
+        Assert.Equal("DRAW", PvPManager.Instance.resultText2.text);
+        var done = As(bob, new GetChallengeRequest().SetChallengeInstanceId(played)).GetGSData("challenge");
+        Assert.Equal("COMPLETE", done.GetString("state"));
+        Assert.Equal(42, done.GetGSData("scriptData").GetIntList(me + "scorePerBall")[5]);
+    }
+
+    [Fact]
+    public void LiveInviteFromAFriendIsDeclinedThenAcceptedIntoAMatch()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        long sent = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        As(bob, new LogEventRequest().SetEventKey("sendPvpRequest").SetEventAttribute("ID", me).SetEventAttribute("RequestTime", sent));
+        Assert.True(RunUntil(() => ChallengeManager.instance.incomingInvite.activeSelf, 10));
+        Assert.Contains("Bob Roy is challenging you", Screen());
+        Do("click ChallengeManager.DeclineChallenge");
+        Engine.RunFor(1);
+        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetGSData("data").GetString("Opponent") == me && m.GetString("extCode") == "friendPvpReject");
+
+        As(bob, new LogEventRequest().SetEventKey("sendPvpRequest").SetEventAttribute("ID", me).SetEventAttribute("RequestTime", sent));
+        Assert.True(RunUntil(() => ChallengeManager.instance.incomingInvite.activeSelf, 10));
+        Do("click ChallengeManager.AcceptChallenge");
+        Assert.True(RunUntil(() => PvPManager.Instance.view.activeSelf, 10));
+        Assert.Contains("nameOpponent: Bob Roy", Screen());
+        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("type") == "ChallengeStartedMessage");
+    }
+}
