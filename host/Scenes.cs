@@ -131,7 +131,7 @@ namespace Host
             if (name == "Letter") go.AddComponent<ClipEvents>();
             if (carries.TryGetValue(qualified, out var scriptName) || carries.TryGetValue(name, out scriptName))
                 Fill(go.AddComponent(game.GetType(scriptName)), inScene && !prefab);
-            else if (type.Assembly == game) Fill(go.AddComponent(type), inScene && !prefab);
+            else if (type.Assembly == game) Fill(go.AddComponent(type), false);
             if (prefab) Engine.MakeAsset(go);
             else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name) || startsShown.Contains(name));
             if (!prefab && type == typeof(GameObject) && StartsHidden(name)) Panels.Add(go);

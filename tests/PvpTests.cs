@@ -76,27 +76,40 @@ public class PvpTests : World
         return PvPManager.Instance.resultText2.text != "";
     }
 
+    /// <summary>Bob and this client search at once (or Bob joins this client's search) and are paired into a live match; returns its challenge id.</summary>
+    string StartLive(string bob, out bool bobCreates, bool choose = true)
+    {
+        string me = UserManager.instance.userId;
+        var search = Task.Run(() => As(bob, new FindMatchRequest().SetMatchShortCode("pvpmatch").SetMatchGroup("Active").SetSkill(0).SetMaxResponseTimeInSeconds(6)));
+        if (choose)
+        {
+            Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
+            Do("click MainMenuScript.ToggleOpponentType 0");
+            Do("click ChallengeManager.StartGame");
+        }
+        Assert.True(search.Wait(TimeSpan.FromSeconds(30)));
+        Assert.Equal(me, search.Result.GetGSDataList("opponents")[0].GetString("id"));
+        bobCreates = me.CompareTo(bob) < 0;
+        if (bobCreates) BobStarts(bob, me);
+        Assert.True(RunUntil(() => PvPManager.Instance.view.activeSelf && PvPManager.Instance.challengeId != "x", 30));
+        Assert.Contains("nameOpponent: Bob Roy", Screen());
+        return PvPManager.Instance.challengeId;
+    }
+
+    static void BobStarts(string bob, string me)
+    {
+        string id = As(bob, new CreateChallengeRequest().SetChallengeShortCode("pvp").SetMaxPlayers(2).SetAccessType("PUBLIC").SetAutoStartJoinedChallengeOnMaxPlayers(true).SetEndTime(DateTime.Now.AddHours(1))).GetString("challengeInstanceId");
+        As(bob, new LogEventRequest().SetEventKey("pvpInit").SetEventAttribute("ChallengeID", id).SetEventAttribute("Player2", me).SetEventAttribute("MaxQuestionCount", 20));
+    }
+
     [Fact]
     public void RandomMatchPairsTwoWaitingPlayersAndPlaysALiveOverToAWin()
     {
         string bob = Player("Bob Roy", "1002");
         LogIn(true);
         string me = UserManager.instance.userId;
-        var search = Task.Run(() => As(bob, new FindMatchRequest().SetMatchShortCode("pvpmatch").SetMatchGroup("Active").SetSkill(0).SetMaxResponseTimeInSeconds(6)));
-        Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
-        Do("click MainMenuScript.ToggleOpponentType 0");
-        Do("click ChallengeManager.StartGame");
-        Assert.True(RunUntil(() => search.IsCompleted, 30));
-        Assert.Equal(me, search.Result.GetGSDataList("opponents")[0].GetString("id"));
-        bool bobCreates = me.CompareTo(bob) < 0;
-        if (bobCreates)
-        {
-            string id = As(bob, new CreateChallengeRequest().SetChallengeShortCode("pvp").SetMaxPlayers(2).SetAccessType("PUBLIC").SetAutoStartJoinedChallengeOnMaxPlayers(true).SetEndTime(DateTime.Now.AddHours(1))).GetString("challengeInstanceId");
-            As(bob, new LogEventRequest().SetEventKey("pvpInit").SetEventAttribute("ChallengeID", id).SetEventAttribute("Player2", me).SetEventAttribute("MaxQuestionCount", 20));
-        }
-        Assert.True(RunUntil(() => PvPManager.Instance.view.activeSelf && PvPManager.Instance.challengeId != "x", 30));
-        Assert.Contains("nameOpponent: Bob Roy", Screen());
-        string challenge = PvPManager.Instance.challengeId;
+        bool bobCreates;
+        string challenge = StartLive(bob, out bobCreates);
 
         Assert.True(RunUntil(() => { AnswerRight(); return PeerPlays(bob, me, challenge, bobCreates); }, 300));
         Assert.Equal("YOU WIN!", PvPManager.Instance.resultText2.text);
@@ -150,6 +163,14 @@ public class PvpTests : World
         return id;
     }
 
+    /// <summary>The challenged player plays an offline challenge: four misses, then 6 and 12 in all.</summary>
+    static void Played(string challenge, string by, string winner)
+    {
+        As(by, new AcceptChallengeRequest().SetChallengeInstanceId(challenge));
+        As(by, new LogEventRequest().SetEventKey("pvpOfflineComplete").SetEventAttribute("ID", challenge).SetEventAttribute("pvpdata", new GSRequestData(new Dictionary<string, object> {
+            { "answers", new[] { "2", "2", "2", "2", "2", "2" } }, { "winner", winner }, { "level", 1 }, { "multiplier", 1f }, { "scorePerBall", new[] { 0, 0, 0, 0, 6, 12 } } })));
+    }
+
     [Fact]
     public void LobbyListsReceivedSentAndFinishedChallengesAndClearsHistory()
     {
@@ -159,10 +180,7 @@ public class PvpTests : World
         Offline(bob, me);
         Offline(me, carl);
         As(dan, new DeclineChallengeRequest().SetChallengeInstanceId(Offline(me, dan)));
-        string won = Offline(me, bob);
-        As(bob, new AcceptChallengeRequest().SetChallengeInstanceId(won));
-        As(bob, new LogEventRequest().SetEventKey("pvpOfflineComplete").SetEventAttribute("ID", won).SetEventAttribute("pvpdata", new GSRequestData(new Dictionary<string, object> {
-            { "answers", new[] { "2", "2", "2", "2", "2", "2" } }, { "winner", me }, { "level", 1 }, { "multiplier", 1f }, { "scorePerBall", new[] { 0, 0, 0, 0, 6, 12 } } })));
+        Played(Offline(me, bob), bob, me);
         Engine.RunFor(2);
         PlayerPrefs.SetInt("Pvps", 1);
 
@@ -224,5 +242,124 @@ public class PvpTests : World
         Assert.True(RunUntil(() => PvPManager.Instance.view.activeSelf, 10));
         Assert.Contains("nameOpponent: Bob Roy", Screen());
         Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("type") == "ChallengeStartedMessage");
+    }
+
+    [Fact]
+    public void AfterALiveMatchProfileRematchAnotherOpponentAndChat()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        bool bobCreates;
+        string first = StartLive(bob, out bobCreates);
+        Assert.True(RunUntil(() => { AnswerRight(); return PeerPlays(bob, me, first, bobCreates); }, 300));
+        Do("click PvPManager.ViewProfile");
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Bob Roy"), 10));
+        Do("click ProfileView.Close");
+
+        As(bob, new LogEventRequest().SetEventKey("rematchRequest").SetEventAttribute("opponent", me));
+        Assert.True(RunUntil(() => Screen().Contains("OPPONENT REQUESTED REMATCH"), 10));
+        GameSparksServer.TakeMessages(bob);
+        Do("click PvPManager.Rematch");
+        if (bobCreates)
+        {
+            Engine.RunFor(1);
+            Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "rematch");
+            BobStarts(bob, me);
+        }
+        Assert.True(RunUntil(() => PvPManager.Instance.challengeId != first && PvPManager.Instance.view.activeSelf, 10));
+        Do("click PvPManager.AnotherOpponent");
+        Assert.True(ChallengeManager.instance.pvpPreloader.activeSelf);
+        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "norematch");
+        StartLive(bob, out bobCreates, false);
+        Do("click PvPManager.Chat");
+        Engine.RunFor(1);
+        Assert.False(PvPManager.Instance.view.activeSelf);
+        Assert.True(MainMenuScript.Instance.pvpGamesPanel.activeSelf);
+        Assert.True(ChatsManager.Instance.chatInterface.activeSelf);
+        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "norematch");
+    }
+
+    [Fact]
+    public void LiveInviteToAFriendIsRejectedAcceptedOrUnansweredThenPlayedOffline()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        Do("click MainMenuScript.ShowGameTypeSelectScreen 0");
+        Do("click MainMenuScript.ToggleOpponentType 1");
+        Do("click ChallengeManager.StartGame");
+        Assert.True(RunUntil(() => Script<FriendEntryPvP>() != null, 10));
+        Do("click FriendEntryPvP.Challenge");
+        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "friendPvpRequest");
+        As(bob, new LogEventRequest().SetEventKey("rejectFriendPvp").SetEventAttribute("ID", me));
+        Assert.True(RunUntil(() => Screen().Contains("Your friend rejected the match request"), 5));
+
+        Do("click ProfileView.GetPlayerData " + bob + " 1002 Bob");
+        Assert.True(RunUntil(() => ProfileView.Instance.view.activeSelf, 10));
+        Do("click ProfileView.Pvp");
+        Assert.True(RunUntil(() => ChallengeManager.instance.pvpPreloaderFriend.activeSelf && GameSparksServer.TakeMessages(bob).Count > 0, 5));
+        As(bob, new LogEventRequest().SetEventKey("sendPvpRequest").SetEventAttribute("ID", me).SetEventAttribute("RequestTime", 0));
+        Assert.True(RunUntil(() => PvPManager.Instance.view.activeSelf, 10));
+        Assert.Contains("nameOpponent: Bob Roy", Screen());
+        Do("click PvPManager.GoToMainMenu");
+        Assert.True(MainMenuScript.Instance.pvpGamesPanel.activeSelf);
+
+        Do("click ProfileView.GetPlayerData " + bob + " 1002 Bob");
+        Assert.True(RunUntil(() => ProfileView.Instance.view.activeSelf, 10));
+        Do("click ProfileView.Pvp");
+        Assert.True(RunUntil(() => ChallengeManager.instance.startNowButton.activeSelf, 10));
+        Do("click ChallengeManager.StartPvpOffline_Friend");
+        Assert.True(PvpChallenge_Send.Instance.view.activeSelf);
+        Assert.Equal("Bob", PvpChallenge_Send.Instance.nameOpponent.text);
+    }
+
+    [Fact]
+    public void OfflineChallengeIsSentAfterTheOverAndItsResultComesWhenTheFriendPlays()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        As(bob, new LogEventRequest().SetEventKey("updateStatus").SetEventAttribute("available", 0));
+        Do("click ProfileView.GetPlayerData " + bob + " 1002 Bob");
+        Assert.True(RunUntil(() => ProfileView.Instance.view.activeSelf, 10));
+        Do("click ProfileView.Pvp");
+        Assert.True(RunUntil(() => { AnswerRight(); return PvPManager.Instance.resultText2.text != ""; }, 200));
+        Assert.Equal("DECISION PENDING", PvPManager.Instance.resultText2.text);
+        Engine.RunFor(2);
+        var sent = As(bob, new ListChallengeRequest().SetShortCode("pvp").SetState("RECEIVED").SetEntryCount(10)).GetGSDataList("challengeInstances")[0];
+        Assert.Equal(42, sent.GetGSData("scriptData").GetIntList(me + "scorePerBall")[5]);
+
+        Played(sent.GetString("challengeId"), bob, me);
+        Engine.RunFor(3);
+        var profile = As(bob, new LogEventRequest().SetEventKey("viewProfile").SetEventAttribute("Id", me)).GetGSData("scriptData").GetGSData("Data");
+        Assert.Equal(1, profile.GetInt("wins"));
+        Assert.Equal(42, profile.GetInt("runs_pvp"));
+    }
+
+    [Fact]
+    public void SummaryReplaysTheOverBallByBallAndOpensTheQuestions()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        Played(Offline(me, bob), bob, me);
+        Do("click MainMenuScript.ShowPVPGamesPanel");
+        Assert.True(RunUntil(() => Script<PvpSummary>() != null, 20));
+        Do("click PvpSummary.ViewSummary");
+        Engine.RunFor(3);
+        Assert.Contains("scoreSelf: 42(6)", Screen());
+        Assert.Contains("scoreOpponent: 12(6)", Screen());
+        Assert.Equal("YOU WON!", PvPManager.Instance.resultText2.text);
+        var card = PvPManager.Instance.screenshots[4];
+        Assert.Equal("30/0", card.scoreSelf.text);
+        Assert.Equal("6/4", card.scoreOpponent.text);
+        Assert.Equal("0.5", card.ballCountSelfText.text);
+        Assert.NotEqual("", card.questionText.text);
+        Do("click PvPManager.OpenQuestions");
+        Assert.Equal("PvpQuestions", MainMenuScript.currentMenu);
+        Do("click PvPManager.CloseQuestions");
+        Assert.Equal("PvpSummary", MainMenuScript.currentMenu);
+        Assert.False(PvPManager.Instance.questionsOpen);
     }
 }
