@@ -74,7 +74,7 @@ public class PartnershipTests : World
     {
         StartGame();
         Do("click LoginManager.LoginAsGuest");
-        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Cameo")));
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Cameo") && Field(QuestionManager.Instance, "questionData") != null));
     }
 
     void Ann()
