@@ -35,8 +35,10 @@ public class PvpTests : World
     {
         Facebook.Unity.FB.Identity = facebook ? Ann.Replace("]}", "],\"friends\":[{\"id\":\"1002\",\"name\":\"Bob Roy\"}]}") : "";
         StartGame();
+        Engine.RunFor(4f);
         Do(facebook ? "click LoginManager.LoginWithFacebook" : "click LoginManager.LoginAsGuest");
-        Assert.True(RunUntil(() => Screen().Contains(facebook ? "nameText_pvp: Ann Lee" : "nameText_pvp: Cameo")));
+        Assert.True(RunUntil(() => Screen().Contains(facebook ? "nameText_pvp: Ann Lee" : "nameText_pvp: Cameo")
+            && typeof(QuestionManager).GetField("questionData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QuestionManager.Instance) != null));
     }
 
     /// <summary>Taps the right option (quickly: a six) whenever a question is open; false when none is.</summary>

@@ -26,9 +26,17 @@ public abstract class World : IDisposable
         Console.SetOut(TextWriter.Synchronized(log));
     }
 
+    static System.Collections.Generic.Dictionary<FieldInfo, object> fresh;
+
     /// <summary>What a new process starts with: no message listeners, no session.</summary>
     static void ResetStatics()
     {
+        // The game's own statics as a new process has them, taken before any game code ran.
+        if (fresh == null)
+            fresh = typeof(LoginManager).Assembly.GetTypes().Where(t => t.Namespace == null && !t.ContainsGenericParameters)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
+        foreach (var kv in fresh) kv.Key.SetValue(null, kv.Value);
         foreach (var t in typeof(GS).Assembly.GetTypes().Where(t => t.Namespace != null && t.Namespace.StartsWith("GameSparks") && !t.ContainsGenericParameters))
             foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
                 f.SetValue(null, null);
