@@ -17,22 +17,17 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public string state;
-        public string lastTrigger;
         public List<string> triggers = new List<string>();
         public Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        public Dictionary<string, int> ints = new Dictionary<string, int>();
 
         public void SetTrigger(string name)
         {
-            lastTrigger = name;
             state = name;
             triggers.Add(name);
         }
 
         public void ResetTrigger(string name)
         {
-            if (lastTrigger == name)
-                lastTrigger = null;
         }
 
         public void SetBool(string name, bool value)
@@ -42,7 +37,6 @@ namespace UnityEngine
 
         public void SetInteger(string name, int value)
         {
-            ints[name] = value;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

@@ -17,7 +17,6 @@ namespace UnityEngine
         static readonly List<Pending> invokes = new List<Pending>();
         static readonly List<Object> doomed = new List<Object>();
         static readonly Stopwatch clock = Stopwatch.StartNew();
-        static Thread mainThread = Thread.CurrentThread;
         static int busy;
         static int pendingLevel = -1;
         static float fixedTime;
@@ -32,8 +31,6 @@ namespace UnityEngine
 
         // Web calls that block a pool thread each (the SDK's WebClients) must not wait on a pool that grows slowly.
         static Engine() { ThreadPool.SetMinThreads(32, 32); }
-
-        public static bool IsMainThread { get { return Thread.CurrentThread == mainThread; } }
 
         public static void Post(Action action) { posted.Enqueue(action); }
 
@@ -62,7 +59,6 @@ namespace UnityEngine
             while (posted.TryDequeue(out _)) { }
             pendingLevel = -1;
             QuitRequested = false;
-            mainThread = Thread.CurrentThread;
         }
 
         /// <summary>Makes go a prefab asset: it never runs, survives level loads, and its clones are live objects.</summary>
@@ -91,7 +87,6 @@ namespace UnityEngine
 
         public static void Frame()
         {
-            mainThread = Thread.CurrentThread;
             float dt;
             if (Fast)
             {
