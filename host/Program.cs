@@ -72,7 +72,7 @@ namespace Host
                 case "pause": Engine.Broadcast("OnApplicationFocus", false); Engine.Broadcast("OnApplicationPause", true); break;
                 case "resume": Engine.Broadcast("OnApplicationPause", false); Engine.Broadcast("OnApplicationFocus", true); break;
                 case "screen": Console.WriteLine(Screen()); break;
-                case "quit": Engine.Broadcast("OnApplicationQuit"); Engine.QuitRequested = true; break;
+                case "quit": Application.Quit(); break;
                 default: Console.WriteLine("? " + line); break;
             }
         }
