@@ -18,7 +18,8 @@ namespace Host
             { "BowlFast", new[] { "ShowFreezeFrame", "ContinueGame" } },
             { "Out", new[] { "SendBallToBackLayer", "PlayBoo", "BringBallToFrontLayer", "PlayScoreCard", "ContinueGame", "Deactivate" } },
             { "Bat", new[] { "PlayCheer", "PlayScoreCard", "ContinueGame", "Deactivate" } },
-            { "OpenSummary", new[] { "ScorecardLoaded" } }, { "Stop", new[] { "SetTargetLetter" } } };
+            { "OpenSummary", new[] { "ScorecardLoaded" } }, { "Win", new[] { "ScorecardLoaded" } }, { "Lose", new[] { "ScorecardLoaded" } },
+            { "Stop", new[] { "SetTargetLetter" } } };
 
         int seen;
 

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -25,7 +27,7 @@ namespace Host
             Engine.Fast = false;
             Engine.LevelLoader = Scenes.Load;
             Scenes.Load(0);
-            Console.WriteLine("Loading scene. Commands: click Script.Method [args], type Script.field text, back, pause, resume, wait N, screen, quit");
+            Console.WriteLine("Loading scene. Commands: click Script.Method [args], pointer x,y, back, pause, resume, wait N, screen, quit");
             new Thread(ReadCommands) { IsBackground = true }.Start();
             while (!Engine.QuitRequested) Engine.Frame();
         }
@@ -67,7 +69,7 @@ namespace Host
             switch (words[0])
             {
                 case "click": Click(words[1], words.Skip(2).FirstOrDefault()); break;
-                case "type": Type(words[1], words.Length > 2 ? words[2] : ""); break;
+                case "pointer": Vector2 at = Point(words[1]); Input.mousePosition = new Vector3(at.x, at.y, 0); break;
                 case "back": Input.PressKey(KeyCode.Escape); break;
                 case "pause": Engine.Broadcast("OnApplicationFocus", false); Engine.Broadcast("OnApplicationPause", true); break;
                 case "resume": Engine.Broadcast("OnApplicationPause", false); Engine.Broadcast("OnApplicationFocus", true); break;
@@ -97,20 +99,32 @@ namespace Host
             int dot = target.LastIndexOf('.');
             var script = Find(target.Substring(0, dot));
             string[] given = string.IsNullOrEmpty(args) ? new string[0] : args.Split(' ');
-            var method = script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                .First(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == given.Length);
-            var values = method.GetParameters().Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, given[i], true)
-                : p.ParameterType == typeof(Vector2) ? new Vector2(float.Parse(given[i].Split(',')[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(given[i].Split(',')[1], System.Globalization.CultureInfo.InvariantCulture))
-                : Convert.ChangeType(given[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            var methods = script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == target.Substring(dot + 1)).ToList();
+            var method = methods.FirstOrDefault(m => Typed(m).Length == given.Length) ?? methods.First(TakesText);
+            // A method with one string parameter takes the rest of the line; an event-data parameter gets null.
+            if (TakesText(method)) given = new[] { args ?? "" };
+            int next = 0;
+            var values = method.GetParameters().Select(p => typeof(BaseEventData).IsAssignableFrom(p.ParameterType) ? null
+                : p.ParameterType == typeof(Vector2) ? (object)Point(given[next++])
+                : Convert.ChangeType(given[next++], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
             method.Invoke(script, values);
         }
 
-        static void Type(string target, string text)
+        static ParameterInfo[] Typed(MethodInfo method)
         {
-            int dot = target.LastIndexOf('.');
-            var script = Find(target.Substring(0, dot));
-            var field = script.GetType().GetField(target.Substring(dot + 1));
-            ((InputField)field.GetValue(script)).text = text;
+            return method.GetParameters().Where(p => !typeof(BaseEventData).IsAssignableFrom(p.ParameterType)).ToArray();
+        }
+
+        static bool TakesText(MethodInfo method)
+        {
+            return Typed(method).Length == 1 && Typed(method)[0].ParameterType == typeof(string);
+        }
+
+        /// <summary>A position written "x,y".</summary>
+        static Vector2 Point(string text)
+        {
+            string[] xy = text.Split(',');
+            return new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
         }
 
         /// <summary>Every active object that shows text, with its text.</summary>
@@ -123,6 +137,7 @@ namespace Host
                 string text = go.GetComponent<Text>()?.text ?? go.GetComponent<InputField>()?.text;
                 if (!string.IsNullOrEmpty(text)) lines.Add(go.name + ": " + text);
                 else if (Scenes.Panels.Contains(go)) lines.Add(go.name + " (shown)");
+                else if (go.GetComponent<Button>()?.interactable == false) lines.Add(go.name + " (disabled)");
             }
             return string.Join(Environment.NewLine, lines);
         }

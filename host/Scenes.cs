@@ -49,7 +49,7 @@ namespace Host
         // Fields naming objects of their script's own panel, not shared with same-named fields of other scripts.
         static readonly string[] own = { "ProfileView.", "LeaderboardScript.partnershipPreloader" };
 
-        // Panels and popups shown from the start; `screen` names every panel or popup that shows.
+        // Panels and popups shown from the start; `screen` names every panel, popup or ad slot that shows.
         static readonly HashSet<string> startsShown = new HashSet<string> { "loginPanel", "loadingPreloader" };
         public static readonly HashSet<GameObject> Panels = new HashSet<GameObject>();
         static Dictionary<string, Object> shared;
@@ -68,7 +68,7 @@ namespace Host
                 var go = Child(t.Name, root.transform);
                 scripts[t] = go.AddComponent(t);
                 go.AddComponent<Animator>();
-                if (t == typeof(ClipScript) || t == typeof(OpponentClipPlayer) || t == typeof(PartnershipSummary)) go.AddComponent<ClipEvents>();
+                if (t == typeof(ClipScript) || t == typeof(OpponentClipPlayer) || t == typeof(PartnershipSummary) || t == typeof(PvPManager)) go.AddComponent<ClipEvents>();
             }
             if (level == 1) Child("OneAudience", root.transform).AddComponent<OneAudienceUnity>();
             foreach (var script in scripts.Values.ToArray()) Fill(script, true);
@@ -123,6 +123,8 @@ namespace Host
             if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
             if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
             if (scripts.TryGetValue(type, out var existing)) return existing;
+            // The result clips are played on PvPManager's own Animator, so their event reaches it.
+            if (qualified == "PvPManager.pvpAnimator") return parent.GetComponent<Animator>();
             string key = (carries.ContainsKey(qualified) || own.Any(qualified.StartsWith) ? qualified : name) + ":" + type.Name;
             if (inScene && shared.TryGetValue(key, out var made)) return made;
             var go = Child(name, parent);
@@ -134,7 +136,7 @@ namespace Host
             else if (type.Assembly == game) Fill(go.AddComponent(type), false);
             if (prefab) Engine.MakeAsset(go);
             else if (type == typeof(GameObject)) go.SetActive(!StartsHidden(name) || startsShown.Contains(name));
-            if (!prefab && type == typeof(GameObject) && StartsHidden(name)) Panels.Add(go);
+            if (!prefab && type == typeof(GameObject) && (StartsHidden(name) || name.StartsWith("TorlaraAds"))) Panels.Add(go);
             if (type == typeof(GameObject) && name.EndsWith("Button")) go.AddComponent<Button>();
             Object result = type == typeof(GameObject) ? go : go.GetComponent(type) ?? go.AddComponent(type);
             if (inScene) shared[key] = result;

@@ -55,10 +55,11 @@ public class PartnershipTests : World
         return id;
     }
 
-    static void OtherTurn(string other, string id, int runs, int total)
+    // A turn of `runs` in all; out (the game ends) when its last ball scores 0.
+    static void OtherTurn(string other, string id, int runs, int total, int lastBall = -1)
     {
         As(other, new LogChallengeEventRequest().SetChallengeInstanceId(id).SetEventKey("takeTurn_Partnership").SetEventAttribute("myTotalRuns", runs).SetEventAttribute("myTotalTurns", 6)
-            .SetEventAttribute("runsSet", new List<int> { runs }).SetEventAttribute("runs", runs).SetEventAttribute("lastPlayer", other).SetEventAttribute("totalRuns", total));
+            .SetEventAttribute("runsSet", new List<int> { runs }).SetEventAttribute("runs", lastBall < 0 ? runs : lastBall).SetEventAttribute("lastPlayer", other).SetEventAttribute("totalRuns", total));
     }
 
     // A game the other player started for `me`, played to the end on the server.
@@ -66,7 +67,7 @@ public class PartnershipTests : World
     {
         string id = OtherFirstSet(other, "partnership", me, 20);
         As(me, new AcceptChallengeRequest().SetChallengeInstanceId(id));
-        OtherTurn(me, id, 0, 20);
+        OtherTurn(me, id, 18, 38, 0);
         return id;
     }
 
@@ -221,10 +222,10 @@ public class PartnershipTests : World
         Assert.True(RunUntil(() => cm.completedGames.Count == 3, 5f));
 
         OtherFirstSet(bob, "partnership", me, 11);
-        Input.mousePosition = new Vector3(0, 100, 0);
-        cm.BeginDrag_Partnership(null);
-        Input.mousePosition = Vector3.zero;
-        cm.EndDrag_Partnership(null);
+        Do("pointer 0,100");
+        Do("click ChallengeManager.BeginDrag_Partnership");
+        Do("pointer 0,0");
+        Do("click ChallengeManager.EndDrag_Partnership");
         Assert.True(RunUntil(() => cm.gameInvites.Count == 2, 5f));
 
         Do("click ChallengeManager.ClearCompletedPartnershipHistory");
@@ -241,9 +242,9 @@ public class PartnershipTests : World
         Ended(bob, GS.GSPlatform.UserId);
         Lobby(() => Script<CompletedPartnershipGame>() != null);
         Do("click CompletedPartnershipGame.ViewSummary");
-        Assert.True(RunUntil(() => Screen().Contains("partnershipScoreText: 20"), 5f));
+        Assert.True(RunUntil(() => Screen().Contains("partnershipScoreText: 38"), 5f));
         Engine.RunFor(6f);
-        Assert.Matches("^SCORE0P'SHIP BONUS0MULTIPLIER.*TOTAL0$", string.Concat(Engine.Behaviours().OfType<AlphabetElement>().Where(a => a.gameObject.activeInHierarchy).Select(a => a.text.text)));
+        Assert.Equal("SCORE18P'SHIP BONUS0MULTIPLIER1.0TOTAL18", Letters());
         Do("click PartnershipSummary.OpenDetails");
         Assert.Equal("PartnershipDetails", MainMenuScript.currentMenu);
         Do("click PartnershipSummary.Close");

@@ -59,10 +59,11 @@ public class PvpTests : World
         Assert.True(RunUntil(() => BotPvp.Instance.view.activeSelf, 30));
         Assert.True(RunUntil(() => { AnswerRight(); return PvPManager.Instance.resultText2.text != ""; }, 200));
         Assert.Contains("42/0", Screen());
-        Do("click BotPvp.GoToMainMenu");
+        Assert.True(RunUntil(() => Letters() == "SCORE42BONUS100MULTIPLIER1.0TOTAL142YOU WIN", 10), Letters());
+        Do("back");
         Engine.RunFor(1);
         Assert.False(BotPvp.Instance.view.activeSelf);
-        Assert.True(MainMenuScript.Instance.homePanel.activeSelf);
+        Assert.True(MainMenuScript.Instance.pvpGamesPanel.activeSelf);
     }
 
     /// <summary>The other side of a live over: sends ball k once this client has played k-1 (k as challenger), scoring one a ball.</summary>
@@ -196,6 +197,14 @@ public class PvpTests : World
         Assert.True(ChallengeManager.instance.showMorePvpButton.activeSelf);
         Do("click ChallengeManager.ShowMore_Pvp");
         Assert.True(RunUntil(() => Screen().Contains("Dan Ox declined your challenge"), 20));
+
+        Offline(carl, me);
+        Do("pointer 0,600");
+        Do("click ChallengeManager.BeginDrag_Pvp");
+        Do("pointer 0,500");
+        Do("click ChallengeManager.Drag_Pvp");
+        Do("click ChallengeManager.EndDrag_Pvp");
+        Assert.True(RunUntil(() => Screen().Contains("Carl Ng challenged you"), 20));
 
         Do("click ChallengeManager.ClearCompletedPvpHistory");
         Engine.RunFor(1);

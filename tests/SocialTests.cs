@@ -43,11 +43,11 @@ public class SocialTests : World
         Do("click ProfileView.Chat");
         Assert.True(ChatsManager.Instance.chatInterface.activeSelf);
         Do("click ChatScript.Send");
-        Do("click ChatScript.EndEdit hello");
+        Do("click ChatScript.EndEdit hello there");
         Do("click ChatScript.Send");
         var chat = Script<ChatScript>();
         Assert.True(RunUntil(() => chat.teamId != "None", 10));
-        Assert.Equal(new[] { "hello" }, GameSparksServer.TakeMessages(bob).Select(m => m.GetString("message")));
+        Assert.Equal(new[] { "hello there" }, GameSparksServer.TakeMessages(bob).Select(m => m.GetString("message")));
 
         GameSparksServer.Handle(bob, new SendTeamChatMessageRequest().SetTeamId(chat.teamId).SetMessage("hi"));
         Assert.True(RunUntil(() => Shows("text: hi"), 10));
@@ -57,17 +57,17 @@ public class SocialTests : World
         Assert.False(ChatsManager.Instance.chatInterface.activeSelf);
 
         Restart();
-        Assert.True(RunUntil(() => Shows("text: hello") && Shows("text: hi") && Shows("nameText: Bob"), 20));
+        Assert.True(RunUntil(() => Shows("text: hello there") && Shows("text: hi") && Shows("nameText: Bob"), 20));
         Do("click ChatsManager.OpenChatInterface");
         Do("click ChatScript.OpenChat");
         Do("click ChatScript.ClearHistory");
         Engine.RunFor(1f);
-        Assert.False(Shows("text: hello"));
+        Assert.False(Shows("text: hello there"));
 
         Restart();
         Assert.True(RunUntil(() => Shows("nameText: Bob"), 20));
         Engine.RunFor(2f);
-        Assert.False(Shows("text: hello") || Shows("text: hi"));
+        Assert.False(Shows("text: hello there") || Shows("text: hi"));
     }
 
     [Fact]
@@ -81,6 +81,9 @@ public class SocialTests : World
         Do("click PlayerSearch.OpenSideSearchPanel");
         Do("click PlayerSearch.OnValueChanged bat");
         Assert.True(RunUntil(() => Engine.Behaviours().OfType<SearchEntry>().Count(e => e.gameObject.activeInHierarchy) == 10, 10));
+        Do("click PlayerSearch.OnValueChanged");
+        Engine.RunFor(2f);
+        Assert.Equal(10, Engine.Behaviours().OfType<SearchEntry>().Count(e => e.gameObject.activeInHierarchy));
         Do("click PlayerSearch.GetMorePlayers");
         Assert.True(RunUntil(() => Engine.Behaviours().OfType<SearchEntry>().Count(e => e.gameObject.activeInHierarchy) == 12, 10));
 
@@ -89,6 +92,12 @@ public class SocialTests : World
         Assert.True(Shows("userNameLabel: Batter11"));
         Assert.False(PlayerSearch.Instance.sideSearchOpen);
         Assert.True(RunUntil(() => Script<SearchEntry>() == null, 5));
+
+        Do("click PlayerSearch.OpenSideSearchPanel");
+        Do("click PlayerSearch.OnValueChanged bat");
+        Assert.True(RunUntil(() => Engine.Behaviours().OfType<SearchEntry>().Count(e => e.gameObject.activeInHierarchy) == 10, 10));
+        Do("click PlayerSearch.OnEndEdit");
+        Assert.False(PlayerSearch.Instance.sideSearchOpen);
     }
 
     [Fact]

@@ -136,6 +136,8 @@ public class TorlaraTests : World, IDisposable
         Do("pause");
         Assert.True(Until(() => AdNetworkServer.Sessions.Count == 1));
         Assert.Equal("0", AdNetworkServer.Sessions[0]["fragmentIndex"]);
+        Assert.NotEqual("", AdNetworkServer.Sessions[0]["torlaraAdId"]);
+        Assert.NotEqual("", AdNetworkServer.Sessions[0]["userSince"]);
         Do("resume");
         Assert.True(Logged("Re-initializing TORLARA SDK"));
         Until(() => false, 1); // what is still in flight would end with the process: let it land before the relaunch

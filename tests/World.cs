@@ -66,6 +66,12 @@ public abstract class World : IDisposable
 
     protected string Screen() { return Commands.Screen(); }
 
+    /// <summary>The animated letters that show, run together, as a scorecard reads.</summary>
+    protected string Letters()
+    {
+        return string.Concat(Engine.Behaviours().OfType<AlphabetElement>().Where(a => a.gameObject.activeInHierarchy).Select(a => a.text.text));
+    }
+
     protected T Script<T>() where T : MonoBehaviour
     {
         return Engine.Behaviours().OfType<T>().FirstOrDefault(s => s.gameObject.activeInHierarchy);

@@ -1630,7 +1630,7 @@ public class ChallengeManager : MonoBehaviour
                             {
                                 refer.level = 1;
                                 refer.exp = 0;
-                                refer.multiplier = 1;
+                                refer.multiplier = 10;
                             }
                             else
                             {
@@ -1638,7 +1638,7 @@ public class ChallengeManager : MonoBehaviour
                                 // demo and demo2 are set here as exp and multiplier.
                                 // ShowMore_Pship reads them from ScriptData instead.
                                 refer.exp = demo;
-                                refer.multiplier = demo2;
+                                refer.multiplier = demo2 * 10;
                             }                            
                             if (challenge.ScriptData.GetDouble("endTime").HasValue)
                             {
@@ -2368,7 +2368,7 @@ public class ChallengeManager : MonoBehaviour
                         {
                             refer.level = 1;
                             refer.exp = 0;
-                            refer.multiplier = 1;
+                            refer.multiplier = 10;
                         }
                         else
                         {

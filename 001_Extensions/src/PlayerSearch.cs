@@ -52,6 +52,7 @@ public class PlayerSearch : MonoBehaviour {
 			sideSearchAnimator.SetBool("Open",false);
 			sideSearchOpen = false;
 			sidePanelInput.text = string.Empty;
+			searchText = lastSearched = string.Empty;
 		}
 	}
 
@@ -75,6 +76,7 @@ public class PlayerSearch : MonoBehaviour {
 			profileSearchPanel.SetSiblingIndex(3);
 			profileSearchOpen = false;
 			profilePanelInput.text = string.Empty;
+			searchText = lastSearched = string.Empty;
 		}
 	}
 

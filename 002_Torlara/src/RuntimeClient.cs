@@ -133,6 +133,8 @@ namespace Torlara{
 			TorlaraDisk.app.user.torlaraAdId = m_AdServerResponse.torlaraAdId;
 			TorlaraDisk.app.user.clockAdjustment = TimeUtil.GetOffset().ToString();
 			Properties.TrySetUserSince(TorlaraDisk.app.user, m_AdServerResponse.utc);
+			m_SessionFrag.torlaraAdId = TorlaraDisk.app.user.torlaraAdId;
+			m_SessionFrag.userSince = TorlaraDisk.app.user.userSince;
 
 			TorlaraDisk.app.lastResponse = m_AdServerResponse;
 
@@ -170,7 +172,6 @@ namespace Torlara{
 			int failureCount = 0;
 
 			for(int i = 0; i < storedFragCount; i++){
-				SessionFrag storedFrag = fragsFromDisk[i];
 				WebFormCall request = ApiCallPresets.CreateSessionUploadCall("storedsessionupload" + i, fragsFromDisk[i], new StubConfiguration());
 				request.Send(5000, 1, (callback) => {
 
@@ -179,7 +180,6 @@ namespace Torlara{
 					}else{
 						failureCount++;
 						deletionIndex++;
-						lock(fragsFromDisk) TorlaraDisk.app.sessionFrags = TorlaraDisk.app.sessionFrags.Add(storedFrag);
 					}
 
 					if(failureCount + successCount == storedFragCount){
@@ -206,7 +206,7 @@ namespace Torlara{
 
 				string tag = CreativeTagGlossary.tags[i];
 
-				if(source.IsNullOrEmpty() || source == "dummy") continue;
+				if(source.IsNullOrEmpty()) continue;
 
 				if(IsInsideDirectory(dirCampaignImage, dest).IsFalse()){
 					Console.Error("Image with tag " + tag + " has a destination outside the campaign directory.");
