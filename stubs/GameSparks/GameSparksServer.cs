@@ -66,7 +66,7 @@ namespace GameSparks
             });
         }
 
-        // The player's session ends (the app quits): remembered as the last disconnect.
+        // The player's session ends (the app quits): remembered as the last disconnect; a running live over goes to the player who stayed.
         public static void Disconnect(string playerId)
         {
             Run(s =>
@@ -75,6 +75,11 @@ namespace GameSparks
                 if (p != null)
                 {
                     p.LastDisconnect = Now;
+                }
+                foreach (Challenge c in s.Challenges.Values.Where(x => x.ShortCode == "pvp" && x.State == "RUNNING" && !x.ScriptData.ContainsKey("offline") && x.Members.Contains(playerId)))
+                {
+                    c.Put("DCWinner", c.Other(playerId));
+                    s.Result(c, c.Other(playerId));
                 }
                 return 0;
             });
@@ -681,7 +686,10 @@ namespace GameSparks
                         string player2 = S("Player2");
                         c.Challenged = c.Challenged.Union(new[] { player2 }).ToList();
                         c.Accepted = c.Accepted.Union(new[] { player2 }).ToList();
-                        c.Put("targetQuestion", random.Next(EasyCount), "MaxQuestionCount", N("MaxQuestionCount"), "easyCount", EasyCount);
+                        // Six distinct questions for the over, the first three easy, as the game's bot over takes them.
+                        List<int> easy = Enumerable.Range(0, EasyCount).OrderBy(x => random.Next()).Take(3).ToList();
+                        List<int> over = easy.Concat(Enumerable.Range(0, (int)N("MaxQuestionCount")).Except(easy).OrderBy(x => random.Next()).Take(3)).ToList();
+                        c.Put("targetQuestion", over[0], "overQuestions", over, "MaxQuestionCount", N("MaxQuestionCount"), "easyCount", EasyCount);
                         foreach (string id in c.Accepted)
                         {
                             c.Put(id + "level", s.Find(id) == null ? 1 : s.Find(id).Level, id + "BallCount", 0, id + "runs", 0);
@@ -694,7 +702,7 @@ namespace GameSparks
                         c.Put(me + "BallCount", ball, me + "runs", N("runs"), me + "answer", S("answer"), me + "fours", N("four"), me + "sixes", N("six"));
                         if (ball > c.Get(other + "BallCount"))
                         {
-                            c.Put("targetQuestion", random.Next(ball < 3 ? EasyCount : (int)c.Get("MaxQuestionCount")));
+                            c.Put("targetQuestion", c.Data.GetIntList("overQuestions").ElementAtOrDefault((int)ball));
                         }
                         s.Script(other, "pvpturntaken", new JsonObject());
                         if (ball >= 6 && c.Get(other + "BallCount") >= 6)
