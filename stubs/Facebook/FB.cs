@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Facebook.MiniJSON;
 using UnityEngine;
 
@@ -74,6 +75,8 @@ namespace Facebook.Unity
             }
             if (me != null && path == "me/friends")
                 return Answer(new Dictionary<string, object> { { "data", me.ContainsKey("friends") ? me["friends"] : new List<object>() } });
+            if (path.EndsWith("/picture"))
+                return new Result { Texture = new Texture2D(Size(query, "width"), Size(query, "height")) };
             string error = me == null ? "An active access token must be used to query information about the current user." : "Unsupported get request: " + query;
             return new Result { Error = error, RawResult = JsonSerializer.Serialize(new { error = new { message = error } }) };
         }
@@ -82,6 +85,13 @@ namespace Facebook.Unity
         {
             string raw = JsonSerializer.Serialize(answer);
             return new Result { RawResult = raw, ResultDictionary = Json.Deserialize(raw) as Dictionary<string, object> };
+        }
+
+        // A picture's side as the query asks it; 50, the Graph default, when it doesn't.
+        static int Size(string query, string key)
+        {
+            var m = Regex.Match(query, "[?&]" + key + "=(\\d+)");
+            return m.Success ? int.Parse(m.Groups[1].Value) : 50;
         }
 
         static Dictionary<string, object> Me()
