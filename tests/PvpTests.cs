@@ -128,6 +128,25 @@ public class PvpTests : World
     }
 
     [Fact]
+    public void OpponentLeavingALiveOverLosesByDisconnect()
+    {
+        string bob = Player("Bob Roy", "1002");
+        LogIn(true);
+        string me = UserManager.instance.userId;
+        bool bobCreates;
+        string challenge = StartLive(bob, out bobCreates);
+        Func<GSData> server = () => As(bob, new GetChallengeRequest().SetChallengeInstanceId(challenge)).GetGSData("challenge");
+        Assert.True(RunUntil(() => { AnswerRight(); PeerPlays(bob, me, challenge, bobCreates); return server().GetGSData("scriptData").GetLong(bob + "BallCount") == 2; }, 100));
+        GameSparksServer.Disconnect(bob);
+        Assert.True(RunUntil(() => Screen().Contains("OPPONENT DISCONNECTED") && PvPManager.Instance.resultText2.text == "YOU WIN!", 10));
+        Assert.Equal("COMPLETE", server().GetString("state"));
+        Engine.RunFor(2);
+        Do("click PvPManager.GoToMainMenu");
+        Assert.True(RunUntil(() => Screen().Contains("Bob Roy disconnected. Win by default."), 20));
+        Assert.Equal(1, As(bob, new LogEventRequest().SetEventKey("viewProfile").SetEventAttribute("Id", me)).GetGSData("scriptData").GetGSData("Data").GetInt("wins"));
+    }
+
+    [Fact]
     public void HeadToHeadWithAFriendListsFriendsWhoPlay()
     {
         Player("Bob Roy", "1002");
@@ -244,6 +263,7 @@ public class PvpTests : World
         Assert.True(RunUntil(() => PvPManager.Instance.view.activeSelf, 10));
         Assert.Contains("nameOpponent: Bob Roy", Screen());
         Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("type") == "ChallengeStartedMessage");
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     [Fact]
