@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using Torlara.Engine.AdRenderers;
 using Object = UnityEngine.Object;
 
 namespace Host
@@ -43,6 +44,9 @@ namespace Host
             { "bailsText", "bailsHolder" }, { "checkInMessage", "checkInPopup" }, { "checkInMultiplier", "checkInPopup" },
             { "timerText1", "videoAdBlocker1" }, { "timerText2", "videoAdBlocker2" }, { "timerText3", "videoAdBlocker3" } };
 
+        // The creative tag of the Torlara image ad inside each ad slot.
+        static readonly Dictionary<string, string> adTags = new Dictionary<string, string> { { "TorlaraAds", "R_6x1_N" }, { "TorlaraAds3", "R_3x1_N" } };
+
         // Fields the code fills at run time, left empty in the scene.
         static readonly HashSet<string> empty = new HashSet<string> { "ChatsManager.currentChat" };
 
@@ -78,6 +82,11 @@ namespace Host
                 if (parents.TryGetValue(name, out var panel) || parents.TryGetValue(name.TrimEnd("0123456789".ToCharArray()), out panel))
                     (made.Value is GameObject go ? go.transform : ((Component)made.Value).transform)
                         .SetParent(panel == "" ? root.transform : ((GameObject)shared[panel + ":GameObject"]).transform, false);
+            }
+            foreach (var slot in adTags.Where(a => shared.ContainsKey(a.Key + ":GameObject")))
+            {
+                var ad = Child("ad", ((GameObject)shared[slot.Key + ":GameObject"]).transform).AddComponent<UIImageAdRenderer>();
+                typeof(UIImageAdRenderer).GetField("creativeTag", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ad, slot.Value);
             }
             SetValues();
             root.SetActive(true);

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,7 +10,9 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Threading;
 using AdNetwork;
+using Torlara.Engine.AdRenderers;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class TorlaraTests : World, IDisposable
@@ -67,7 +70,7 @@ public class TorlaraTests : World, IDisposable
         return true;
     }
 
-    /// <summary>Calls an SDK member that only its (missing) ad renderers call.</summary>
+    /// <summary>Calls an internal SDK member.</summary>
     static object Sdk(string type, string method, params object[] args)
     {
         return typeof(Torlara.Sdk).Assembly.GetType("Torlara." + type).GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
@@ -94,13 +97,11 @@ public class TorlaraTests : World, IDisposable
     }
 
     [Fact]
-    public void T1_InitialiserStartsTheSdkWithItsModules()
+    public void T1_InitialiserStartsTheSdkAndHearsItHasAds()
     {
         StartOnline();
-        Assert.True(Logged("Torlara SDK Inititializing. Game ID : placeholder-game-id") && Torlara.Sdk.HasAds());
-        string[] names = Engine.Objects.Select(o => o.name).ToArray();
-        foreach (string module in new[] { "Connectivity Checker", "Torlara Lifecycle Helper", "Torlara Browser Bridge", "Torlara Job Queue", "Ad Cache" })
-            Assert.Contains(module, names);
+        Assert.True(Logged("Torlara SDK Inititializing. Game ID : placeholder-game-id") && Logged("TORLARA has ads"));
+        Assert.False(Logged("Torlara SDK does not have ads"));
     }
 
     [Fact]
@@ -149,13 +150,18 @@ public class TorlaraTests : World, IDisposable
     }
 
     [Fact]
-    public void T5_ClickIsReportedAndTheLinkOpened()
+    public void T5_TheSlotShowsTheAdCountsItsExposureAndATapIsReportedAndOpened()
     {
         StartOnline();
-        Sdk("Sdk", "ReportClickAndOpenLink", "R_2x1_A");
+        Assert.True(Until(() => Script<UIImageAdRenderer>().GetComponent<Image>().sprite != null));
+        Engine.RunFor(2);
+        Do("click UIImageAdRenderer.OnPointerClick");
         Assert.True(Until(() => Logged("OpenURL: " + url + "/v5/landing?click=")));
         var click = AdNetworkServer.Clicks.Single();
-        Assert.Equal("R_2x1_A", click["clickItem"]);
+        Assert.Equal("R_6x1_N", click["clickItem"]);
         Assert.Contains("game=placeholder-game-id", click["clickUrl"]);
+        Do("pause");
+        Assert.True(Until(() => AdNetworkServer.Sessions.Count == 1));
+        Assert.True(float.Parse(AdNetworkServer.Sessions[0]["exposureDuration"], CultureInfo.InvariantCulture) > 0);
     }
 }

@@ -4,6 +4,15 @@ namespace UnityEngine.EventSystems
     public class BaseEventData
     {
     }
+
+    public class PointerEventData : BaseEventData
+    {
+    }
+
+    public interface IPointerClickHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
 }
 
 namespace UnityEngine.Events
