@@ -11,7 +11,7 @@ namespace Host
     /// </summary>
     public class ClipEvents : MonoBehaviour
     {
-        public static float ClipLength = 1.5f;
+        const float ClipLength = 1.5f;
 
         static readonly Dictionary<string, string[]> events = new Dictionary<string, string[]> {
             { "Bowl", new[] { "ShowFreezeFrame", "ContinueGame" } },

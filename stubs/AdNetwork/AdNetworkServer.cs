@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
-using System.IO.Compression;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -20,7 +19,7 @@ namespace AdNetwork
     public static class AdNetworkServer
     {
         static readonly string[] ratios = { "1x1", "6x5", "6x1", "2x1", "2x3", "3x1", "1x3" };
-        static readonly byte[] blankPng = BlankPng();
+        static readonly byte[] blankPng = new UnityEngine.Texture2D(1, 1).EncodeToPNG();
 
         static HttpListener listener;
         static string root;
@@ -140,43 +139,6 @@ namespace AdNetwork
         {
             byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(text ?? ""));
             return Convert.ToHexString(hash, 0, 6).ToLowerInvariant();
-        }
-
-        /// <summary>A 1x1 transparent PNG.</summary>
-        static byte[] BlankPng()
-        {
-            var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            Chunk(png, "IHDR", new byte[] { 0, 0, 0, 1, 0, 0, 0, 1, 8, 6, 0, 0, 0 });
-            var pixels = new MemoryStream();
-            using (var z = new ZLibStream(pixels, CompressionLevel.Optimal, true)) z.Write(new byte[5]);
-            Chunk(png, "IDAT", pixels.ToArray());
-            Chunk(png, "IEND", new byte[0]);
-            return png.ToArray();
-        }
-
-        static void Chunk(Stream s, string type, byte[] data)
-        {
-            byte[] name = Encoding.ASCII.GetBytes(type);
-            WriteInt(s, (uint)data.Length);
-            s.Write(name);
-            s.Write(data);
-            WriteInt(s, Crc(data, Crc(name, 0xFFFFFFFF)) ^ 0xFFFFFFFF);
-        }
-
-        static uint Crc(byte[] bytes, uint crc)
-        {
-            foreach (byte b in bytes)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320u & (0u - (crc & 1)));
-            }
-            return crc;
-        }
-
-        static void WriteInt(Stream s, uint v)
-        {
-            s.Write(new byte[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
         }
     }
 }

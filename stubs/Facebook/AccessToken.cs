@@ -8,13 +8,11 @@ namespace Facebook.Unity
         public static AccessToken CurrentAccessToken { get; internal set; }
 
         public string TokenString { get; private set; }
-        public string UserId { get; private set; }
         public IEnumerable<string> Permissions { get; private set; }
 
-        internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
+        internal AccessToken(string tokenString, IEnumerable<string> permissions)
         {
             TokenString = tokenString;
-            UserId = userId;
             Permissions = permissions;
         }
     }

@@ -20,16 +20,11 @@ namespace Facebook.Unity
         /// <summary>The identity as JSON; when null the env var FB_IDENTITY is used.</summary>
         public static string Identity;
 
-        public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
         public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
         {
-            Engine.Post(() =>
-            {
-                IsInitialized = true;
-                onInitComplete();
-            });
+            Engine.Post(() => onInitComplete());
         }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
@@ -44,7 +39,7 @@ namespace Facebook.Unity
                 }
                 var granted = me.TryGetValue("permissions", out object list) && list is List<object> names ? names.Select(p => p.ToString()).ToList() : new List<string>();
                 var id = Value(me, "id");
-                AccessToken.CurrentAccessToken = new AccessToken("fb:" + id + ":" + Value(me, "name") + ":" + Value(me, "email"), id, granted);
+                AccessToken.CurrentAccessToken = new AccessToken("fb:" + id + ":" + Value(me, "name") + ":" + Value(me, "email"), granted);
                 callback(Answer(new Dictionary<string, object> { { "user_id", id }, { "access_token", AccessToken.CurrentAccessToken.TokenString }, { "granted_permissions", granted } }));
             });
         }

@@ -11,8 +11,6 @@ namespace Analytics
     {
         public static Flurry Instance { get; } = new Flurry();
 
-        LogLevel logLevel;
-
         public void StartSession(string apiKeyAndroid, string apiKeyIos)
         {
             Debug.Log("Flurry: session " + apiKeyAndroid);
@@ -20,7 +18,6 @@ namespace Analytics
 
         public void SetLogLevel(LogLevel level)
         {
-            logLevel = level;
         }
 
         public void LogEvent(string eventName)
@@ -36,10 +33,7 @@ namespace Analytics
 
     public static class FlurryAndroid
     {
-        static bool logEnabled;
-        static LogLevel logLevel;
-
-        public static void SetLogEnabled(bool enabled) { logEnabled = enabled; }
-        public static void SetLogLevel(LogLevel level) { logLevel = level; }
+        public static void SetLogEnabled(bool enabled) { }
+        public static void SetLogLevel(LogLevel level) { }
     }
 }

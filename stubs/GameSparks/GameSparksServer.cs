@@ -205,7 +205,6 @@ namespace GameSparks
         {
             public string Id, ShortCode, AccessType, Challenger, NextPlayer, State = "ISSUED";
             public long MaxPlayers, Seq;
-            public double EndTime;
             public List<string> Challenged = new List<string>(), Accepted = new List<string>();
             public JsonObject ScriptData = new JsonObject(), BotJoin;
 
@@ -487,7 +486,7 @@ namespace GameSparks
                         p.PushId = S("pushId");
                         return new JsonObject();
                     case "CreateChallenge":
-                        c = new Challenge { Id = Guid.NewGuid().ToString("N").Substring(0, 24), Seq = ++s.NextSeq, ShortCode = S("challengeShortCode"), AccessType = S("accessType"), MaxPlayers = N("maxPlayers"), EndTime = N("endTime"), Challenger = me, Challenged = a.GetStringList("usersToChallenge") ?? new List<string>(), Accepted = new List<string> { me } };
+                        c = new Challenge { Id = Guid.NewGuid().ToString("N").Substring(0, 24), Seq = ++s.NextSeq, ShortCode = S("challengeShortCode"), AccessType = S("accessType"), MaxPlayers = N("maxPlayers"), Challenger = me, Challenged = a.GetStringList("usersToChallenge") ?? new List<string>(), Accepted = new List<string> { me } };
                         s.Challenges[c.Id] = c;
                         return Obj("challengeInstanceId", c.Id);
                     case "FindChallenge":

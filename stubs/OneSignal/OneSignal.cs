@@ -1,4 +1,4 @@
-// Stand-in for the OneSignal push SDK: keeps the callbacks, hands out one generated id, delivers nothing.
+// Stand-in for the OneSignal push SDK: hands out one generated id, delivers nothing.
 using System;
 using UnityEngine;
 
@@ -12,9 +12,6 @@ public class OneSignal
     public delegate void IdsAvailableCallback(string playerID, string pushToken);
 
     public static OSInFocusDisplayOption inFocusDisplayType { get; set; }
-
-    static NotificationOpened notificationOpened;
-    static bool subscribed;
 
     public static UnityBuilder StartInit(string appID, string googleProjectNumber)
     {
@@ -30,14 +27,12 @@ public class OneSignal
 
     public static void SetSubscription(bool enable)
     {
-        subscribed = enable;
     }
 
     public class UnityBuilder
     {
         public UnityBuilder HandleNotificationOpened(NotificationOpened handler)
         {
-            notificationOpened = handler;
             return this;
         }
 

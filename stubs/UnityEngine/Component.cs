@@ -50,8 +50,6 @@ namespace UnityEngine
             }
         }
 
-        internal bool Has(string method) { return Find(GetType(), method) != null; }
-
         internal object Call(string method, params object[] args)
         {
             var m = Find(GetType(), method);

@@ -8,36 +8,32 @@ using System.Text;
 namespace Torlara.Utils
 {
     /// <summary>
-    /// Names the JSON key of a field and the type it holds (the element type for arrays).
+    /// Names the JSON key of a field. The type given with it is the field's own, so it is not kept.
     /// </summary>
     [AttributeUsage(AttributeTargets.Field)]
     internal abstract class JSONAttribute : Attribute
     {
         internal string key;
-        internal Type type;
-        internal AttrEnum attr;
 
-        protected JSONAttribute(string key, Type type, AttrEnum attr)
+        protected JSONAttribute(string key)
         {
             this.key = key;
-            this.type = type;
-            this.attr = attr;
         }
     }
 
     internal class JSONItemAttribute : JSONAttribute
     {
-        internal JSONItemAttribute(string key, Type type) : base(key, type, AttrEnum.AttrItem) { }
+        internal JSONItemAttribute(string key, Type type) : base(key) { }
     }
 
     internal class JSONObjectAttribute : JSONAttribute
     {
-        internal JSONObjectAttribute(string key, Type type) : base(key, type, AttrEnum.AttrObject) { }
+        internal JSONObjectAttribute(string key, Type type) : base(key) { }
     }
 
     internal class JSONArrayAttribute : JSONAttribute
     {
-        internal JSONArrayAttribute(string key, Type type) : base(key, type, AttrEnum.AttrArray) { }
+        internal JSONArrayAttribute(string key, Type type) : base(key) { }
     }
 
     /// <summary>
