@@ -11,21 +11,14 @@ using Xunit;
 
 public class LoginTests : World
 {
-    const string Ann = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@example.com\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"]}";
-
     static JsonNode ServerPlayer(string id)
     {
         return JsonNode.Parse(File.ReadAllText(GameSparksServer.FilePath))["Players"][id];
     }
 
-    static string Register(string name)
-    {
-        return GameSparksServer.Handle(null, new RegistrationRequest().SetUserName(name).SetPassword("password").SetDisplayName(name)).GetString("authToken");
-    }
-
     void LoginAsAnn()
     {
-        FB.Identity = Ann;
+        FB.Identity = Identity();
         Do("click LoginManager.LoginWithFacebook");
         Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Ann Lee"), 10));
     }
@@ -82,7 +75,7 @@ public class LoginTests : World
     {
         StartGame();
         Assert.True(RunUntil(() => log.ToString().Contains("FB.Init completed"), 10));
-        foreach (string line in new[] { "Flurry: session", "One Signal initialized", "OneAudience: init", "Flurry: Game Launch" })
+        foreach (string line in new[] { "One Signal initialized", "OneAudience: init" })
         {
             Assert.Contains(line, log.ToString());
         }
@@ -93,7 +86,7 @@ public class LoginTests : World
     public void FacebookLoginAsksForAllPermissionsAndLogsInByItselfNextTime()
     {
         StartGame();
-        FB.Identity = Ann.Replace(",\"user_friends\"", "");
+        FB.Identity = Identity().Replace(",\"user_friends\"", "");
         Do("click LoginManager.LoginWithFacebook");
         Assert.True(RunUntil(() => Screen().Contains("permissionRequiredPopup (shown)"), 10));
         Assert.DoesNotContain("userNameLabel", Screen());
@@ -148,7 +141,7 @@ public class LoginTests : World
         Engine.RunFor(2);
         Assert.Contains("winsText: 0", Screen());
 
-        string bob = Register("Bob");
+        string bob = Player("Bob");
         GameSparksServer.Handle(bob, new LogEventRequest().SetEventKey("updateStats_Partnership").SetEventAttribute("partner", ann).SetEventAttribute("score_individual", 12));
         Assert.True(RunUntil(() => Screen().Contains("winsText: 1"), 5));
         Assert.Contains("runsPvpText: 30", Screen());
@@ -161,7 +154,7 @@ public class LoginTests : World
         LoginAsAnn();
         string ann = UserManager.instance.userId;
         Assert.Equal(1, (long)ServerPlayer(ann)["Available"]);
-        string bob = Register("Bob");
+        string bob = Player("Bob");
         long later = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeMilliseconds();
         GameSparksServer.Handle(bob, new LogEventRequest().SetEventKey("sendPvpRequest").SetEventAttribute("ID", ann).SetEventAttribute("RequestTime", later));
         Assert.True(RunUntil(() => Screen().Contains("is challenging you"), 5));

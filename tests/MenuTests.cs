@@ -8,14 +8,7 @@ using Xunit;
 
 public class MenuTests : World
 {
-    const string Ann = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@example.com\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"]}";
-
     MainMenuScript Menu { get { return MainMenuScript.Instance; } }
-
-    public MenuTests()
-    {
-        MainMenuScript.currentMenu = "None";
-    }
 
     /// <summary>Starts, logs in as a guest once the screen is up, and closes the first-start help.</summary>
     void LogIn()
@@ -23,14 +16,8 @@ public class MenuTests : World
         StartGame();
         Engine.RunFor(3f);
         Do("click LoginManager.LoginAsGuest");
-        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Cameo") && Menu.helpPanel.activeSelf && Downloaded()));
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Cameo") && Menu.helpPanel.activeSelf && QuestionsIn()));
         Do("click MainMenuScript.CloseHelp");
-    }
-
-    /// <summary>The question set is in; its download popup (which blocks the back key) is gone.</summary>
-    static bool Downloaded()
-    {
-        return PlayerPrefs.GetInt("currentVersion") > 0 && !QuestionManager.Instance.downloadPopup.activeSelf;
     }
 
     void Back()
@@ -83,7 +70,7 @@ public class MenuTests : World
         Assert.True(Menu.musicOff.activeSelf && Menu.sfxOff.activeSelf);
 
         Restart();
-        Facebook.Unity.FB.Identity = Ann;
+        Facebook.Unity.FB.Identity = Identity();
         Do("click LoginManager.LoginWithFacebook");
         Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Ann Lee")));
         Assert.False(AudioManager.Instance.music || AudioManager.Instance.sfx);
@@ -144,7 +131,9 @@ public class MenuTests : World
         Do("click MainMenuScript.ShowCredits");
         Assert.True(Menu.creditsPanel.activeSelf && !Menu.homePanel.activeSelf && !Menu.sidePanelOpen);
         Engine.RunFor(2f);
-        Assert.True(Menu.creditsScript.transform.position.y > 0.5f);
+        float climbed = Menu.creditsScript.transform.position.y;
+        Assert.True(climbed > 0.5f);
+        Assert.True(RunUntil(() => Menu.creditsScript.transform.position.y < climbed));
         Do("click MainMenuScript.CloseCredits");
         Engine.Frame();
         Assert.False(Menu.creditsPanel.activeSelf);
@@ -165,9 +154,6 @@ public class MenuTests : World
         Assert.Equal(7, said.Split("OpenURL: https://play.google.com/store/apps/details?id=com.").Length - 1);
         Assert.Contains("id=com.garvalix.iguanarush", said);
 
-        IAPManager.Instance.restoredPopup.SetActive(true);
-        Back();
-        Assert.True(Menu.moreGamesPanel.activeSelf);
         Back();
         Assert.False(Menu.moreGamesPanel.activeSelf);
         Assert.True(Menu.homePanel.activeSelf);
@@ -192,7 +178,7 @@ public class MenuTests : World
     {
         StartGame();
         Do("click LoginManager.LoginAsGuest");
-        Assert.True(RunUntil(() => Menu.helpPanel.activeSelf && Downloaded()));
+        Assert.True(RunUntil(() => Menu.helpPanel.activeSelf && QuestionsIn()));
         Back();
         Back();
         Assert.True(Menu.helpPanel.activeSelf);

@@ -36,14 +36,6 @@ public class PartnershipTests : World
 
     static GSData Challenge(string id) { return As(GS.GSPlatform.UserId, new GetChallengeRequest().SetChallengeInstanceId(id)).GetGSData("challenge"); }
 
-    // A second player on the server, signed in to Facebook when fbId is given.
-    static string Other(string name, string fbId = null)
-    {
-        string id = As(null, new RegistrationRequest().SetUserName(name).SetPassword("p").SetDisplayName(name)).GetString("userId");
-        if (fbId != null) As(id, new FacebookConnectRequest().SetAccessToken("fb:" + fbId + ":" + name + ":" + name + "@x"));
-        return id;
-    }
-
     // The other player's first set: a public game, or a private one for `to`.
     static string OtherFirstSet(string other, string code, string to, int runs)
     {
@@ -75,16 +67,16 @@ public class PartnershipTests : World
     {
         StartGame();
         Do("click LoginManager.LoginAsGuest");
-        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Cameo") && Field(QuestionManager.Instance, "questionData") != null));
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Cameo") && QuestionsIn()));
     }
 
     void Ann()
     {
-        Facebook.Unity.FB.Identity = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@x\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"],\"friends\":[{\"id\":\"1002\",\"name\":\"Bob\"}]}";
+        Facebook.Unity.FB.Identity = Identity();
         StartGame();
         Engine.RunFor(4f);
         Do("click LoginManager.LoginWithFacebook");
-        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Ann Lee") && Field(QuestionManager.Instance, "questionData") != null));
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Ann Lee") && QuestionsIn()));
     }
 
     void Lobby(Func<bool> shows)
@@ -123,7 +115,7 @@ public class PartnershipTests : World
     public void TurnOfThreeBallsPassesToThePartnerAndAZeroBallEndsIt()
     {
         GameSparksServer.BotJoinSeconds = -1;
-        string bob = Other("Bob");
+        string bob = Player("Bob");
         string id = OtherFirstSet(bob, "guestpartnership", null, 10);
         Guest();
         Do("click MainMenuScript.ShowGameTypeSelectScreen 1");
@@ -148,7 +140,7 @@ public class PartnershipTests : World
     [Fact]
     public void FriendGetsThePartnershipUnderReceivedAndAcceptsByPlaying()
     {
-        string bob = Other("Bob", "1002");
+        string bob = Player("Bob", "1002");
         Ann();
         Do("click MainMenuScript.ShowGameTypeSelectScreen 1");
         Do("click MainMenuScript.ToggleOpponentType 1");
@@ -168,7 +160,7 @@ public class PartnershipTests : World
     [Fact]
     public void EndOfAPartnershipPaysBailsAndExpAndPostsTheBoardAndStats()
     {
-        string bob = Other("Bob", "1002");
+        string bob = Player("Bob", "1002");
         Ann();
         string me = GS.GSPlatform.UserId;
         string id = OtherFirstSet(bob, "partnership", me, 40);
@@ -198,7 +190,7 @@ public class PartnershipTests : World
     [Fact]
     public void LobbyListsInvitesTurnsAndCompletedGamesWithShowMoreRefreshAndClear()
     {
-        string bob = Other("Bob", "1002"), cid = Other("Cid");
+        string bob = Player("Bob", "1002"), cid = Player("Cid");
         Ann();
         string me = GS.GSPlatform.UserId;
         Ended(bob, me);
@@ -237,7 +229,7 @@ public class PartnershipTests : World
     [Fact]
     public void SummaryOfACompletedGameOpensDetailsClosesAndLeadsToChatAndAnotherGame()
     {
-        string bob = Other("Bob", "1002");
+        string bob = Player("Bob", "1002");
         Ann();
         Ended(bob, GS.GSPlatform.UserId);
         Lobby(() => Script<CompletedPartnershipGame>() != null);

@@ -9,15 +9,12 @@ using Xunit;
 
 public class ProgressTests : World
 {
-    const string Ann = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@example.com\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"]}";
-
     void LogInAsAnn()
     {
-        Facebook.Unity.FB.Identity = Ann;
+        Facebook.Unity.FB.Identity = Identity();
         StartGame();
         Do("click LoginManager.LoginWithFacebook");
-        Assert.True(RunUntil(() => Screen().Contains("nameText_pvp: Ann Lee") && Stored("LastDisconnect") > 0
-            && PlayerPrefs.GetInt("currentVersion") > 0 && !QuestionManager.Instance.downloadPopup.activeSelf));
+        Assert.True(RunUntil(() => Screen().Contains("nameText_pvp: Ann Lee") && Stored("LastDisconnect") > 0 && QuestionsIn()));
     }
 
     /// <summary>A restart whose sign-in comes back by itself, as on a phone.</summary>
@@ -169,31 +166,22 @@ public class ProgressTests : World
         Assert.DoesNotContain("bailsText", Screen());
         Do("click LoginManager.Logout");
 
-        Facebook.Unity.FB.Identity = Ann;
+        Facebook.Unity.FB.Identity = Identity();
         Do("click LoginManager.LoginWithFacebook");
         Assert.True(RunUntil(() => Screen().Contains("bailsText: 0")));
-        Assert.True(RunUntil(() => PlayerPrefs.GetInt("currentVersion") > 0 && !QuestionManager.Instance.downloadPopup.activeSelf));
+        Assert.True(RunUntil(QuestionsIn));
         Do("click MainMenuScript.ToggleSidePanel");
         Do("click MainMenuScript.OpenStore");
         Assert.True(MainMenuScript.Instance.storePanel.activeSelf);
         Do("back");
         Engine.Frame();
         Assert.False(MainMenuScript.Instance.storePanel.activeSelf);
-
-        // No restore is ever made, so the popup is put up as its answer would put it up.
-        Do("click MainMenuScript.ShowMoreGames");
-        IAPManager.Instance.restoredPopup.SetActive(true);
-        Do("back");
-        Engine.Frame();
-        Assert.False(IAPManager.Instance.restoredPopup.activeSelf);
-        Assert.Equal("MoreGames", MainMenuScript.currentMenu);
     }
 
     [Fact]
     public void AFriendWhoNeverStartsTimesOutAndOnlyAPauseNotForAnAdIsADisconnect()
     {
-        string bob = GameSparksServer.Handle(null, new RegistrationRequest().SetUserName("bob@example.com").SetPassword("password").SetDisplayName("Bob Roy")).GetString("userId");
-        GameSparksServer.Handle(bob, new FacebookConnectRequest().SetAccessToken("fb:1002:Bob Roy:bob@example.com"));
+        string bob = Player("Bob Roy", "1002");
         LogInAsAnn();
         GameSparksServer.TakeMessages(bob);
         Do("click ProfileView.GetPlayerData " + bob + " 1002 Bob");

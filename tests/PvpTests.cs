@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using GameSparks;
-using GameSparks.Api.Messages;
 using GameSparks.Api.Requests;
 using GameSparks.Core;
 using UnityEngine;
@@ -12,33 +10,15 @@ using Xunit;
 
 public class PvpTests : World
 {
-    const string Ann = "{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@example.com\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"]}";
-
-    /// <summary>World's reset misses the message listeners (they sit on a generic base), so earlier tests' managers would still hear messages.</summary>
-    public PvpTests()
-    {
-        foreach (var t in typeof(ScriptMessage).Assembly.GetTypes().Where(t => t.Namespace == typeof(ScriptMessage).Namespace && !t.ContainsGenericParameters))
-            t.GetField("Listener", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy)?.SetValue(null, null);
-    }
-
-    /// <summary>Another player, registered through the server; with an fbId also connected to Facebook.</summary>
-    static string Player(string name, string fbId = null)
-    {
-        string id = GameSparksServer.Handle(null, new RegistrationRequest().SetUserName(name).SetPassword("password").SetDisplayName(name)).GetString("userId");
-        if (fbId != null) GameSparksServer.Handle(id, new FacebookConnectRequest().SetAccessToken("fb:" + fbId + ":" + name + ":" + name + "@example.com"));
-        return id;
-    }
-
     static GSData As(string player, GameSparks.Api.GSRequest request) { return GameSparksServer.Handle(player, request); }
 
     void LogIn(bool facebook)
     {
-        Facebook.Unity.FB.Identity = facebook ? Ann.Replace("]}", "],\"friends\":[{\"id\":\"1002\",\"name\":\"Bob Roy\"}]}") : "";
+        Facebook.Unity.FB.Identity = facebook ? Identity() : "";
         StartGame();
         Engine.RunFor(4f);
         Do(facebook ? "click LoginManager.LoginWithFacebook" : "click LoginManager.LoginAsGuest");
-        Assert.True(RunUntil(() => Screen().Contains(facebook ? "nameText_pvp: Ann Lee" : "nameText_pvp: Cameo")
-            && typeof(QuestionManager).GetField("questionData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QuestionManager.Instance) != null));
+        Assert.True(RunUntil(() => Screen().Contains(facebook ? "nameText_pvp: Ann Lee" : "nameText_pvp: Cameo") && QuestionsIn()));
     }
 
     /// <summary>Taps the right option (quickly: a six) whenever a question is open; false when none is.</summary>
@@ -106,15 +86,15 @@ public class PvpTests : World
     }
 
     [Fact]
-    public void RandomMatchPairsTwoWaitingPlayersAndPlaysALiveOverToAWin()
+    public void RandomMatchPairsTwoWaitingPlayersAndPlaysALiveOverToAWinThenProfileRematchAnotherOpponentAndChat()
     {
         string bob = Player("Bob Roy", "1002");
         LogIn(true);
         string me = UserManager.instance.userId;
         bool bobCreates;
-        string challenge = StartLive(bob, out bobCreates);
+        string first = StartLive(bob, out bobCreates);
 
-        Assert.True(RunUntil(() => { AnswerRight(); return PeerPlays(bob, me, challenge, bobCreates); }, 300));
+        Assert.True(RunUntil(() => { AnswerRight(); return PeerPlays(bob, me, first, bobCreates); }, 300));
         Assert.Equal("YOU WIN!", PvPManager.Instance.resultText2.text);
         Assert.True(RunUntil(() => Screen().Contains("scoreOpponent: 6/0"), 10));
         Engine.RunFor(5);
@@ -126,6 +106,28 @@ public class PvpTests : World
         var profile = As(bob, new LogEventRequest().SetEventKey("viewProfile").SetEventAttribute("Id", me)).GetGSData("scriptData").GetGSData("Data");
         Assert.Equal(1, profile.GetInt("wins"));
         Assert.Equal(runs, profile.GetInt("runs_pvp"));
+
+        Do("click PvPManager.ViewProfile");
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Bob Roy"), 10));
+        As(bob, new LogEventRequest().SetEventKey("rematchRequest").SetEventAttribute("opponent", me));
+        Assert.True(RunUntil(() => Screen().Contains("OPPONENT REQUESTED REMATCH"), 10));
+        GameSparksServer.TakeMessages(bob);
+        Do("click PvPManager.Rematch");
+        if (bobCreates)
+        {
+            Engine.RunFor(1);
+            Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "rematch");
+            BobStarts(bob, me);
+        }
+        Assert.True(RunUntil(() => PvPManager.Instance.challengeId != first && PvPManager.Instance.view.activeSelf, 10));
+        Do("click PvPManager.AnotherOpponent");
+        Assert.True(ChallengeManager.instance.pvpPreloader.activeSelf);
+        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "norematch");
+        StartLive(bob, out bobCreates, false);
+        Do("click PvPManager.Chat");
+        Engine.RunFor(1);
+        Assert.True(MainMenuScript.Instance.pvpGamesPanel.activeSelf && ChatsManager.Instance.chatInterface.activeSelf);
+        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "norematch");
     }
 
     [Fact]
@@ -273,38 +275,6 @@ public class PvpTests : World
         Assert.Contains("nameOpponent: Bob Roy", Screen());
         Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("type") == "ChallengeStartedMessage");
         Assert.DoesNotContain("Exception", log.ToString());
-    }
-
-    [Fact]
-    public void AfterALiveMatchProfileRematchAnotherOpponentAndChat()
-    {
-        string bob = Player("Bob Roy", "1002");
-        LogIn(true);
-        string me = UserManager.instance.userId;
-        bool bobCreates;
-        string first = StartLive(bob, out bobCreates);
-        Assert.True(RunUntil(() => { AnswerRight(); return PeerPlays(bob, me, first, bobCreates); }, 300));
-        Do("click PvPManager.ViewProfile");
-        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Bob Roy"), 10));
-        As(bob, new LogEventRequest().SetEventKey("rematchRequest").SetEventAttribute("opponent", me));
-        Assert.True(RunUntil(() => Screen().Contains("OPPONENT REQUESTED REMATCH"), 10));
-        GameSparksServer.TakeMessages(bob);
-        Do("click PvPManager.Rematch");
-        if (bobCreates)
-        {
-            Engine.RunFor(1);
-            Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "rematch");
-            BobStarts(bob, me);
-        }
-        Assert.True(RunUntil(() => PvPManager.Instance.challengeId != first && PvPManager.Instance.view.activeSelf, 10));
-        Do("click PvPManager.AnotherOpponent");
-        Assert.True(ChallengeManager.instance.pvpPreloader.activeSelf);
-        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "norematch");
-        StartLive(bob, out bobCreates, false);
-        Do("click PvPManager.Chat");
-        Engine.RunFor(1);
-        Assert.True(MainMenuScript.Instance.pvpGamesPanel.activeSelf && ChatsManager.Instance.chatInterface.activeSelf);
-        Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "norematch");
     }
 
     [Fact]

@@ -23,7 +23,7 @@ public class QuizTests : World
 
     void StartOver()
     {
-        Assert.True(RunUntil(() => File.Exists(StoredSet) && !Q.downloadPopup.activeSelf));
+        Assert.True(RunUntil(QuestionsIn));
         Q.RunsScored += r => { runs.Add(r); adsAfterBall.Add(Q.TorlaraAds.activeSelf); };
         Do("click SinglePlayerManager.StartSinglePlayer");
     }
@@ -115,7 +115,7 @@ public class QuizTests : World
     public void PowerUpsCostBailsOnePerBallAndOnlyWhenAffordable()
     {
         StartGame();
-        LogIn("{\"id\":\"1001\",\"name\":\"Ann Lee\",\"email\":\"ann@example.com\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"]}");
+        LogIn(Identity());
         Do("click AdControllerScript.ShowRewardedAd");
         Assert.True(RunUntil(() => IAPManager.Instance.GetBails() == 20));
         StartOver();

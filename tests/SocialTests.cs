@@ -6,14 +6,6 @@ using Xunit;
 
 public class SocialTests : World
 {
-    /// <summary>Another Facebook player, registered and connected through the server.</summary>
-    static string Player(string name, string fbId)
-    {
-        string id = GameSparksServer.Handle(null, new RegistrationRequest().SetUserName(name + "@example.com").SetPassword("password").SetDisplayName(name)).GetString("userId");
-        GameSparksServer.Handle(id, new FacebookConnectRequest().SetAccessToken("fb:" + fbId + ":" + name + ":" + name + "@example.com"));
-        return id;
-    }
-
     static void Event(string player, LogEventRequest request)
     {
         GameSparksServer.Handle(player, request);
@@ -21,7 +13,7 @@ public class SocialTests : World
 
     void LogInAsAnn()
     {
-        Facebook.Unity.FB.Identity = "{\"id\":\"1001\",\"name\":\"Ann\",\"email\":\"ann@example.com\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"]}";
+        Facebook.Unity.FB.Identity = Identity("Ann");
         StartGame();
         Engine.RunFor(4f);
         Do("click LoginManager.LoginWithFacebook");

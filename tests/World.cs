@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using GameSparks;
+using GameSparks.Api.Requests;
 using GameSparks.Core;
 using Host;
 using UnityEngine;
@@ -60,6 +62,27 @@ public abstract class World : IDisposable
         whileClosed?.Invoke();
         ResetStatics();
         StartGame();
+    }
+
+    /// <summary>Ann's Facebook identity, every permission granted, with Bob (1002) among her friends.</summary>
+    protected static string Identity(string name = "Ann Lee")
+    {
+        return "{\"id\":\"1001\",\"name\":\"" + name + "\",\"email\":\"ann@example.com\",\"permissions\":[\"public_profile\",\"email\",\"user_friends\"],\"friends\":[{\"id\":\"1002\",\"name\":\"Bob\"}]}";
+    }
+
+    /// <summary>Another player, registered through the server; with an fbId also connected to Facebook.</summary>
+    protected static string Player(string name, string fbId = null)
+    {
+        string id = GameSparksServer.Handle(null, new RegistrationRequest().SetUserName(name).SetPassword("password").SetDisplayName(name)).GetString("userId");
+        if (fbId != null) GameSparksServer.Handle(id, new FacebookConnectRequest().SetAccessToken("fb:" + fbId + ":" + name + ":" + name + "@example.com"));
+        return id;
+    }
+
+    /// <summary>The question set is loaded and its download popup (which blocks the back key) is gone.</summary>
+    protected static bool QuestionsIn()
+    {
+        var q = QuestionManager.Instance;
+        return typeof(QuestionManager).GetField("questionData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(q) != null && !q.downloadPopup.activeSelf;
     }
 
     protected void Do(string command) { Commands.Run(command); }
