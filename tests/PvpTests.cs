@@ -120,7 +120,9 @@ public class PvpTests : World
             BobStarts(bob, me);
         }
         Assert.True(RunUntil(() => PvPManager.Instance.challengeId != first && PvPManager.Instance.view.activeSelf, 10));
+        string second = PvPManager.Instance.challengeId;
         Do("click PvPManager.AnotherOpponent");
+        Assert.True(RunUntil(() => As(bob, new GetChallengeRequest().SetChallengeInstanceId(second)).GetGSData("challenge").GetString("state") == "WITHDRAWN", 5));
         Assert.True(ChallengeManager.instance.pvpPreloader.activeSelf);
         Assert.Contains(GameSparksServer.TakeMessages(bob), m => m.GetString("extCode") == "norematch");
         StartLive(bob, out bobCreates, false);
@@ -147,6 +149,8 @@ public class PvpTests : World
         Do("click PvPManager.GoToMainMenu");
         Assert.True(RunUntil(() => Screen().Contains("Bob Roy disconnected. Win by default."), 20));
         Assert.Equal(1, As(bob, new LogEventRequest().SetEventKey("viewProfile").SetEventAttribute("Id", me)).GetGSData("scriptData").GetGSData("Data").GetInt("wins"));
+        StartLive(bob, out bobCreates);
+        Assert.DoesNotContain("highlightsButton (disabled)", Screen());
     }
 
     [Fact]

@@ -94,6 +94,8 @@ public class TorlaraTests : World, IDisposable
         Assert.True(Until(() => Logged("Torlara SDK does not have ads"), 30));
         Assert.True(Logged("Could not connect to TORLARA server") && Logged("No offline stored campaigns found"));
         Assert.False(Torlara.Sdk.HasAds());
+        Do("click UIImageAdRenderer.OnPointerClick");
+        Assert.False(Logged("OpenURL"));
     }
 
     [Fact]

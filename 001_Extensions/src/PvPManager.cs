@@ -701,6 +701,7 @@ public class PvPManager : MonoBehaviour {
 		//UI
 		waitingStatusText.text = string.Empty;
 		rematchButton.interactable = true;
+		highlightsButton.interactable = true;
 		waitingForRematch = false;
 		opponentWaitingForRematch = false;
 

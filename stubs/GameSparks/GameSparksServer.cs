@@ -743,6 +743,10 @@ namespace GameSparks
                         s.Script(S("ID"), "startOffline", Obj("Opponent", me));
                         return null;
                     case "noRematch":
+                        foreach (Challenge turnedDown in s.Challenges.Values.Where(x => x.ShortCode == "pvp" && x.State == "RUNNING" && !x.ScriptData.ContainsKey("offline") && x.Members.Contains(me) && x.Members.Contains(S("opponent"))))
+                        {
+                            turnedDown.State = "WITHDRAWN";
+                        }
                         s.Script(S("opponent"), "norematch", Obj("Opponent", me));
                         return null;
                     case "stoptimer":

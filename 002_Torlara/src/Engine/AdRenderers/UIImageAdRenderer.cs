@@ -48,6 +48,9 @@ namespace Torlara.Engine.AdRenderers
 
 		public void OnPointerClick(PointerEventData eventData)
 		{
+			if(!hasImage)
+				return;
+
 			Sdk.ReportClickAndOpenLink(creativeTag);
 		}
 	}
