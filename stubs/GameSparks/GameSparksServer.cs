@@ -76,7 +76,7 @@ namespace GameSparks
                 {
                     p.LastDisconnect = Now;
                 }
-                foreach (Challenge c in s.Challenges.Values.Where(x => x.ShortCode == "pvp" && x.State == "RUNNING" && !x.ScriptData.ContainsKey("offline") && x.Members.Contains(playerId)))
+                foreach (Challenge c in s.LiveOvers(playerId))
                 {
                     c.Put("DCWinner", c.Other(playerId));
                     s.Result(c, c.Other(playerId));
@@ -281,6 +281,12 @@ namespace GameSparks
             {
                 Player p;
                 return id != null && Players.TryGetValue(id, out p) ? p : null;
+            }
+
+            // The running live (not offline) head-to-head challenges the player is in.
+            public IEnumerable<Challenge> LiveOvers(string player)
+            {
+                return Challenges.Values.Where(x => x.ShortCode == "pvp" && x.State == "RUNNING" && !x.ScriptData.ContainsKey("offline") && x.Members.Contains(player));
             }
 
             public void Send(string to, string type, JsonObject message)
@@ -743,7 +749,7 @@ namespace GameSparks
                         s.Script(S("ID"), "startOffline", Obj("Opponent", me));
                         return null;
                     case "noRematch":
-                        foreach (Challenge turnedDown in s.Challenges.Values.Where(x => x.ShortCode == "pvp" && x.State == "RUNNING" && !x.ScriptData.ContainsKey("offline") && x.Members.Contains(me) && x.Members.Contains(S("opponent"))))
+                        foreach (Challenge turnedDown in s.LiveOvers(me).Where(x => x.Members.Contains(S("opponent"))))
                         {
                             turnedDown.State = "WITHDRAWN";
                         }
