@@ -93,9 +93,19 @@ public class LoginTests : World
 
         LoginAsAnn();
         Assert.Equal("1001", UserManager.instance.facebookId);
+        Assert.Null(GameSparksServer.Handle(null, new AuthenticationRequest().SetUserName("ann@example.com").SetPassword("password")).GetString("userId"));
         Restart();
         Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Ann Lee"), 10));
         Assert.DoesNotContain("loginPanel", Screen());
+    }
+
+    [Fact]
+    public void FacebookLoginWithoutAnEmailLogsIn()
+    {
+        StartGame();
+        FB.Identity = Identity().Replace("\"email\":\"ann@example.com\",", "");
+        Do("click LoginManager.LoginWithFacebook");
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Ann Lee"), 10));
     }
 
     [Fact]

@@ -195,6 +195,8 @@ public class LoginManager : MonoBehaviour
                 if (response.HasErrors)
                 {
                     Debug.Log("Something failed when connecting with Facebook " + response.Errors);
+                    loginPanel.SetActive(true);
+                    loginPreloader.SetActive(false);
                 }
                 else
                 {
@@ -255,12 +257,19 @@ public class LoginManager : MonoBehaviour
             }
             FB.API("/me?fields=email,name", HttpMethod.GET, GraphResult =>
             {
-                email = GraphResult.ResultDictionary["email"] as string;
+                if (GraphResult.Error != null)
+                {
+                    loginPanel.SetActive(true);
+                    loginPreloader.SetActive(false);
+                    return;
+                }
+                email = (GraphResult.ResultDictionary.ContainsKey("email") ? GraphResult.ResultDictionary["email"] : GraphResult.ResultDictionary["id"]) as string;
+                password = PlayerPrefs.GetString(email + "Password", Guid.NewGuid().ToString("N"));
                 if (PlayerPrefs.HasKey(email))
                 {
                     new GameSparks.Api.Requests.AuthenticationRequest()
                    .SetUserName(email)
-                   .SetPassword("password")
+                   .SetPassword(password)
                    .Send((response2) =>
                    {
                        GameSparksLogin(fbResult);
@@ -270,16 +279,17 @@ public class LoginManager : MonoBehaviour
                 {
                     new GameSparks.Api.Requests.RegistrationRequest()
                     .SetUserName(email)
-                    .SetPassword("password")
+                    .SetPassword(password)
                     .SetDisplayName(GraphResult.ResultDictionary["name"] as string)
                     .Send((response) =>
                     {
                         PlayerPrefs.SetInt(email, 1);
                         if (!response.HasErrors)
                         {
+                            PlayerPrefs.SetString(email + "Password", password);
                             new GameSparks.Api.Requests.AuthenticationRequest()
                                 .SetUserName(email)
-                                .SetPassword("password")
+                                .SetPassword(password)
                                 .Send((response2) =>
                                 {
                                     GameSparksLogin(fbResult);
@@ -299,7 +309,7 @@ public class LoginManager : MonoBehaviour
                             {
                                 new GameSparks.Api.Requests.AuthenticationRequest()
                                     .SetUserName(email)
-                                    .SetPassword("password")
+                                    .SetPassword(password)
                                     .Send((response2) =>
                                     {
                                         GameSparksLogin(fbResult);
@@ -409,8 +419,8 @@ public class LoginManager : MonoBehaviour
         {
             IDictionary dict = fbResult.ResultDictionary as IDictionary;
             new GameSparks.Api.Requests.ChangeUserDetailsRequest()
-                    .SetNewPassword("password")
-                    .SetOldPassword("password")
+                    .SetNewPassword(password)
+                    .SetOldPassword(password)
                     .SetDisplayName(dict["name"].ToString())
                     .Send((response) =>
                     {
@@ -468,6 +478,11 @@ public class LoginManager : MonoBehaviour
                                 .SetPassword("password")
                                 .Send((response2) =>
                                 {
+                                    if (response2.HasErrors)
+                                    {
+                                        loginPreloader.SetActive(false);
+                                        return;
+                                    }
                                     new GameSparks.Api.Requests.ChangeUserDetailsRequest()
                                         .SetOldPassword("password")
                                         .SetDisplayName("Cameo" + UnityEngine.Random.Range(0, 50000))
@@ -477,6 +492,10 @@ public class LoginManager : MonoBehaviour
                                         });
                                 });
                         }
+                        else
+                        {
+                            loginPreloader.SetActive(false);
+                        }
                     }
                     else
                     {
@@ -485,6 +504,11 @@ public class LoginManager : MonoBehaviour
                                 .SetPassword("password")
                                 .Send((response2) =>
                                 {
+                                    if (response2.HasErrors)
+                                    {
+                                        loginPreloader.SetActive(false);
+                                        return;
+                                    }
                                     GuestLoginComplete();
                                 });
                     }
@@ -550,6 +574,7 @@ public class LoginManager : MonoBehaviour
         }
     }
     private string email;
+    private string password;
 
 
 }
