@@ -209,8 +209,8 @@ public class UserManager : MonoBehaviour {
                                         multiplier = (int)response.ScriptData.GetInt("multiplier") / 10.0f;
                                         ChallengeManager.instance.demo2 = multiplier;
                                         ChallengeManager.instance.demo = exp;
-										if (lastDisconnect.DayOfYear != DateTime.Today.DayOfYear) {
-                                            if(lastDisconnect.AddDays(1).DayOfYear == DateTime.Today.DayOfYear)
+										if (lastDisconnect.Date != DateTime.Today) {
+                                            if(lastDisconnect.AddDays(1).Date == DateTime.Today)
                                             {
 
 												PlayerPrefs.SetInt ("GamesToday", 0);
@@ -682,6 +682,7 @@ public class UserManager : MonoBehaviour {
                 {
                     if (data.GetInt("level") != level)
                     {
+                        bool levelledUp = fetchComplete && data.GetInt("level") > level;
                         level = (int)data.GetInt("level");
 
 
@@ -707,7 +708,9 @@ public class UserManager : MonoBehaviour {
 							bailsAwarded = 10;
 						}
 
-						IAPManager.Instance.AddBails (bailsAwarded);
+						if (levelledUp) {
+							IAPManager.Instance.AddBails (bailsAwarded);
+						}
 
                     }
 
@@ -913,6 +916,10 @@ public class UserManager : MonoBehaviour {
 		WWW www = new WWW ("http://graph.facebook.com/" + facebookId + "/picture?width=" + x + "&height=" + x);
 
 		yield return www;
+
+		if (www.error != null) {
+			yield break;
+		}
 
 		Texture2D tempPic = new Texture2D (x, x);
 		www.LoadImageIntoTexture (tempPic);
