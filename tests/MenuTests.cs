@@ -45,7 +45,8 @@ public class MenuTests : World
         Assert.True(RunUntil(() => Menu.img2.sprite != null && Menu.img2.sprite.name == "2", 14f));
         Assert.True(RunUntil(() => Menu.img1.sprite != null && Menu.img1.sprite.name == "3", 14f));
         Assert.True(RunUntil(() => Menu.img2.sprite.name == "4", 14f));
-        Assert.True(RunUntil(() => Menu.img1.sprite.name == "1", 14f));
+        Assert.True(RunUntil(() => Menu.img1.sprite.name == "5", 14f));
+        Assert.True(RunUntil(() => Menu.img2.sprite.name == "1", 14f));
 
         Do("click MainMenuScript.ToggleSidePanel");
         Assert.True(Menu.sidePanelAnimator.bools["Open"]);

@@ -67,7 +67,7 @@ public class AudioManager : MonoBehaviour
 
     public void PlayGameMusic()
     {
-        if (!gameMusic.isPlaying && sfx)
+        if (!gameMusic.isPlaying && music)
         {
             gameMusic.Play();
         }

@@ -108,6 +108,7 @@ public class ComsManager : MonoBehaviour
                 PlayerPrefsX.SetDouble("MaintenanceTime", timestamp);
                 SetTime(timespan);
                 maintenanceIndicator.SetActive(true);
+                CancelInvoke("CountDown");
                 CountDown();
                 PlayerPrefs.SetInt("Maintenance", 1);
                 loadingIndicator.SetActive(false);

@@ -370,9 +370,10 @@ public class MainMenuScript : MonoBehaviour
 	/// </summary>
 	public void CloseHelp()
     {
-        // Unlike the other close methods, help always returns to the home panel, even from a
-        // lobby.
-        ShowMainPanel();
+        if (!partnershipGamesPanel.activeInHierarchy && !pvpGamesPanel.activeInHierarchy)
+        {
+            ShowMainPanel();
+        }
         helpPanel.SetActive(false);
         DetermineScreen();
     }
@@ -409,7 +410,7 @@ public class MainMenuScript : MonoBehaviour
 	/// </summary>
 	public void LoginSwitch()
     {
-        // Resets to the tap-to-start state and closes only the top lobby layer, then returns home.
+        // Resets to the tap-to-start state, closes the open lobby, then returns home.
         tapToStartButton.SetActive(true);
         homeButtons.SetActive(false);
         sidePanelParent.SetActive(false);
@@ -418,6 +419,7 @@ public class MainMenuScript : MonoBehaviour
             if (friendsPanelPvp.activeInHierarchy)
             {
                 HideFriendsPanel_Pvp();
+                HidePVPGamesPanel();
             }
             else
             {
@@ -429,6 +431,7 @@ public class MainMenuScript : MonoBehaviour
             if (friendsPanel.activeInHierarchy)
             {
                 HideFriendsPanel_Partnership();
+                HidePartnershipGamesPanel();
             }
             else
             {
@@ -481,8 +484,6 @@ public class MainMenuScript : MonoBehaviour
     {
         homePanel.SetActive(false);
         inMainMenu = false;
-        // Clearing shouldTransit also stops chains restarted from FadeOut, which are started by
-        // reference and not stopped by name.
         shouldTransit = false;
         StopCoroutine("changeBG");
     }
@@ -899,8 +900,7 @@ public class MainMenuScript : MonoBehaviour
         {
             if (image1Active)
             {
-                // images[currentBG + 1] is loaded, so images needs at least two entries; the last
-                // entry is never shown because the index wraps at Length - 2.
+                // images[currentBG + 1] is loaded, so images needs at least two entries.
                 img2.sprite = Resources.Load<Sprite>(images[currentBG + 1]);
                 StartCoroutine(FadeOut(img1));
                 StartCoroutine(FadeIn(img2));
@@ -919,8 +919,8 @@ public class MainMenuScript : MonoBehaviour
             currentBG++;
 
             // currentBG is reset to -1 so the next load uses index 0. With 5 images the shown
-            // indexes run 1, 2, 3, then 0, 1, and so on.
-            if (currentBG == images.Length - 2)
+            // indexes run 1, 2, 3, 4, then 0, 1, and so on.
+            if (currentBG == images.Length - 1)
             {
                 currentBG = -1;
             }
@@ -945,7 +945,7 @@ public class MainMenuScript : MonoBehaviour
         transiting = false;
         if (homePanel.activeInHierarchy && shouldTransit)
         {
-            StartCoroutine(changeBG());
+            StartCoroutine("changeBG");
         }
         yield return null;
     }

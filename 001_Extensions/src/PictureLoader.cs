@@ -39,6 +39,8 @@ public class PictureLoader : MonoBehaviour {
 		string url = "http://graph.facebook.com/"+fbid+"/picture?width="+x+"&height="+x;
 		WWW www = new WWW(url);
 		yield return www;
+		if(www.error != null)
+			yield break;
 		// LoadImageIntoTexture replaces this size with the downloaded image's, so the Rect reads
 		// the size after loading.
 		Texture2D tempPic = new Texture2D(x, x);

@@ -186,6 +186,8 @@ namespace UnityEngine
             invokes.Add(new Pending { target = target, method = method, at = Time.time + delay });
         }
 
+        internal static void CancelInvoke(MonoBehaviour target, string method) { invokes.RemoveAll(p => p.target == target && p.method == method); }
+
         internal static void ScheduleDestroy(Object o) { if (!doomed.Contains(o)) doomed.Add(o); }
 
         static void Kill(Object o)
