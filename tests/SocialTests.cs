@@ -1,6 +1,7 @@
 using System.Linq;
 using GameSparks;
 using GameSparks.Api.Requests;
+using GameSparks.Core;
 using UnityEngine;
 using Xunit;
 
@@ -120,7 +121,14 @@ public class SocialTests : World
         Assert.True(RunUntil(() => Shows("userNameLabel: Carl") && Shows("favouredPartnerName: NA"), 10));
         Do("click ProfileView.GetPlayerData " + bob + " 1002 Bob");
         Assert.True(RunUntil(() => Shows("userNameLabel: Bob") && !ProfileView.Instance.preloader.activeSelf, 10));
+        Do("click ProfileView.GetPlayerData " + bob + " 1002 Bob");
+        GS.Reachable = false;
+        Engine.Frame();
+        GS.Reachable = true;
+        Assert.True(RunUntil(() => Shows("favouredPartnerName: NA") && !ProfileView.Instance.preloader.activeSelf, 10));
+        GS.Reachable = false;
         Do("click ProfileView.Pvp");
+        GS.Reachable = true;
         Assert.True(RunUntil(() => Shows("nameOpponent: Bob"), 10));
         Assert.False(ProfileView.Instance.view.activeSelf);
     }
@@ -144,6 +152,7 @@ public class SocialTests : World
         for (int i = 0; i < 16; i++)
         {
             Event(Player("Runner" + i, "30" + i), new LogEventRequest().SetEventKey("addRuns").SetEventAttribute("runs", 100 - i));
+            Event(carl, new LogEventRequest().SetEventKey("postPartnershipScore").SetEventAttribute("ID", "p" + i).SetEventAttribute("partner", bob).SetEventAttribute("score", 50 - i));
         }
         Event(bob, new LogEventRequest().SetEventKey("addRuns").SetEventAttribute("runs", 5));
         Event(bob, new LogEventRequest().SetEventKey("addWin").SetEventAttribute("count", 2));
@@ -151,17 +160,26 @@ public class SocialTests : World
         Event(bob, new LogEventRequest().SetEventKey("postPartnershipScore").SetEventAttribute("ID", "c1").SetEventAttribute("partner", carl).SetEventAttribute("score", 90));
         LogInAsAnn();
 
+        GS.Reachable = false;
+        Do("click LeaderboardScript.GetLeaderBoardData");
+        GS.Reachable = true;
+        Assert.True(RunUntil(() => MainMenuScript.currentMenu == "Leaderboard", 10));
+        Do("click LeaderboardScript.CloseLeaderboard");
         Do("click LeaderboardScript.GetLeaderBoardData");
         var board = LeaderboardScript.Instance;
         Assert.True(RunUntil(() => MainMenuScript.currentMenu == "Leaderboard", 10));
         Assert.True(board.leaderboadPanel.activeSelf);
-        Assert.Equal(new[] { 16, 1, 1, 1 }, new[] { board.runsCount, board.winCount, board.perfectCount, board.partnershipCount });
+        Assert.Equal(new[] { 16, 1, 1, 16 }, new[] { board.runsCount, board.winCount, board.perfectCount, board.partnershipCount });
         Assert.True(Shows("countLabel: 90") && Shows("userNameLabel1: Bob") && Shows("userNameLabel2: Carl") && Shows("countLabel: 100"));
 
         Do("click LeaderboardScript.RunsBoardScroll 0,0.5");
         Do("click LeaderboardScript.RunsBoardScroll 0,0");
         Assert.True(RunUntil(() => board.runsCount == 17, 10));
         Assert.True(Shows("positionLabel: 17"));
+        Do("click LeaderboardScript.PartnershipBoardScroll 0,0.0001");
+        Assert.True(RunUntil(() => board.partnershipCount == 17, 10));
+        Do("click LeaderboardScript.GetLeaderBoardData");
+        Assert.True(RunUntil(() => board.runsCount == 16 && board.partnershipCount == 16, 10));
 
         Do("click LeaderboardScript.PvpDataToggle false");
         Do("click LeaderboardScript.WinsDataToggle false");

@@ -78,7 +78,7 @@ public class ChatsManager : MonoBehaviour
                     correctChat = newChat.GetComponent<ChatScript>();
                     // friendId is set before SetData. With fb id "X", SetData asks the server for
                     // the Facebook id by friendId.
-                    correctChat.friendId = message.OwnerId;
+                    correctChat.friendId = oId;
                     correctChat.SetData(message.TeamId, message.Who, "X", null);
                     activeChats.Add(correctChat);
                 }
@@ -183,7 +183,8 @@ public class ChatsManager : MonoBehaviour
             //Request goes out to specific team to get messages. If a team has messages
             //Messages are displayed on the ChatScript that is currently active
             new ListTeamChatRequest().SetTeamId(t.TeamId).Send((chatResponse) => {
-                List<GSData> messages = chatResponse.BaseData.GetGSDataList("messages");
+                // A failed reply has no messages list and loads nothing for this team.
+                List<GSData> messages = chatResponse.BaseData.GetGSDataList("messages") ?? new List<GSData>();
                 // Messages older than the last ClearHistory timestamp for this team are skipped.
                 double lastClear = PlayerPrefsX.GetDouble(t.TeamId);
                 // Walks from the last message to the first, and the sibling index grows as i
@@ -241,6 +242,8 @@ public class ChatsManager : MonoBehaviour
         }
         //Open currently active chat
         OpenChatInterface();
+        if (!chatInterface.activeSelf)
+            return;
         //If no chat instance is currently active for the player in conversation, create a new one and fill in data
         //Otherwise just tell chats manager to open the active instance)
         if (currentChat == null)

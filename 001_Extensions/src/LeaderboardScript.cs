@@ -50,26 +50,28 @@ public class LeaderboardScript : MonoBehaviour
         ChallengeManager.instance.partnershipPreloader.SetActive(true);
         leaderboadPanel.SetActive(true);
 
-        // Rows are destroyed before the counts are reused as offsets, but the counts themselves
-        // are reset only in CloseLeaderboard, so reopening without closing fetches from the old
-        // offsets.
+        // Rows are destroyed and the counts zeroed, so reopening without closing fetches from
+        // offset 0 again.
         foreach (GameObject entry in runsEntries)
         {
             Destroy(entry);
         }
         runsEntries.Clear();
+        runsCount = 0;
 
         foreach (GameObject entry in perfectEntries)
         {
             Destroy(entry);
         }
         perfectEntries.Clear();
+        perfectCount = 0;
 
         foreach (GameObject entry in winEntries)
         {
             Destroy(entry);
         }
         winEntries.Clear();
+        winCount = 0;
 
 
 
@@ -78,6 +80,7 @@ public class LeaderboardScript : MonoBehaviour
             Destroy(entry);
         }
         partnershipEntries.Clear();
+        partnershipCount = 0;
 
 
         // Cleared so a request still in flight from an earlier opening does not block the fresh
@@ -152,8 +155,7 @@ public class LeaderboardScript : MonoBehaviour
 
     public void PartnershipBoardScroll(Vector2 pos)
     {
-        // Unlike the other boards this needs the scroll position to be exactly zero.
-        if (pos.y == 0f && partnershipCount % 16 == 0)
+        if (pos.y < 0.001f && partnershipCount % 16 == 0)
         {
             GetData_PartnershipBoard(16);
         }
@@ -296,12 +298,14 @@ public class LeaderboardScript : MonoBehaviour
             partnershipPreloader.SetActive(true);
             new LogEventRequest().SetEventKey("partnershipLeaderboardData").SetEventAttribute("EntryCount", EntriesToLoad).SetEventAttribute("skipLimit", partnershipCount).Send((response) =>
             {
-                // An empty or failed reply returns before load is decremented, so on the first
-                // opening the shared preloader stays up and the screen is not revealed.
+                // An empty or failed reply adds no rows, but still counts towards load, so the
+                // screen is revealed when it is the last reply.
                 if (response.ScriptData == null || response.ScriptData.GetGSDataList("Data") == null)
                 {
                     partnershipPreloader.SetActive(false);
                     partnershipLoading = false;
+                    if (--load == 0 && ChallengeManager.instance.partnershipPreloader.activeSelf)
+                        Invoke("ShowLeaderboard", UserManager.instance.facebookId == "X" ? 3f : 0f);
                     return;
                 }
 

@@ -30,6 +30,7 @@ public class PartnerhipFirstTurn : MonoBehaviour
     int sixes;
     int fours;
     List<string> friend;
+    const string notStarted = "Your partnership could not be started, please try again";
 
     void Start () 
     {
@@ -213,10 +214,11 @@ public class PartnerhipFirstTurn : MonoBehaviour
 							.Send ((response) => {
 								if (response.HasErrors)
 								{
-									// On failure the counters reset, but the panel below is still
-									// shown.
+									// On failure the counters reset, and the panel below says the
+									// partnership was not started.
 									totalRunsTemp = 0;
 									turnsTaken = 0;
+									PartnershipSummary.Instance.statusText_firstTurn.text = notStarted;
 								} else 
 								{
 									new GameSparks.Api.Requests.LogEventRequest ()
@@ -241,6 +243,7 @@ public class PartnerhipFirstTurn : MonoBehaviour
 							{
 								totalRunsTemp = 0;
 								turnsTaken = 0;
+								PartnershipSummary.Instance.statusText_firstTurn.text = notStarted;
 							} else 
 							{
 								// Public challenges made by a player still using the "X" Facebook
@@ -263,7 +266,8 @@ public class PartnerhipFirstTurn : MonoBehaviour
 							});
 			}
 
-            // This runs straight away, without waiting for either request to reply.
+            // This runs straight away, without waiting for either request to reply; a failed
+            // request replaces the status text.
             PartnershipSummary.Instance.nameGameOver.text = UserManager.instance.userName;
             PartnershipSummary.Instance.profilePicGameOver.sprite = UserManager.instance.profilePicture.sprite;
             PartnershipSummary.Instance.statusText_firstTurn.text = "Hold on now! Your partner is gearing up and will join you soon";

@@ -20,7 +20,7 @@ public class PartnershipBoardEntry : MonoBehaviour
 	public Text positionLabel;
 	public Text countLabel;
 
-    bool loaded;
+    bool loaded1, loaded2;
 
 	/// <summary>
 	/// Pictures load only if the row is active now. Otherwise OnEnable starts them later.
@@ -90,13 +90,14 @@ public class PartnershipBoardEntry : MonoBehaviour
         int x = 100;
 		WWW www = new WWW ("http://graph.facebook.com/" + facebookId1 + "/picture?width=" + x + "&height=" + x);
 		yield return www;
+        if (www.error != null)
+            yield break;
 
 		Texture2D tempPic = new Texture2D (x, x);
 		www.LoadImageIntoTexture (tempPic);
 		profilePicture1.sprite = Sprite.Create (tempPic, new Rect (0, 0, tempPic.width, tempPic.height), new Vector2 (0.5f, 0.5f));
-        // Shared by both picture coroutines, so once either one finishes, OnEnable will not start
-        // either again.
-        loaded = true;
+        // Once this picture is in, OnEnable will not start its coroutine again.
+        loaded1 = true;
 	}
 
     public IEnumerator picCoroutine2()
@@ -112,18 +113,23 @@ public class PartnershipBoardEntry : MonoBehaviour
         int x = 100;
         WWW www = new WWW("http://graph.facebook.com/" + facebookId2 + "/picture?width=" + x + "&height=" + x);
         yield return www;
+        if (www.error != null)
+            yield break;
 
         Texture2D tempPic = new Texture2D(x, x);
         www.LoadImageIntoTexture(tempPic);
         profilePicture2.sprite = Sprite.Create(tempPic, new Rect(0, 0, tempPic.width, tempPic.height), new Vector2(0.5f, 0.5f));
-        loaded = true;
+        loaded2 = true;
     }
 
     void OnEnable()
     {
-        if (!loaded)
+        if (!loaded1)
         {
             StartCoroutine(picCoroutine1());
+        }
+        if (!loaded2)
+        {
             StartCoroutine(picCoroutine2());
         }
     }

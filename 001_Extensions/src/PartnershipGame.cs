@@ -280,11 +280,14 @@ public class PartnershipGame : MonoBehaviour
 									.Send ((response) => {
 									if (response.HasErrors)
 									{
-										// On failure the session counters return to where they
-										// started, but myTotalRuns and myRunsSet keep the changes
-										// from this set.
+										// On failure every counter returns to where it stood before
+										// this set, so playing it again does not count it twice.
 										totalRunsTemp = totalRuns;
 										turnsTaken = 0;
+										myTotalRuns -= runsThisSession;
+										myTotalTurns -= 3;
+										myRunsSet.RemoveAt (myRunsSet.Count - 1);
+										runsThisSession = sixes = fours = 0;
 									}
 									else
 									{

@@ -226,9 +226,10 @@ public class PartnershipSummary : MonoBehaviour {
 		total.partnerRuns.text = opponentRuns.ToString();
 		total.set.text = (myRuns+opponentRuns).ToString();
 		// Each bar's inset is the other side's share out of 100, e.g. 30 vs 70 runs gives a left
-		// inset of 70 and a right inset of -30.
-		total.myRunsFiller.GetComponent<RectTransform>().offsetMin = new Vector2(100f-(myRuns*100f)/(myRuns+opponentRuns), total.myRunsFiller.GetComponent<RectTransform>().offsetMin.y);
-		total.partnerRunsFiller.GetComponent<RectTransform>().offsetMax = new Vector2(-(100f-(opponentRuns*100f)/(myRuns+opponentRuns)), total.partnerRunsFiller.GetComponent<RectTransform>().offsetMax.y);
+		// inset of 70 and a right inset of -30. With no runs at all both bars stay empty.
+		int runsTotal = myRuns+opponentRuns > 0 ? myRuns+opponentRuns : 1;
+		total.myRunsFiller.GetComponent<RectTransform>().offsetMin = new Vector2(100f-(myRuns*100f)/runsTotal, total.myRunsFiller.GetComponent<RectTransform>().offsetMin.y);
+		total.partnerRunsFiller.GetComponent<RectTransform>().offsetMax = new Vector2(-(100f-(opponentRuns*100f)/runsTotal), total.partnerRunsFiller.GetComponent<RectTransform>().offsetMax.y);
 
         // Scrolls the list back to the top after every rebuild.
         scroll.verticalNormalizedPosition = 1;

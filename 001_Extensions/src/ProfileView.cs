@@ -225,6 +225,13 @@ public class ProfileView : MonoBehaviour
 												if (fbid == "X") {
 														EnableView ();
 												}
+												// A failed lookup opens the view as if there were no partner.
+												if (response2.ScriptData == null) {
+														EnableView ();
+														favouredPartnerName.text = "NA";
+														profilePicture_PreferredPartner.sprite = UserManager.instance.defaultSprite;
+														return;
+												}
 												// ViewPartnerProfile relies on this name being
 												// something other than "NA" before it uses the
 												// partner ids stored here.
@@ -393,7 +400,7 @@ public class ProfileView : MonoBehaviour
 				UserManager.instance.UpdateAvailableStatus (0);
 				FriendEntryPvP.activeInstance = null;
 				new GameSparks.Api.Requests.LogEventRequest ().SetEventKey ("getData").SetEventAttribute ("playerid", playerid).Send ((response) => {
-						if ((bool)response.ScriptData.GetBoolean ("online") && (int)response.ScriptData.GetInt ("available") == 1) {
+						if (response.ScriptData != null && response.ScriptData.GetBoolean ("online") == true && response.ScriptData.GetInt ("available") == 1) {
 								ChallengeManager.instance.PvP_Friend (new List<string> {
 										playerid
 								});
