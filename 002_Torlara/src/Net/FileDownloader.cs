@@ -81,11 +81,13 @@ namespace Torlara.Net
 
                 timer.Elapsed += (sender, e) =>
                 {
+                    timer.Stop();
                     if (isDone) return;
                     
                     // On the last attempt the timeout is reported; otherwise a fresh attempt
-                    // starts. isDone is then set, which also stops callbacks of the retry and lets
-                    // Update destroy this object.
+                    // starts. isDone is set before the retry, which clears it again, so the retry
+                    // goes on and only its own end lets Update destroy this object.
+                    isDone = true;
                     if (trialsAllowed == 1)
                     {
                         args.success = false;
@@ -93,16 +95,16 @@ namespace Torlara.Net
                         callback.Invoke(args);
                     }
                     else Download(callback, timeout, trialsAllowed - 1);
-
-                    isDone = true;
                 };
 
                 wc.DownloadProgressChanged += (sender, e) => { timer.Start(); };
 
                 wc.DownloadDataCompleted += (sender, e) =>
                 {
+                    timer.Stop();
                     if (isDone) return;
                     
+                    isDone = true;
                     if (e.Error != null || e.Cancelled)
                     {
                         if (trialsAllowed == 1)
@@ -130,7 +132,6 @@ namespace Torlara.Net
                             callback.Invoke(args);
                         }
                     }
-                    isDone = true;
                 };
 
                 SubscribeToTermination(() =>

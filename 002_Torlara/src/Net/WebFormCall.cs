@@ -75,6 +75,7 @@ namespace Torlara.Net
 
                     timer.Elapsed += (sender, e) =>
                     {
+                        timer.Stop();
                         if (isDone) return;
 
                         // Set before retrying so this attempt's late completion is ignored; the
@@ -82,12 +83,13 @@ namespace Torlara.Net
                         isDone = true;
 
                         if (maxAttempts == 1)
-                            Report(callback, false, "Timed out after " + maxAttempts + " attempts, each waiting for upto " + timeout + " ms", timeout * maxAttempts);
+                            Report(callback, false, "Timed out after " + (usedAttempts + 1) + " attempts, each waiting for upto " + timeout + " ms", timeout * (usedAttempts + 1));
                         else Send(timeout, maxAttempts - 1, callback);
                     };
 
                     webclient.UploadValuesCompleted += (sender, e) =>
                     {
+                        timer.Stop();
                         if (isDone) return;
 
                         isDone = true;

@@ -59,18 +59,20 @@ namespace Torlara.Net
 
                     timer.Elapsed += (sender, e) =>
                     {
+                        timer.Stop();
                         if (isDone) return;
 
                         isDone = true;
 
                         if (maxAttempts == 1)
-                            Report(callback, false, "Timed out after " + maxAttempts + " attempts, each waiting for upto " + timeout + " ms", timeout * maxAttempts);
+                            Report(callback, false, "Timed out after " + (usedAttempts + 1) + " attempts, each waiting for upto " + timeout + " ms", timeout * (usedAttempts + 1));
                         else
                             Send(timeout, maxAttempts - 1, callback);
                     };
 
                     webclient.UploadStringCompleted += (sender, e) =>
                     {
+                        timer.Stop();
                         if (isDone) return;
 
                         isDone = true;
