@@ -19,9 +19,9 @@ namespace Torlara.Engine.ImageExtensions
 		// opacity should be between 0 and 1 : 0 signifies full transparency, 1 signifies full opacity.
 		internal static void Process(Texture2D baseTexture, Texture2D overlayTexture, Vector2 overlayPosition, float opacity)
 		{
-			// Inverts opacity, so 1 becomes 0.001 and 0 becomes 0.999. An input of 0.5 gives
-			// proportionalOpacity 127.
-			opacity = Mathf.Clamp(((1.0f) - opacity), 0.001f, 0.999f);	//stay away from extreme 0 and extreme 1, as it causes Color32 clamping / derailing problems.
+			// Keeps opacity within 0.001 and 0.999, so 1 gives proportionalOpacity 254. An input of
+			// 0.5 gives proportionalOpacity 127.
+			opacity = Mathf.Clamp(opacity, 0.001f, 0.999f);	//stay away from extreme 0 and extreme 1, as it causes Color32 clamping / derailing problems.
 			byte proportionalOpacity = (byte)(255.0f * opacity);
 			
 			int width = baseTexture.width;
@@ -49,10 +49,11 @@ namespace Torlara.Engine.ImageExtensions
 				{
 					x = topLeftIndexX + j;
 					y = topLeftIndexY + i;
-					// Indices outside the pixel array throw and are skipped.
+					// Columns outside the base are clipped; rows outside it throw and are skipped.
+					if (x < 0 || x >= width) continue;
 					try
 					{
-						newColors[baseTexture.IndexFromCoOrds(x, y)] = InterpolateColors(baseColors[(y * width) + x], overlayColors[(i * overlayWidth) + j], (byte)(overlayColors[(i * overlayWidth) + j].a * proportionalOpacity));
+						newColors[baseTexture.IndexFromCoOrds(x, y)] = InterpolateColors(baseColors[(y * width) + x], overlayColors[(i * overlayWidth) + j], (byte)(overlayColors[(i * overlayWidth) + j].a * proportionalOpacity / 255));
 					}
 					catch{}
 				}

@@ -66,7 +66,7 @@ namespace Torlara.Engine.ImageExtensions
 			{
 				for (int x = 1; x < newDimsX - 1; x++)
 				{
-					if(IsColor32Black(rotatedPixels[y * newDimsX + x]) )
+					if(IsColor32Black(rotatedPixels[y * newDimsX + x]) && !IsColor32Black(rotatedPixels[y * newDimsX + x + 1]))
 						rotatedPixels[y * newDimsX + x] = rotatedPixels[y * newDimsX + x - 1];		
 				}
 			}
@@ -80,7 +80,8 @@ namespace Torlara.Engine.ImageExtensions
 		
 		private static Vector2 DimsAfterRotation(int height, int width, float rotationInDegrees)
 		{
-			// Folds the angle, so 150 degrees is treated as 30.
+			// Folds the angle, so 150, -30 and 210 degrees are all treated as 30.
+			rotationInDegrees = ((rotationInDegrees % 180) + 180) % 180;
 			float appliedAngle = Mathf.Min(rotationInDegrees, 180 - rotationInDegrees);
 			float rotationInRadians = Commons.RadiansFromDegrees(appliedAngle);
 			
