@@ -107,8 +107,20 @@ public class TorlaraTests : World, IDisposable
     }
 
     [Fact]
+    public void T1_AnSdkThatCannotMakeItsFolderStillAnswersNoAds()
+    {
+        Directory.CreateDirectory(dataFolder);
+        File.WriteAllText(Path.Combine(dataFolder, "torlara"), "");
+        StartGame();
+        Assert.True(Until(() => Logged("Torlara SDK does not have ads")));
+    }
+
+    [Fact]
     public void T2_RequestsAdsOnlineThenRunsOfflineFromTheStoredCampaign()
     {
+        typeof(Torlara.Sdk).Assembly.GetType("Torlara.Utils.TimeUtil").GetMethod("SyncUsingTimestamp", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(string) })
+            .Invoke(null, new object[] { "2018-05-01T10:00:00Z" });
+        Assert.Equal(0L, Sdk("Utils.TimeUtil", "GetOffset")); // an unreadable server time leaves the clock as it is
         StartOnline();
         Assert.True(Logged("Connected to TORLARA server") && Logged("Server response received"));
         AdNetworkServer.Stop();
@@ -117,11 +129,16 @@ public class TorlaraTests : World, IDisposable
         Assert.True(stored);
         Assert.True(Until(() => Logged("Looking for offline store ads"), 30));
         Assert.True(Until(() => Torlara.Sdk.HasAds()));
+        Until(() => false, 1); // the stored fragment's upload fails meanwhile: it must be kept
+        int kept = 0;
+        Relaunch(() => kept = Stored().GetProperty("sessionFrags").GetArrayLength());
+        Assert.Equal(2, kept);
     }
 
     [Fact]
     public void T3_DownloadsAndCachesTheFourteenImages()
     {
+        Sdk("Engine.AdCache", "AddImage", "R_old", "gone.png"); // a file gone from disk holds up no other image
         StartOnline();
         string campaign = Directory.GetDirectories(Path.Combine(dataFolder, "torlara", "images")).Single();
         Assert.True(Until(() => Directory.GetFiles(campaign, "*.png").Length == 14));

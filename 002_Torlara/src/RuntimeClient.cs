@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Collections;
+using System.Globalization;
 
 using UnityEngine;
 using UnityEngine.Networking;
@@ -172,6 +173,7 @@ namespace Torlara{
 			int failureCount = 0;
 
 			for(int i = 0; i < storedFragCount; i++){
+				SessionFrag frag = fragsFromDisk[i];
 				WebFormCall request = ApiCallPresets.CreateSessionUploadCall("storedsessionupload" + i, fragsFromDisk[i], new StubConfiguration());
 				request.Send(5000, 1, (callback) => {
 
@@ -180,6 +182,7 @@ namespace Torlara{
 					}else{
 						failureCount++;
 						deletionIndex++;
+						lock(fragsFromDisk) TorlaraDisk.app.sessionFrags = TorlaraDisk.app.sessionFrags.Add(frag);
 					}
 
 					if(failureCount + successCount == storedFragCount){
@@ -200,13 +203,12 @@ namespace Torlara{
 
 			for(int i = 0; i < downloadMap.Count; ++i){
 				string source = downloadMap[i].First;
-				source = source.Replace("https:", "http:");
 
 				string dest = downloadMap[i].Second;
 
 				string tag = CreativeTagGlossary.tags[i];
 
-				if(source.IsNullOrEmpty()) continue;
+				if(source.IsNullOrEmpty() || source == "dummy") continue;
 
 				if(IsInsideDirectory(dirCampaignImage, dest).IsFalse()){
 					Console.Error("Image with tag " + tag + " has a destination outside the campaign directory.");
@@ -292,7 +294,7 @@ namespace Torlara{
 			builder.Fill("[torlara_appBundle]", Sdk.config.bundle, "appBundle");				
 			builder.Fill("[torlara_ad_id]", TorlaraDisk.app.user.torlaraAdId, "torlaraAdId");
 			builder.Fill("[torlara_deviceId]", DeviceInfoBase.binding.uniqueId, "deviceId");
-			builder.Fill("[torlara_geo]", DeviceInfoBase.binding.location.x + "," + DeviceInfoBase.binding.location.y, "0,0");
+			builder.Fill("[torlara_geo]", DeviceInfoBase.binding.location.x.ToString(CultureInfo.InvariantCulture) + "," + DeviceInfoBase.binding.location.y.ToString(CultureInfo.InvariantCulture), "0,0");
 			builder.Fill("[torlara_lat]", DeviceInfoBase.binding.location.x, "0");
 			builder.Fill("[torlara_long]", DeviceInfoBase.binding.location.y, "0");
 			builder.Fill("[torlara_screen_width]", Screen.width, "0");

@@ -70,6 +70,7 @@ namespace Torlara {
                 PrepareModules();
             }catch(Exception e){
                 Console.Error("The SDK could not initialize. Error: ", e);
+                SendAdAvailabilityCallback(false);
                 SetState(State.Failed);
             }
         }
@@ -107,7 +108,6 @@ namespace Torlara {
                 string perm = permissions[i];
                 if(DeviceInfoBase.binding.HasPermission(perm).IsFalse()){
                     Console.Error(perm + " permission not granted...requesting");
-                    passed = false;
                     if(DeviceInfoBase.binding.RequestPermission(perm).IsFalse()){
                         Console.Error(perm + " permission was denied. TORLARA SDK will now stop.");
                         passed = false;

@@ -161,21 +161,25 @@ namespace Torlara.Engine
 			// The 4x4 size is only a placeholder, because LoadImage resizes the texture to the
 			// image in the file.
 			Texture2D tex = new Texture2D(4, 4, TextureFormat.RGBA32, true);
+			var cachableAd = package.cachableAd;
 
 			try 
 			{
-				var fileBytes = File.ReadAllBytes (package.cachableAd.localPath);
+				var fileBytes = File.ReadAllBytes (cachableAd.localPath);
 				// Decoding and OnCached run when JobQueue runs the job, so IsCached stays false
-				// until then.
+				// until then. A path replaced by AddImage meanwhile is left for its own read.
 				JobQueue.Add(() =>
 				{
 					tex.LoadImage (fileBytes);
-					package.OnCached(tex);
+					if (package.cachableAd == cachableAd) package.OnCached(tex);
+					else Destroy(tex);
 				});
 			} 
 			catch(System.Exception e) 
 			{
-				// The entry keeps its path, so a failed read is tried again on a later Update.
+				// The path is dropped, so the other entries are read; AddImage may give it again.
+				cachableAd.localPath = "";
+				Destroy(tex);
 				Console.Error("Caching Error : " + e);
 			}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Torlara.Device;
 using Torlara.Glossary;
 using Torlara.Models;
@@ -42,8 +43,7 @@ namespace Torlara.Net
         }
 
         /// <summary>
-        /// Reports video progress; percentage, played and completed go out through ToString, so
-        /// their text follows the current culture's number format.
+        /// Reports video progress; percentage and played go out in the invariant number format.
         /// </summary>
         internal static WebFormCall CreateVideoReportCall(string metaInfo, AdServerResponse adServerResponse,
             float percentage, float played, bool completed, StubConfiguration stub)
@@ -56,8 +56,8 @@ namespace Torlara.Net
             call.AddParam("campaignId", adServerResponse.campaignId);
             call.AddParam("serveId", adServerResponse.serveId);
             call.AddParam("torlaraAdId", adServerResponse.torlaraAdId);
-            call.AddParam("percentage", percentage);
-            call.AddParam("played", played);
+            call.AddParam("percentage", percentage.ToString(CultureInfo.InvariantCulture));
+            call.AddParam("played", played.ToString(CultureInfo.InvariantCulture));
             call.AddParam("completed", completed);
 
             ApplyStub(call, stub);
@@ -77,7 +77,7 @@ namespace Torlara.Net
             call.AddParam("gameId", Sdk.config.gameId);
             call.AddParam("developerId", Sdk.config.devId);
             // Sends location as "x,y", e.g. 51.5 and -0.12 become "51.5,-0.12".
-            call.AddParam("gps", DeviceInfoBase.binding.location.x + "," + DeviceInfoBase.binding.location.y);
+            call.AddParam("gps", DeviceInfoBase.binding.location.x.ToString(CultureInfo.InvariantCulture) + "," + DeviceInfoBase.binding.location.y.ToString(CultureInfo.InvariantCulture));
             call.AddParam("language", DeviceInfoBase.binding.language);
             call.AddParam("platform", Sdk.GetRuntimeEnvironment().ToString().ToLowerInvariant());
             call.AddParam("torlaraAdId", TorlaraDisk.app.user.torlaraAdId);

@@ -23,9 +23,7 @@ namespace Torlara.Utils
       catch (Exception e)
       {
         Console.Warning("Clock offset could not be set. Defaulting to 0. Stack trace : " + e.Print());
-        // A failed parse syncs to timestamp 0, so the stored offset becomes the negative of the
-        // current local Unix time, not zero.
-        SyncUsingTimestamp(0);
+        SetOffset(0);
       }
     }
 
