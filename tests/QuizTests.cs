@@ -127,6 +127,7 @@ public class QuizTests : World
         Assert.Equal(15, IAPManager.Instance.GetBails());
         Assert.False(Q.leaveButton.interactable);
         Do("click QuestionManager.SelectAnswer " + (RightSlot() % 4 + 1));
+        Do("click QuestionManager.SelectAnswer " + (RightSlot() % 4 + 1));
         Answer(true, 0f);
         Assert.Equal(6, runs[0]);
 
@@ -140,6 +141,11 @@ public class QuizTests : World
         Assert.True(Q.doubleBlowButton.interactable);
         Assert.False(Q.leaveButton.interactable || Q.matchFixingButton.interactable);
         Assert.Contains("bailsText: 5", Screen());
+        Do("click QuestionManager.DoubleBlow");
+        Do("click QuestionManager.SelectAnswer " + RightSlot());
+        Answer(true);
+        WaitForOptions();
+        Assert.Equal(3, runs.Count);
     }
 
     [Fact]

@@ -696,14 +696,14 @@ public class QuestionManager : MonoBehaviour
                 if (doubleBlowActive || buttonImages[answer - 1].color == red)
                 {
                     // First wrong tap under DoubleBlow: the option is marked red, the clock keeps
-                    // running, and the player taps again.
+                    // running, and the player taps again. A tap on a red option is undone.
                     if (doubleBlowActive)
                     {
-                        canTap = true;
                         doubleBlowActive = false;
                         buttonImages[answer - 1].color = red;
-                        blocker.SetActive(false);
                     }
+                    canTap = true;
+                    blocker.SetActive(false);
                     return;
                 }
             }
@@ -724,6 +724,7 @@ public class QuestionManager : MonoBehaviour
         }
 
         StopCoroutine("Timer");
+        doubleBlowActive = false;
         // A timeout stores -2 here. The check below relies on that value.
         previousAnswerPlayer = answer - 1;
         if (previousAnswerPlayer != -2)
