@@ -339,10 +339,11 @@ public class PvpTests : World
     [Fact]
     public void SummaryReplaysTheOverBallByBallAndOpensTheQuestions()
     {
-        string bob = Player("Bob Roy", "1002");
+        string bob = Player("Bob Roy", "1002"), carl = Player("Carl Ng", "1003");
         LogIn(true);
         string me = UserManager.instance.userId;
         Played(Offline(me, bob), bob, me);
+        Played(Offline(me, carl), carl, me);
         Do("click MainMenuScript.ShowPVPGamesPanel");
         Assert.True(RunUntil(() => Script<PvpSummary>() != null, 20));
         Do("click PvpSummary.ViewSummary");
@@ -357,5 +358,8 @@ public class PvpTests : World
         Assert.Equal("PvpQuestions", MainMenuScript.currentMenu);
         Do("click PvPManager.CloseQuestions");
         Assert.False(PvPManager.Instance.questionsOpen);
+        Do("back");
+        Do("click PvpSummary[1].ViewSummary");
+        Assert.Same(PvpSummary.activeInstance.profilePicOpponent_View.sprite, card.profilePicOpponent.sprite);
     }
 }

@@ -73,7 +73,7 @@ public class PvpChallenge_Send : MonoBehaviour {
 							if (runs == 42) {
 								century = true;
 							}
-							UserManager.instance.UpdateGuestStats_Pvp(true, false, runsSelf, century);
+							UserManager.instance.UpdateGuestStats_Pvp(true, false, runs, century);
 						}
 					}
 				}
@@ -112,7 +112,7 @@ public class PvpChallenge_Send : MonoBehaviour {
 						   			});
 						}
 						else {
-							UserManager.instance.UpdateGuestStats_Pvp(false, false, runsSelf, false);
+							UserManager.instance.UpdateGuestStats_Pvp(false, false, runs, false);
 						}
 
 					}
@@ -149,7 +149,7 @@ public class PvpChallenge_Send : MonoBehaviour {
 							   			});
 						}
 						else {
-							UserManager.instance.UpdateGuestStats_Pvp(false, true, runsSelf, false);
+							UserManager.instance.UpdateGuestStats_Pvp(false, true, runs, false);
 						}
 
 					}
@@ -445,6 +445,9 @@ public class PvpChallenge_Send : MonoBehaviour {
 	    // PvpInit once loaded.
 	    WWW www = new WWW("http://graph.facebook.com/" + opponentFbId + "/picture?width=" + dimensions + "&height=" + dimensions);
 	    yield return www;
+	    if (www.error != null) {
+	    	yield break;
+	    }
 
 	    //load yourself into a texture
 	    Texture2D tempPic = new Texture2D(dimensions, dimensions);

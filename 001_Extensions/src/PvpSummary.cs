@@ -214,7 +214,7 @@ public class PvpSummary : MonoBehaviour {
 				}
 			}
 
-			PvPManager.Instance.screenshots[i].Generate(profilePicOpponent.sprite, nameOpponent.text, opponentScorePerBall[i], scorePerBall[i] ,i+1 , i+1, missSelf, missOpponent);
+			PvPManager.Instance.screenshots[i].Generate(profilePicOpponent_View.sprite, nameOpponent.text, opponentScorePerBall[i], scorePerBall[i] ,i+1 , i+1, missSelf, missOpponent);
 
 		}
 
@@ -281,6 +281,11 @@ public class PvpSummary : MonoBehaviour {
 			int p = 100;
 			WWW tmpwww = new WWW("http://graph.facebook.com/"+opponentFbId+"/picture?width="+p+"&height="+p);
 			yield return tmpwww;
+			if(tmpwww.error != null)
+			{
+				profilePicOpponent_View.sprite = UserManager.instance.defaultSprite;
+				yield break;
+			}
 			Texture2D tmpPic = new Texture2D(p,p);
 			tmpwww.LoadImageIntoTexture(tmpPic);
 			profilePicOpponent_View.sprite = Sprite.Create(tmpPic, new Rect(0,0,tmpPic.width,tmpPic.height), new Vector2(0.5f,0.5f));   
