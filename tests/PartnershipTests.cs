@@ -194,6 +194,9 @@ public class PartnershipTests : World
         Ann();
         string me = GS.GSPlatform.UserId;
         Ended(bob, me);
+        string expired = OtherFirstSet(cid, "partnership", me, 6);
+        As(me, new AcceptChallengeRequest().SetChallengeInstanceId(expired));
+        As(cid, new LogEventRequest().SetEventKey("endPartnership").SetEventAttribute("challengeID", expired).SetEventAttribute("isAccepted", "accepted"));
         Ended(cid, me);
         Ended(bob, me);
         string theirs = OtherFirstSet(cid, "partnership", me, 8);
@@ -211,7 +214,7 @@ public class PartnershipTests : World
         Assert.Equal(yours, cm.runningGames_YourTurn.Single().GetComponent<PartnershipGame>().challengeInstanceId);
         Assert.NotEmpty(cm.runningGames_TheirTurn.Single().GetComponent<PartnershipGame>().lastTurnTimeText.text);
         Do("click ChallengeManager.ShowMore_Pship");
-        Assert.True(RunUntil(() => cm.completedGames.Count == 3, 5f));
+        Assert.True(RunUntil(() => cm.completedGames.Count == 4, 5f));
 
         OtherFirstSet(bob, "partnership", me, 11);
         Do("pointer 0,100");
@@ -231,7 +234,12 @@ public class PartnershipTests : World
     {
         string bob = Player("Bob", "1002");
         Ann();
-        Ended(bob, GS.GSPlatform.UserId);
+        string me = GS.GSPlatform.UserId;
+        Ended(bob, me);
+        Engine.RunFor(2f);
+        As(me, new LogEventRequest().SetEventKey("checkIn").SetEventAttribute("multiplier", 15));
+        Restart();
+        Assert.True(RunUntil(() => Screen().Contains("userNameLabel: Ann Lee") && QuestionsIn()));
         Lobby(() => Script<CompletedPartnershipGame>() != null);
         Do("click CompletedPartnershipGame.ViewSummary");
         Assert.True(RunUntil(() => Screen().Contains("partnershipScoreText: 38"), 5f));

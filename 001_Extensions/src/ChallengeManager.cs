@@ -1634,11 +1634,11 @@ public class ChallengeManager : MonoBehaviour
                             }
                             else
                             {
-                                refer.level = challenge.ScriptData.GetInt(UserManager.instance.userId + "level").Value;
-                                // demo and demo2 are set here as exp and multiplier.
-                                // ShowMore_Pship reads them from ScriptData instead.
-                                refer.exp = demo;
-                                refer.multiplier = demo2 * 10;
+                                refer.level = challenge.ScriptData.GetInt(UserManager.instance.userId + "level") ?? UserManager.instance.GetLevel();
+                                // demo and demo2 stand in for exp and multiplier when the game has
+                                // none stored.
+                                refer.exp = challenge.ScriptData.GetInt(UserManager.instance.userId + "exp") ?? demo;
+                                refer.multiplier = challenge.ScriptData.GetInt(UserManager.instance.userId + "multiplier") ?? demo2 * 10;
                             }                            
                             if (challenge.ScriptData.GetDouble("endTime").HasValue)
                             {
@@ -1904,6 +1904,7 @@ public class ChallengeManager : MonoBehaviour
                         if (det == null || det[0].Id == UserManager.instance.userId)
                         {
                             Destroy(game);
+                            completeCount--;
                             continue;
                         }
                         string fbId;
@@ -2219,17 +2220,26 @@ public class ChallengeManager : MonoBehaviour
                     }
                     else if (challenge.ScriptData.GetString("DCWinner") != null)
                     {
-                        // Unlike GetPvpGames, this call has no try/catch, so a missing opponent
-                        // level throws inside the callback.
-                        refer.ShowText(null,
-                           null,
-                           null,
-                           null,
-                           null,
-                           UserManager.instance.GetLevel(),
-                           challenge.ScriptData.GetInt(chaId + "level").Value,
-                           UserManager.instance.GetMultiplier()
-                           );
+                        // As in GetPvpGames, a missing opponent level removes the entry rather
+                        // than failing the whole list.
+                        try
+                        {
+                            refer.ShowText(null,
+                               null,
+                               null,
+                               null,
+                               null,
+                               UserManager.instance.GetLevel(),
+                               challenge.ScriptData.GetInt(chaId + "level").Value,
+                               UserManager.instance.GetMultiplier()
+                               );
+                        }
+                        catch (Exception)
+                        {
+                            completedPvpGames.Remove(game);
+                            Destroy(game);
+                            continue;
+                        }
                     }
                     else
                     {
@@ -2372,14 +2382,21 @@ public class ChallengeManager : MonoBehaviour
                         }
                         else
                         {
-                            refer.level = challenge.ScriptData.GetInt(UserManager.instance.userId + "level").Value;
-                            refer.exp = challenge.ScriptData.GetInt(UserManager.instance.userId + "exp").Value;
+                            refer.level = challenge.ScriptData.GetInt(UserManager.instance.userId + "level") ?? UserManager.instance.GetLevel();
+                            refer.exp = challenge.ScriptData.GetInt(UserManager.instance.userId + "exp") ?? demo;
                             // The multiplier is read here as an int, so any fractional value
                             // stored as a float would not come through.
-                            refer.multiplier = challenge.ScriptData.GetInt(UserManager.instance.userId + "multiplier").Value;
+                            refer.multiplier = challenge.ScriptData.GetInt(UserManager.instance.userId + "multiplier") ?? demo2 * 10;
                         }                       
-                        var endTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(challenge.ScriptData.GetDouble("endTime").Value).ToLocalTime();
-                        refer.endDateText.text = endTime.ToString("H:mm MM/dd/yy");
+                        if (challenge.ScriptData.GetDouble("endTime").HasValue)
+                        {
+                            var endTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(challenge.ScriptData.GetDouble("endTime").Value).ToLocalTime();
+                            refer.endDateText.text = endTime.ToString("H:mm MM/dd/yy");
+                        }
+                        else
+                        {
+                            refer.endDateText.text = string.Empty;
+                        }
                     }  
                 });
     }

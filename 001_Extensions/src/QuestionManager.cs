@@ -137,7 +137,11 @@ public class QuestionManager : MonoBehaviour
         catch (System.Exception)
         {
             PlayerPrefs.SetInt("currentVersion", 0);
-            CheckForNewData();
+            // With version 0 already sent, asking again would get the same reply.
+            if (version != 0)
+            {
+                CheckForNewData();
+            }
         }
 
     }
