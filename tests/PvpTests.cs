@@ -135,13 +135,15 @@ public class PvpTests : World
     [Fact]
     public void OpponentLeavingALiveOverLosesByDisconnect()
     {
-        string bob = Player("Bob Roy", "1002");
         LogIn(true);
-        string me = UserManager.instance.userId;
+        string me = UserManager.instance.userId, bob = me;
+        // Bob creates the match, so this client, not holding its sends, plays ahead of him.
+        for (int n = 0; me.CompareTo(bob) >= 0; n++) bob = As(null, new RegistrationRequest().SetUserName("bob" + n).SetPassword("p").SetDisplayName("Bob Roy")).GetString("userId");
         bool bobCreates;
         string challenge = StartLive(bob, out bobCreates);
         Func<GSData> server = () => As(bob, new GetChallengeRequest().SetChallengeInstanceId(challenge)).GetGSData("challenge");
         Assert.True(RunUntil(() => { AnswerRight(); PeerPlays(bob, me, challenge, bobCreates); return server().GetGSData("scriptData").GetLong(bob + "BallCount") == 2; }, 100));
+        Engine.RunFor(30);
         GameSparksServer.Disconnect(bob);
         Assert.True(RunUntil(() => Screen().Contains("OPPONENT DISCONNECTED") && PvPManager.Instance.resultText2.text == "YOU WIN!", 10));
         Assert.Equal("COMPLETE", server().GetString("state"));
@@ -151,6 +153,8 @@ public class PvpTests : World
         Assert.Equal(1, As(bob, new LogEventRequest().SetEventKey("viewProfile").SetEventAttribute("Id", me)).GetGSData("scriptData").GetGSData("Data").GetInt("wins"));
         StartLive(bob, out bobCreates);
         Assert.DoesNotContain("highlightsButton (disabled)", Screen());
+        Engine.RunFor(5);
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     [Fact]

@@ -193,7 +193,8 @@ public class PvPManager : MonoBehaviour {
 
 				// If the start message lacks the target question or the opponent's level, the
 				// challenge is fetched again durably. StartPvP runs only once that data is
-				// present.
+				// present; a refetch that fails or still lacks the target question is handled
+				// as a lost connection.
 				if(challenge.ScriptData == null || 
 					!(challenge.ScriptData.GetInt("targetQuestion").HasValue && challenge.ScriptData.GetInt(opponentId+"level").HasValue) ) 
 				{
@@ -202,7 +203,7 @@ public class PvPManager : MonoBehaviour {
 						.SetDurable(true)
 						.Send(response => {
 
-							if (response.Challenge.ScriptData != null) 
+							if (!response.HasErrors && response.Challenge.ScriptData != null && response.Challenge.ScriptData.GetInt("targetQuestion").HasValue) 
 							{
 								if (response.Challenge.ScriptData.GetInt(selfId).HasValue) 
 								{
@@ -218,6 +219,10 @@ public class PvPManager : MonoBehaviour {
 								levelSelf.text = "Level "+UserManager.instance.GetLevel().ToString();
 
 								StartPvP();
+							}
+							else
+							{
+								IdleHandler.Instance.HandlePvpDisconnection();
 							}
 						});
 				} 
@@ -389,9 +394,10 @@ public class PvPManager : MonoBehaviour {
 					//skip ball play here. show DC message . this player has won. 
 					QuestionManager.Instance.Disconnection();
 
-					// Halts a pending turn send so its timer does not fire after the match has
-					// ended.
+					// Halts a pending turn send and any polling so neither runs on after the match
+					// has ended.
 					StopCoroutine("DelayedSendCoroutine");	//this is to prevent a timer error in the middle of the queue
+					StopWaiting();
 
 					IdleHandler.Instance.reconnectAttemptPanel.SetActive(false);
 
@@ -1018,6 +1024,7 @@ public class PvPManager : MonoBehaviour {
 			yield return new WaitForSeconds(2f);
 			
 			
+			hasResponse = false;
 			new GetChallengeRequest()
 				.SetChallengeInstanceId(challengeId)
 				.Send(response => {
