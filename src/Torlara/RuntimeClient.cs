@@ -48,12 +48,12 @@ namespace Torlara{
 			Console.Log("Requesting Torlara server for ads...");
 
 			WebFormCall request = ApiCallPresets.CreateAdRequestCall("adrequest", new StubConfiguration());
-			request.Send(10000, 2, (callback)=>{
-				if(callback.success){
-					Console.Log("Server response received in " + callback.duration + " ms.");
-					Console.PrivateLog("Response : " + callback.response.FormatJson()); 
+			request.Send(10000, 2, (result)=>{
+				if(result.success){
+					Console.Log("Server response received in " + result.duration + " ms.");
+					Console.PrivateLog("Response : " + result.response.FormatJson()); 
 
-					if(ParseAdServerResponse(callback.response).IsFalse()){
+					if(ParseAdServerResponse(result.response).IsFalse()){
 						OnAdRequestFail();
 						return;
 					}
@@ -66,7 +66,7 @@ namespace Torlara{
 					UseAdServerResponseOnline();
 
 				}else{
-					Console.Error("Ad request had error or timed-out : \n" + callback.response);
+					Console.Error("Ad request had error or timed-out : \n" + result.response);
 					OnAdRequestFail();
 				}
 			});
@@ -175,9 +175,9 @@ namespace Torlara{
 			for(int i = 0; i < storedFragCount; i++){
 				SessionFrag frag = fragsFromDisk[i];
 				WebFormCall request = ApiCallPresets.CreateSessionUploadCall("storedsessionupload" + i, fragsFromDisk[i], new StubConfiguration());
-				request.Send(5000, 1, (callback) => {
+				request.Send(5000, 1, (result) => {
 
-					if(callback.success) {
+					if(result.success) {
 						successCount++;
 					}else{
 						failureCount++;
@@ -271,8 +271,8 @@ namespace Torlara{
 			}
 
 			WebFormCall linkLog = ApiCallPresets.CreateLinkReportCall("", m_AdServerResponse, url, sourceTag, new StubConfiguration());
-			linkLog.Send(3000, 1, (callback) => {
-				if(callback.success) {
+			linkLog.Send(3000, 1, (result) => {
+				if(result.success) {
 					JobQueue.Add(() => {
 						string mode = m_AdServerResponse.action.mode;
 						if(mode == ActionAd.BROWSER){
@@ -312,9 +312,9 @@ namespace Torlara{
 
 			Console.PrivateLog("Uploading session frag index " + index + " : \n" + JSON.Serialize(m_SessionFrag).FormatJson());
 			WebFormCall request = ApiCallPresets.CreateSessionUploadCall(index.ToString(), m_SessionFrag, new StubConfiguration());
-			request.Send(3000, 1, (callback) => {
-				Console.PrivateLog("Session frag index " + callback.meta + " upload success : " + callback.success);
-				_callback(callback.success);
+			request.Send(3000, 1, (result) => {
+				Console.PrivateLog("Session frag index " + result.meta + " upload success : " + result.success);
+				_callback(result.success);
 			});
 		}
 

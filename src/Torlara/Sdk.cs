@@ -148,7 +148,7 @@ namespace Torlara {
 
             JobQueue.Add(()=>{
                 WebTextCall call = WebTextCall.Create(payload, "");
-                call.Send(5000, 2, (callback) => {});
+                call.Send(5000, 2, (result) => {});
             });
         }
 

@@ -232,10 +232,10 @@ namespace Torlara.Engine
 			{
 				if (map.ContainsKey(id))
 				{
-					var bias = map[id];
+					var broadcastableImageAd = map[id];
 					// Replacing the cachable ad discards any cached texture, so the image is
 					// loaded again from the new path. Existing subscribers are kept.
-					bias.cachableAd = new CachableImageAd(localPath);
+					broadcastableImageAd.cachableAd = new CachableImageAd(localPath);
 				}
 				else
 				{

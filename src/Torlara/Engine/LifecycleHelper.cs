@@ -63,7 +63,7 @@ namespace Torlara.Engine
 		internal static bool IsOnMainThread()
 		{
 			GetMainThreadInstance();
-			return (object)Thread.CurrentThread == (object)mainThread;
+			return Thread.CurrentThread == mainThread;
 		}
 
 		internal static void Mute()

@@ -30,7 +30,7 @@ namespace Torlara.Models
             frag.developerId = Sdk.config.devId;
 			frag.torlaraAdId = TorlaraDisk.app.user.torlaraAdId;
 			// The version string is fixed here, not read from config.
-			frag.sdkVersion = "2018.1.0";
+			frag.sdkVersion = Sdk.version;
             frag.platformAdId = DeviceInfoBase.binding.uniqueId;
             frag.platformVersion = DeviceInfoBase.binding.platformVersion;
             frag.serveId = adServerResponse.serveId;

@@ -81,7 +81,7 @@ namespace Torlara.Net
             call.AddParam("language", DeviceInfoBase.binding.language);
             call.AddParam("platform", Sdk.GetRuntimeEnvironment().ToString().ToLowerInvariant());
             call.AddParam("torlaraAdId", TorlaraDisk.app.user.torlaraAdId);
-            call.AddParam("sdkVersion", "2018.1.0");
+            call.AddParam("sdkVersion", Sdk.version);
             call.AddParam("deviceInfo", DeviceInfoBase.binding.hardwareInfo.GetElementsSeparatedBy(','));
             call.AddParam("networkType", DeviceInfoBase.binding.networkType);
             call.AddParam("platformAdId", DeviceInfoBase.binding.uniqueId);

@@ -40,7 +40,7 @@ namespace Torlara.Net
             if (m_IsRunning.IsFalse())
                 return;
 
-            m_DelaySinceCheck += (Time.fixedDeltaTime);
+            m_DelaySinceCheck += Time.fixedDeltaTime;
 
             // Only one ping is in flight at a time, and the delay counter restarts when it
             // answers, so checks are spaced by one second plus the response time.
@@ -57,10 +57,10 @@ namespace Torlara.Net
             WebTextCall testCall = WebTextCall.Create(k_PingUrl, "connectionTest");
             // Single attempt with a 5 second timeout; any failure, including a timeout, sets
             // offline until the next check.
-            testCall.Send(k_TimeoutMS, 1, (callback) =>
+            testCall.Send(k_TimeoutMS, 1, (result) =>
             {
                 m_IsWaiting = false;
-                m_IsOnline = callback.success;
+                m_IsOnline = result.success;
                 m_DelaySinceCheck = 0;
             });
         }

@@ -88,8 +88,7 @@ namespace Torlara.Net
 
                     // Unlike WebFormCall, termination cancels only the request and leaves the
                     // timer running.
-                    Action terminationEvent = () => { webclient.CancelAsync(); };
-                    SubscribeToTermination(terminationEvent);
+                    SubscribeToTermination(() => { webclient.CancelAsync(); });
 
                     timer.Start();
                     stopWatch.Start();

@@ -6,10 +6,8 @@ namespace Torlara.Engine.ImageExtensions
 	{
 		internal static Texture2D Duplicate(this Texture2D tex)
 		{
-			var targetWidth = tex.width;
-			var targetHeight = tex.height;
 			// The copy uses the default texture format, not the source's format.
-			var duplicate = new Texture2D(targetWidth, targetHeight);
+			var duplicate = new Texture2D(tex.width, tex.height);
 			duplicate.SetPixels32(tex.GetPixels32());
 			return duplicate;
 		}

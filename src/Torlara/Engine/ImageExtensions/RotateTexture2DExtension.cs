@@ -87,11 +87,11 @@ namespace Torlara.Engine.ImageExtensions
 			
 			// Half the diagonal. For width 100 and height 50 at 90 degrees, this is about 55.9,
 			// and the result is x 50 and y 100.
-			float radicant = Mathf.Sqrt(height * height + width * width)/2; 
-			float radians1 = Mathf.Atan2(height, width);
+			float halfDiagonal = Mathf.Sqrt(height * height + width * width)/2; 
+			float diagonalAngle = Mathf.Atan2(height, width);
 			
-			float y2 = Mathf.Abs(2 * (radicant * Mathf.Sin(radians1 + rotationInRadians)));
-			float x2 = Mathf.Abs(2 * (radicant * Mathf.Cos(radians1 - rotationInRadians)));
+			float y2 = Mathf.Abs(2 * (halfDiagonal * Mathf.Sin(diagonalAngle + rotationInRadians)));
+			float x2 = Mathf.Abs(2 * (halfDiagonal * Mathf.Cos(diagonalAngle - rotationInRadians)));
 			return new Vector2(x2, y2);
 		}
 
