@@ -179,7 +179,7 @@ public class ChallengeManager : MonoBehaviour
                 // Calling .Value on these nullable ints throws if the key is missing. This code
                 // relies on the server always writing totalRuns and this player's runs, sixes and
                 // fours.
-                var _totalRunsScored = cha.ScriptData.GetInt("totalRuns").Value;
+                var totalRunsScored = cha.ScriptData.GetInt("totalRuns").Value;
                 var myRunsScored = cha.ScriptData.GetInt(UserManager.instance.userId + "runs").Value;
                 var myTotalSixes = cha.ScriptData.GetInt(UserManager.instance.userId + "sixes").Value;
                 var myTotalFours = cha.ScriptData.GetInt(UserManager.instance.userId + "fours").Value;
@@ -225,7 +225,7 @@ public class ChallengeManager : MonoBehaviour
                         // earning it. The comparison runs in the async response, after the tiered
                         // bails below have already been given.
                         var bestScore = response.ScriptData.GetGSData("Data").GetInt("high_score_partnership").Value;
-                        if(bestScore != 0 && _totalRunsScored > bestScore)
+                        if(bestScore != 0 && totalRunsScored > bestScore)
                         {
                             IAPManager.Instance.AddBails(2);
                         }
@@ -240,7 +240,7 @@ public class ChallengeManager : MonoBehaviour
                     {
                         new LogEventRequest()
                             .SetEventKey("postPartnershipScore")
-                            .SetEventAttribute("score", _totalRunsScored)
+                            .SetEventAttribute("score", totalRunsScored)
                             .SetEventAttribute("partner", opponentId)
                             .SetEventAttribute("ID", cha.ChallengeId)
                             .SetDurable(true)
@@ -253,50 +253,50 @@ public class ChallengeManager : MonoBehaviour
                 // Bails by team total, checked from the highest tier down so only one tier pays
                 // out. For example, 180 total runs gives 3 bails (the 150 tier), and 49 or less
                 // gives none.
-                if(_totalRunsScored >= 500)
+                if(totalRunsScored >= 500)
                 {
                     IAPManager.Instance.AddBails(7);
                 }
-                else if (_totalRunsScored >= 400)
+                else if (totalRunsScored >= 400)
                 {
                     IAPManager.Instance.AddBails(6);
                 }
-                else if (_totalRunsScored >= 300)
+                else if (totalRunsScored >= 300)
                 {
                     IAPManager.Instance.AddBails(5);
                 }
-                else if (_totalRunsScored >= 200)
+                else if (totalRunsScored >= 200)
                 {
                     IAPManager.Instance.AddBails(4);
                 }
-                else if (_totalRunsScored >= 150)
+                else if (totalRunsScored >= 150)
                 {
                     IAPManager.Instance.AddBails(3);
                 }
-                else if (_totalRunsScored >= 100)
+                else if (totalRunsScored >= 100)
                 {
                     IAPManager.Instance.AddBails(2);
                 }
-                else if(_totalRunsScored >= 50)
+                else if(totalRunsScored >= 50)
                 {
                     IAPManager.Instance.AddBails(1);
                 }
                 // The experience bonus uses its own thresholds. For example, 180 total runs adds
                 // 15 to my runs, so 40 personal runs grants 55 experience. Experience is granted
                 // only when not out.
-                if (_totalRunsScored >= 300)
+                if (totalRunsScored >= 300)
                 {
                     myRunsScored += 25;
                 }
-                else if (_totalRunsScored >= 200)
+                else if (totalRunsScored >= 200)
                 {
                     myRunsScored += 20;
                 }
-                else if (_totalRunsScored >= 100)
+                else if (totalRunsScored >= 100)
                 {
                     myRunsScored += 15;
                 }
-                else if (_totalRunsScored >= 50)
+                else if (totalRunsScored >= 50)
                 {
                     myRunsScored += 10;
                 }
@@ -312,7 +312,7 @@ public class ChallengeManager : MonoBehaviour
                     // myRunsScored, because myRunsScored already carries the bonus.
                     new LogEventRequest()
                         .SetEventKey("updateStats_Partnership")
-                        .SetEventAttribute("score_partnership", _totalRunsScored)
+                        .SetEventAttribute("score_partnership", totalRunsScored)
                         .SetEventAttribute("score_individual", cha.ScriptData.GetInt(UserManager.instance.userId + "runs").Value)
                         .SetEventAttribute("partner", opponentId)
                         .SetEventAttribute("sixes", myTotalSixes)
@@ -417,10 +417,10 @@ public class ChallengeManager : MonoBehaviour
                 {
                     StopCoroutine("WaitingOnFriend");
                     IdleHandler.Instance.StopIdle();
-                    // leastRequestTime is the other side's RequestTime. If it is null, this side
+                    // friendRequestTime is the other side's RequestTime. If it is null, this side
                     // never creates the challenge and only waits.
-                    long? leastRequestTime = message.Data.GetLong("RequestTime");
-                    if (leastRequestTime != null && requestTime > leastRequestTime)
+                    long? friendRequestTime = message.Data.GetLong("RequestTime");
+                    if (friendRequestTime != null && requestTime > friendRequestTime)
                     {
                         Debug.Log(" ************** \n **************** Start from ScriptMessage **************** \n *****************");
                         StartFriendPvP();
@@ -618,8 +618,8 @@ public class ChallengeManager : MonoBehaviour
                 new JoinChallengeRequest().SetChallengeInstanceId(challengeId).Send((joinResponse) => {
                     if (!joinResponse.HasErrors)
                     {
-                        new GetChallengeRequest().SetChallengeInstanceId(challengeId).Send((response3) => {
-                            if (response3.HasErrors)
+                        new GetChallengeRequest().SetChallengeInstanceId(challengeId).Send((challengeResponse) => {
+                            if (challengeResponse.HasErrors)
                             {
                                 // A failed lookup or join restarts the whole search. There is no
                                 // retry limit, so repeated errors keep sending requests.
@@ -627,7 +627,7 @@ public class ChallengeManager : MonoBehaviour
                             }
                             else
                             {
-                                var details = new List<GetChallengeResponse._Challenge._PlayerDetail>(response3.Challenge.Accepted);
+                                var details = new List<GetChallengeResponse._Challenge._PlayerDetail>(challengeResponse.Challenge.Accepted);
                                 // After joining, the Accepted list is expected to hold two
                                 // players. If neither is this player, someone else took the slot,
                                 // so the search runs again.
@@ -702,7 +702,7 @@ public class ChallengeManager : MonoBehaviour
                 .SetEventAttribute("challengeID", id)
                 .SetEventAttribute("bot", BotPvp.Instance.GenerateBotName())
                 .SetEventAttribute("runs", UnityEngine.Random.Range(10, 17))
-                .Send((response2) => {
+                .Send((response) => {
                 });
     }
     public void InitiateBotTurnCountdown(string id, int turns)
@@ -714,7 +714,7 @@ public class ChallengeManager : MonoBehaviour
                 .SetEventKey("botPartnershipTakeTurn")
                 .SetEventAttribute("challengeID", id)
                 .SetEventAttribute("runs", runs)
-                .Send((response3) => {
+                .Send((response) => {
 
                 });
     }
@@ -1140,7 +1140,7 @@ public class ChallengeManager : MonoBehaviour
         var time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         double timeNow = now.Subtract(time).TotalMilliseconds;
         new ListChallengeRequest().SetShortCode(partnershipCode).SetState("RECEIVED").SetEntryCount(50).Send((response) => {
-            int futureCount1 = 0;
+            int shownCount = 0;
             foreach (var challenge in response.ChallengeInstances)
             {
                 // A received invite whose last turn is older than the cutoff is ended on the
@@ -1164,7 +1164,7 @@ public class ChallengeManager : MonoBehaviour
                     }
                 }
                 yourturn++;
-                futureCount1++;
+                shownCount++;
                 GameObject game = Instantiate(partnershipPrefab_YourTurn);
                 game.transform.SetParent(runningGrid_YourTurn.transform, false);
                 game.transform.localScale = Vector3.one;
@@ -1217,7 +1217,7 @@ public class ChallengeManager : MonoBehaviour
             {
                 runningGrid_YourTurn.SetActive(false);
             }
-            count += futureCount1;
+            count += shownCount;
             partnershipLoading--;
         });
         new ListChallengeRequest()
@@ -1225,7 +1225,7 @@ public class ChallengeManager : MonoBehaviour
                 .SetStates(new List<string>() { "RUNNING", "ISSUED" })
                 .SetEntryCount(50)
                 .Send((response) => {
-                    int futureCount1 = 0;
+                    int shownCount = 0;
                     foreach (var challenge in response.ChallengeInstances)
                     {
                         // Challenges without totalRuns have no first turn yet and are skipped.
@@ -1272,7 +1272,7 @@ public class ChallengeManager : MonoBehaviour
                         {
                             continue;
                         }
-                        futureCount1++;
+                        shownCount++;
                         GameObject game;
                         // An issued challenge is shown as their turn even when NextPlayer is this
                         // player.
@@ -1328,18 +1328,18 @@ public class ChallengeManager : MonoBehaviour
                         }
                         if (challenge.State == "ISSUED")
                         {
-                            var xxxx = new List<ListChallengeResponse._Challenge._PlayerDetail>();
+                            var challenged = new List<ListChallengeResponse._Challenge._PlayerDetail>();
                             if(challenge.Challenged != null)
                             {
-                                xxxx = new List<ListChallengeResponse._Challenge._PlayerDetail>(challenge.Challenged);
+                                challenged = new List<ListChallengeResponse._Challenge._PlayerDetail>(challenge.Challenged);
                             }
-                            if (challenge.Challenged != null && xxxx.Count > 0)
+                            if (challenge.Challenged != null && challenged.Count > 0)
                             {
                                 int i;
                                 // In the Challenged list, the entry that is not this player is the
                                 // partner. A single entry that is this player makes i equal 1 and
                                 // would index out of range.
-                                if (xxxx[0].Id == UserManager.instance.userId)
+                                if (challenged[0].Id == UserManager.instance.userId)
                                 {
                                     i = 1;
                                 }
@@ -1347,27 +1347,27 @@ public class ChallengeManager : MonoBehaviour
                                 {
                                     i = 0;
                                 }
-                                if (xxxx[i].ExternalIds != null && xxxx[i].ExternalIds.ContainsKey("FB") && xxxx[i].ExternalIds.GetString("FB") != null)
+                                if (challenged[i].ExternalIds != null && challenged[i].ExternalIds.ContainsKey("FB") && challenged[i].ExternalIds.GetString("FB") != null)
                                 {
-                                    refer.facebookID = xxxx[i].ExternalIds.GetString("FB").ToString();
+                                    refer.facebookID = challenged[i].ExternalIds.GetString("FB").ToString();
                                 }
                                 else
                                 {
                                     refer.facebookID = "X";
                                 }
-                                refer.partnerName = xxxx[i].Name;
-                                refer.id = xxxx[i].Id;
-                                if (challenge.ScriptData.GetInt(xxxx[i].Id + "runs").HasValue)
+                                refer.partnerName = challenged[i].Name;
+                                refer.id = challenged[i].Id;
+                                if (challenge.ScriptData.GetInt(challenged[i].Id + "runs").HasValue)
                                 {
-                                    refer.partnerTotalRuns = challenge.ScriptData.GetInt(xxxx[i].Id + "runs").Value;
+                                    refer.partnerTotalRuns = challenge.ScriptData.GetInt(challenged[i].Id + "runs").Value;
                                 }
-                                if (challenge.ScriptData.GetInt(xxxx[i].Id + "turns").HasValue)
+                                if (challenge.ScriptData.GetInt(challenged[i].Id + "turns").HasValue)
                                 {
-                                    refer.partnerTotalTurns = challenge.ScriptData.GetInt(xxxx[i].Id + "turns").Value;
+                                    refer.partnerTotalTurns = challenge.ScriptData.GetInt(challenged[i].Id + "turns").Value;
                                 }
-                                if (challenge.ScriptData.GetInt(xxxx[i].Id + "level").HasValue)
+                                if (challenge.ScriptData.GetInt(challenged[i].Id + "level").HasValue)
                                 {
-                                    refer.level = challenge.ScriptData.GetInt(xxxx[i].Id + "level").Value;
+                                    refer.level = challenge.ScriptData.GetInt(challenged[i].Id + "level").Value;
                                 }
                                 refer.partnerRunsSet = new List<int>();
                             }
@@ -1501,7 +1501,7 @@ public class ChallengeManager : MonoBehaviour
                         runningGrid_YourTurn.SetActive(false);
                     }
                     partnershipLoading--;
-                    count += futureCount1;
+                    count += shownCount;
                     // Scrolls the lobby back to the top once the list is rebuilt.
                     scrollView.verticalNormalizedPosition = 1;
                 });
@@ -1713,7 +1713,7 @@ public class ChallengeManager : MonoBehaviour
         {
             new ListChallengeRequest().SetShortCode("pvp").SetState("RECEIVED").SetEntryCount(50).Send((response) =>
             {
-                int futureCount1 = 0;
+                int shownCount = 0;
                 foreach (var challenge in response.ChallengeInstances)
                 {
                     // Rows without questions or an issue date are not complete pvp challenges and
@@ -1722,26 +1722,26 @@ public class ChallengeManager : MonoBehaviour
                     {
                         continue;
                     }
-                    futureCount1++;
+                    shownCount++;
                     GameObject game = Instantiate(pvpPrefab_Challenge);
                     game.transform.SetParent(challengeGrid_Pvp.transform, false);
                     game.transform.localScale = Vector3.one;
                     challengesPvp.Add(game);
                     var refer = game.GetComponent<PvpChallenge_Recieved>();
 
-                    string x;
+                    string fbId;
                     if (challenge.Challenger.ExternalIds != null && challenge.Challenger.ExternalIds.ContainsKey("FB") && challenge.Challenger.ExternalIds.GetString("FB") != null)
                     {
-                        x = challenge.Challenger.ExternalIds.GetString("FB").ToString();
+                        fbId = challenge.Challenger.ExternalIds.GetString("FB").ToString();
                     }
                     else
                     {
-                        x = "X";
+                        fbId = "X";
                     }
                     refer.easyCount = challenge.ScriptData.GetInt(challenge.Challenger.Id + "easyCount").Value;
                     refer.SetData(
                         challenge.Challenger.Name,
-                        x,
+                        fbId,
                         challenge.Challenger.Id,
                         challenge.ChallengeId,
                         challenge.ScriptData.GetIntList(challenge.Challenger.Id + "scorePerBall").ToArray(),
@@ -1753,7 +1753,7 @@ public class ChallengeManager : MonoBehaviour
                     var endTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(challenge.ScriptData.GetDouble("IssuedDate").Value).ToLocalTime();
                     refer.endDateText.text = endTime.ToString("H:mm MM/dd/yy");
                 }
-                if (futureCount1 > 0)
+                if (shownCount > 0)
                 {
                     challengeGrid_Pvp.SetActive(true);
                 }
@@ -1775,7 +1775,7 @@ public class ChallengeManager : MonoBehaviour
         {
             new ListChallengeRequest().SetShortCode("pvp").SetStates(new List<string>() { "ISSUED", "RUNNING" }).SetEntryCount(50).Send((response) =>
             {
-                int futureCount1 = 0;
+                int shownCount = 0;
                 foreach (var challenge in response.ChallengeInstances)
                 {
                     // The sent list only shows challenges this player issued to someone, excluding
@@ -1794,17 +1794,17 @@ public class ChallengeManager : MonoBehaviour
                         Destroy(game);
                         continue;
                     }
-                    futureCount1++;
-                    string x;
+                    shownCount++;
+                    string fbId;
                     if (det[0].ExternalIds != null && det[0].ExternalIds.ContainsKey("FB") && det[0].ExternalIds.GetString("FB") != null)
                     {
-                        x = det[0].ExternalIds.GetString("FB");
+                        fbId = det[0].ExternalIds.GetString("FB");
                     }
                     else
                     {
-                        x = "X";
+                        fbId = "X";
                     }
-                    refer.opponentFbId = x;
+                    refer.opponentFbId = fbId;
                     refer.opponentId = det[0].Id;
                     refer.opponentName = det[0].Name;
                     refer.message.text = "Awaiting result";
@@ -1813,7 +1813,7 @@ public class ChallengeManager : MonoBehaviour
                     var endTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(challenge.ScriptData.GetDouble("IssuedDate").Value).ToLocalTime();
                     refer.endDateText.text = endTime.ToString("H:mm MM/dd/yy");
                 }
-                if (futureCount1 > 0)
+                if (shownCount > 0)
                 {
                     sentGrid_Pvp.SetActive(true);
                 }

@@ -43,10 +43,10 @@ public class PvpBoardEntry : MonoBehaviour
 				while (this.facebookId=="X") {
 						yield return null;
 				}
-				int x = 100;
-				WWW www = new WWW ("http://graph.facebook.com/" + facebookId + "/picture?width=" + x + "&height=" + x);
+				int dimensions = 100;
+				WWW www = new WWW ("http://graph.facebook.com/" + facebookId + "/picture?width=" + dimensions + "&height=" + dimensions);
 				yield return www;
-				Texture2D tempPic = new Texture2D (x, x);
+				Texture2D tempPic = new Texture2D (dimensions, dimensions);
 				www.LoadImageIntoTexture (tempPic);
 				profilePicture.sprite = Sprite.Create (tempPic, new Rect (0, 0, tempPic.width, tempPic.height), new Vector2 (.5f, .5f));
 				loaded = true;

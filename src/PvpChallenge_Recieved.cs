@@ -143,18 +143,18 @@ public class PvpChallenge_Recieved : MonoBehaviour {
 	{
 		selfAnswered = false;
 		opponentAnswered = false;
-		int temp;
-		if (ballCount == 0) { temp = opponentScorePerBall [0]; }
+		int opponentRuns;
+		if (ballCount == 0) { opponentRuns = opponentScorePerBall [0]; }
 		else 
 		{
-			temp = opponentScorePerBall [ballCount] - opponentScorePerBall [ballCount - 1];
-			if (ballCount == 5) { temp = temp / 2; }
+			opponentRuns = opponentScorePerBall [ballCount] - opponentScorePerBall [ballCount - 1];
+			if (ballCount == 5) { opponentRuns = opponentRuns / 2; }
 		}
 
-		if (temp == 0) { wicketsOpponent++; }
+		if (opponentRuns == 0) { wicketsOpponent++; }
 
 		float t;
-		switch (temp) 
+		switch (opponentRuns) 
 		{
 		case 6:
 			t = QuestionManager.Instance.sixTime + 0.5f;
@@ -332,14 +332,14 @@ public class PvpChallenge_Recieved : MonoBehaviour {
 			}
 			else
 			{
-				bool ddGame = false;
-				if (runsSelf == 42) { ddGame = true; }
+				bool perfectOver = false;
+				if (runsSelf == 42) { perfectOver = true; }
 				if (gameOutcome == "wins")
-					{ UserManager.instance.UpdateGuestStats_Pvp (true, false, runsSelf, ddGame); }
+					{ UserManager.instance.UpdateGuestStats_Pvp (true, false, runsSelf, perfectOver); }
 				else if (gameOutcome == "losses")
-					{ UserManager.instance.UpdateGuestStats_Pvp (false, false, runsSelf, ddGame); }
+					{ UserManager.instance.UpdateGuestStats_Pvp (false, false, runsSelf, perfectOver); }
 				else
-					{ UserManager.instance.UpdateGuestStats_Pvp (false, true, runsSelf, ddGame); }
+					{ UserManager.instance.UpdateGuestStats_Pvp (false, true, runsSelf, perfectOver); }
 			}
 			UserManager.instance.NewSessionPlayed ();
 			if (UserManager.instance.facebookId != "X") { UserManager.instance.EnablePvpExpBar (); }
@@ -378,10 +378,10 @@ public class PvpChallenge_Recieved : MonoBehaviour {
 
 	IEnumerator getFBPicture()
 	{
-		var x = 100;
-		WWW www = new WWW ("http://graph.facebook.com/" + opponentFbId + "/picture?width=" + x + "&height=" + x);
+		var dimensions = 100;
+		WWW www = new WWW ("http://graph.facebook.com/" + opponentFbId + "/picture?width=" + dimensions + "&height=" + dimensions);
 		yield return www;
-		Texture2D tempPic = new Texture2D (x, x);
+		Texture2D tempPic = new Texture2D (dimensions, dimensions);
 		www.LoadImageIntoTexture (tempPic);
 		profilePicOpponent_Invite.sprite = Sprite.Create (tempPic, new Rect (0, 0, tempPic.width, tempPic.height), new Vector2 (0.5f, 0.5f));
 	}

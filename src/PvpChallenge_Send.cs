@@ -69,11 +69,11 @@ public class PvpChallenge_Send : MonoBehaviour {
 							   	});
 						}
 						else {
-							bool century = false;
+							bool perfectOver = false;
 							if (runs == 42) {
-								century = true;
+								perfectOver = true;
 							}
-							UserManager.instance.UpdateGuestStats_Pvp(true, false, runs, century);
+							UserManager.instance.UpdateGuestStats_Pvp(true, false, runs, perfectOver);
 						}
 					}
 				}

@@ -278,15 +278,15 @@ public class PvpSummary : MonoBehaviour {
 
 		private IEnumerator getFBPicture()
         {
-			int p = 100;
-			WWW tmpwww = new WWW("http://graph.facebook.com/"+opponentFbId+"/picture?width="+p+"&height="+p);
+			int dimensions = 100;
+			WWW tmpwww = new WWW("http://graph.facebook.com/"+opponentFbId+"/picture?width="+dimensions+"&height="+dimensions);
 			yield return tmpwww;
 			if(tmpwww.error != null)
 			{
 				profilePicOpponent_View.sprite = UserManager.instance.defaultSprite;
 				yield break;
 			}
-			Texture2D tmpPic = new Texture2D(p,p);
+			Texture2D tmpPic = new Texture2D(dimensions,dimensions);
 			tmpwww.LoadImageIntoTexture(tmpPic);
 			profilePicOpponent_View.sprite = Sprite.Create(tmpPic, new Rect(0,0,tmpPic.width,tmpPic.height), new Vector2(0.5f,0.5f));   
         }
