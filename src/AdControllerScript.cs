@@ -47,10 +47,10 @@ public class AdControllerScript : MonoBehaviour
         {
 
             DateTime Now = DateTime.UtcNow;
-            DateTime foo = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime epochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // AdTime holds the Unix seconds of the last finished rewarded ad, so timespan is the
             // seconds since then; after 300 s the countdown resumes at 10:0.
-            timespan = (Now.Subtract(foo)).TotalSeconds - PlayerPrefsX.GetDouble("AdTime");
+            timespan = (Now.Subtract(epochStart)).TotalSeconds - PlayerPrefsX.GetDouble("AdTime");
             if (timespan < 899)
             {
                 StartCountdown();
@@ -111,10 +111,10 @@ public class AdControllerScript : MonoBehaviour
             case ShowResult.Finished:
                 Debug.Log("The ad was successfully shown.");
                 DateTime Now = DateTime.UtcNow;
-                DateTime foo = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                DateTime epochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 // Saved before the countdown starts so a restart within 15 minutes resumes it from
                 // Start.
-                PlayerPrefsX.SetDouble("AdTime", (Now.Subtract(foo)).TotalSeconds);
+                PlayerPrefsX.SetDouble("AdTime", (Now.Subtract(epochStart)).TotalSeconds);
 
                 timespan = 0;
                 StartCountdown();

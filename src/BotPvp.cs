@@ -215,12 +215,12 @@ public class BotPvp : MonoBehaviour
             QuestionManager.Instance.GetNewQuestion(false, questions[ballCount], false, qList);
         }
 
-        int num;
+        int runs;
 
         //Wicket
         if (Random.Range(0, 2) == 0)
         {
-            num = 0;
+            runs = 0;
             botAnswers[ballCount] = QuestionManager.Instance.GetRandomWrongAnswer();
             wicketsBot++;
         }
@@ -230,11 +230,11 @@ public class BotPvp : MonoBehaviour
             //six?
             if (Random.Range(0, 3) == 0)
             {
-                num = 6;
+                runs = 6;
             }
             else //no
             {
-                num = 4;
+                runs = 4;
             }
 
             botAnswers[ballCount] = QuestionManager.Instance.GetCorrectAnswerText();
@@ -243,35 +243,35 @@ public class BotPvp : MonoBehaviour
         //double score if last ball
         if (ballCount == 5)
         {
-            num *= 2;
+            runs *= 2;
         }
 
         //add
         if (ballCount == 0)
         {
-            botScorePerBall[0] = (int)num;
+            botScorePerBall[0] = runs;
         }
         else
         {
             // Running total: each slot holds the bot's cumulative score after that ball, so
             // botScorePerBall[5] is its final score. Example: 4, 0, 6, 4, 0, then a doubled 6
             // gives 4, 4, 10, 14, 14, 26.
-            botScorePerBall[ballCount] = botScorePerBall[ballCount - 1] + (int)num;
+            botScorePerBall[ballCount] = botScorePerBall[ballCount - 1] + runs;
         }
         // Undo the last-ball doubling so the timing check below still sees 0, 4 or 6; without this
         // an 8 or 12 on the last ball would fall into the wicket timing branch.
         if (ballCount == 5)
         {
-            num /= 2;
+            runs /= 2;
         }
 
         float answerTime;
 
-        if(num == 6)
+        if(runs == 6)
         {
             answerTime = QuestionManager.Instance.sixTime - 2f;
         }
-        else if(num == 4)
+        else if(runs == 4)
         {
             answerTime = QuestionManager.Instance.fourTime - 2f;
         }
@@ -556,14 +556,14 @@ public class BotPvp : MonoBehaviour
             else
             {
                 // Guests record a perfect over locally using the same 42 rule.
-                bool per42 = (runsSelf == 42);
+                bool perfectOver = (runsSelf == 42);
 
                 if (result == "wins")
-                    UserManager.instance.UpdateGuestStats_Pvp(true, false, runsSelf, per42);
+                    UserManager.instance.UpdateGuestStats_Pvp(true, false, runsSelf, perfectOver);
                 else if (result == "losses")
-                    UserManager.instance.UpdateGuestStats_Pvp(false, false, runsSelf, per42);
+                    UserManager.instance.UpdateGuestStats_Pvp(false, false, runsSelf, perfectOver);
                 else
-                    UserManager.instance.UpdateGuestStats_Pvp(false, true, runsSelf, per42);
+                    UserManager.instance.UpdateGuestStats_Pvp(false, true, runsSelf, perfectOver);
             }            
 
             UserManager.instance.NewSessionPlayed();

@@ -89,12 +89,12 @@ public class CompletedPartnershipGame : MonoBehaviour
     public IEnumerator getFBPicture()
 	{	
 		// The request and the placeholder texture are both 100x100 pixels.
-		int x = 100;
-		WWW www = new WWW("http://graph.facebook.com/" + facebookID + "/picture?width="+x+"&height="+x);
+		int dimensions = 100;
+		WWW www = new WWW("http://graph.facebook.com/" + facebookID + "/picture?width="+dimensions+"&height="+dimensions);
 		
 		yield return www;
 		
-		Texture2D tempPic = new Texture2D(x, x);
+		Texture2D tempPic = new Texture2D(dimensions, dimensions);
 		
 		www.LoadImageIntoTexture(tempPic);
 		

@@ -66,7 +66,7 @@ public class FriendManager : MonoBehaviour
 
     void AddEntry(GameObject parent, GSData data, bool partnership)
     {
-        GameObject entry = Instantiate(entryPrefab) as GameObject;
+        GameObject entry = Instantiate(entryPrefab);
         entry.transform.SetParent(parent.transform);
         entry.transform.localScale = Vector3.one;
         entry.GetComponent<FriendEntryPvP>().SetData(data.GetString("playerName"), data.GetString("fbId"), data.GetString("pid"), partnership);

@@ -1032,27 +1032,27 @@ public class MainMenuScript : MonoBehaviour
         // Once started it loops until stopped from the hide method.
         if (FreeTextPVP.text == "FREE")
         {
-            UnityEngine.Color text = FreeTextPVP.color;
-            UnityEngine.Color image = BailsImagePVP.color;
+            UnityEngine.Color textColor = FreeTextPVP.color;
+            UnityEngine.Color imageColor = BailsImagePVP.color;
             while (true)
             {
                 // Alpha drops 0.1 per 0.1 seconds, so about 1 second to fade out and 1 to fade
                 // back in.
                 while (FreeTextPVP.color.a > 0)
                 {
-                    text.a -= 0.1f;
-                    image.a -= 0.1f;
-                    FreeTextPVP.color = text;
-                    BailsImagePVP.color = image;
+                    textColor.a -= 0.1f;
+                    imageColor.a -= 0.1f;
+                    FreeTextPVP.color = textColor;
+                    BailsImagePVP.color = imageColor;
                     yield return new WaitForSeconds(0.1f);
                 }
                 yield return new WaitForSeconds(0.1f);
                 while (FreeTextPVP.color.a < 1)
                 {
-                    text.a += 0.1f;
-                    image.a += 0.1f;
-                    FreeTextPVP.color = text;
-                    BailsImagePVP.color = image;
+                    textColor.a += 0.1f;
+                    imageColor.a += 0.1f;
+                    FreeTextPVP.color = textColor;
+                    BailsImagePVP.color = imageColor;
                     yield return new WaitForSeconds(0.1f);
                 }
             }
@@ -1064,25 +1064,25 @@ public class MainMenuScript : MonoBehaviour
     {
         if (FreeTextPart.text == "FREE")
         {
-            UnityEngine.Color text = FreeTextPart.color;
-            UnityEngine.Color image = BailsImagePart.color;
+            UnityEngine.Color textColor = FreeTextPart.color;
+            UnityEngine.Color imageColor = BailsImagePart.color;
             while (true)
             {
                 while (FreeTextPart.color.a > 0)
                 {
-                    text.a -= 0.1f;
-                    image.a -= 0.1f;
-                    FreeTextPart.color = text;
-                    BailsImagePart.color = image;
+                    textColor.a -= 0.1f;
+                    imageColor.a -= 0.1f;
+                    FreeTextPart.color = textColor;
+                    BailsImagePart.color = imageColor;
                     yield return new WaitForSeconds(0.1f);
                 }
                 yield return new WaitForSeconds(0.1f);
                 while (FreeTextPart.color.a < 1)
                 {
-                    text.a += 0.1f;
-                    image.a += 0.1f;
-                    FreeTextPart.color = text;
-                    BailsImagePart.color = image;
+                    textColor.a += 0.1f;
+                    imageColor.a += 0.1f;
+                    FreeTextPart.color = textColor;
+                    BailsImagePart.color = imageColor;
                     yield return new WaitForSeconds(0.1f);
                 }
             }

@@ -87,13 +87,13 @@ public class PartnershipBoardEntry : MonoBehaviour
         if (id1 == "56dfab0ab545f904b803de20")
             yield break;
 
-        int x = 100;
-		WWW www = new WWW ("http://graph.facebook.com/" + facebookId1 + "/picture?width=" + x + "&height=" + x);
+        int dimensions = 100;
+		WWW www = new WWW ("http://graph.facebook.com/" + facebookId1 + "/picture?width=" + dimensions + "&height=" + dimensions);
 		yield return www;
         if (www.error != null)
             yield break;
 
-		Texture2D tempPic = new Texture2D (x, x);
+		Texture2D tempPic = new Texture2D (dimensions, dimensions);
 		www.LoadImageIntoTexture (tempPic);
 		profilePicture1.sprite = Sprite.Create (tempPic, new Rect (0, 0, tempPic.width, tempPic.height), new Vector2 (0.5f, 0.5f));
         // Once this picture is in, OnEnable will not start its coroutine again.
@@ -110,13 +110,13 @@ public class PartnershipBoardEntry : MonoBehaviour
         if (id2 == "56dfab0ab545f904b803de20")
             yield break;
 
-        int x = 100;
-        WWW www = new WWW("http://graph.facebook.com/" + facebookId2 + "/picture?width=" + x + "&height=" + x);
+        int dimensions = 100;
+        WWW www = new WWW("http://graph.facebook.com/" + facebookId2 + "/picture?width=" + dimensions + "&height=" + dimensions);
         yield return www;
         if (www.error != null)
             yield break;
 
-        Texture2D tempPic = new Texture2D(x, x);
+        Texture2D tempPic = new Texture2D(dimensions, dimensions);
         www.LoadImageIntoTexture(tempPic);
         profilePicture2.sprite = Sprite.Create(tempPic, new Rect(0, 0, tempPic.width, tempPic.height), new Vector2(0.5f, 0.5f));
         loaded2 = true;

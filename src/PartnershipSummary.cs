@@ -183,7 +183,7 @@ public class PartnershipSummary : MonoBehaviour {
 		nameOpponent2.text = nameOpponent.text;
 		profilePicSelf2.sprite = UserManager.instance.profilePicture.sprite;
 		profilePicOpponent2.sprite = profilePicOpponent.sprite;
-		int sets = myinnings>opponentinnings?myinnings:opponentinnings;
+		int setCount = myinnings>opponentinnings?myinnings:opponentinnings;
 	
 		// Old rows are destroyed first so reopening does not duplicate them.
 		foreach(GameObject p in this.sets)
@@ -193,9 +193,9 @@ public class PartnershipSummary : MonoBehaviour {
 
 		GameObject go;
 		int set, runs, myRuns = 0, opponentRuns = 0;
-		for(int i=0;i<sets;i++)
+		for(int i=0;i<setCount;i++)
 		{
-			go = Instantiate(setPrefab) as GameObject;
+			go = Instantiate(setPrefab);
 			go.transform.SetParent(setsHolder.transform,false);
 			go.transform.localScale = Vector3.one;
 			// Keeps rows in set order ahead of other children of the holder.

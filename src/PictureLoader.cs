@@ -16,7 +16,7 @@ public class PictureLoader : MonoBehaviour {
 		Instance = this;
 	}
 
-	public void LoadPicture(Image spr, string fbid)
+	public void LoadPicture(Image image, string fbid)
 	{
 		// A null id or "X" leaves the image unchanged.
 		if(fbid==null || fbid =="X") 
@@ -27,28 +27,27 @@ public class PictureLoader : MonoBehaviour {
 			Sprite sp = null;
 			SpriteBase.TryGetValue(fbid, out sp);
 
-			spr.sprite = sp;
+			image.sprite = sp;
 		}
 		else
-			StartCoroutine(picCoroutine(spr,fbid));
+			StartCoroutine(picCoroutine(image,fbid));
 	}
 
-	public IEnumerator picCoroutine(Image spr, string fbid)
+	public IEnumerator picCoroutine(Image image, string fbid)
 	{
-		int x = 100;
-		string url = "http://graph.facebook.com/"+fbid+"/picture?width="+x+"&height="+x;
-		WWW www = new WWW(url);
+		int dimensions = 100;
+		WWW www = new WWW("http://graph.facebook.com/"+fbid+"/picture?width="+dimensions+"&height="+dimensions);
 		yield return www;
 		if(www.error != null)
 			yield break;
 		// LoadImageIntoTexture replaces this size with the downloaded image's, so the Rect reads
 		// the size after loading.
-		Texture2D tempPic = new Texture2D(x, x);
+		Texture2D tempPic = new Texture2D(dimensions, dimensions);
 		www.LoadImageIntoTexture (tempPic);
-		spr.sprite = Sprite.Create(tempPic, new Rect(0,0,tempPic.width,tempPic.height), new Vector2 (0.5f,0.5f));
+		image.sprite = Sprite.Create(tempPic, new Rect(0,0,tempPic.width,tempPic.height), new Vector2 (0.5f,0.5f));
 		// Two requests for the same id can overlap, and only the first to finish is cached.
 		if(!SpriteBase.ContainsKey(fbid))
-			SpriteBase.Add(fbid, spr.sprite);
+			SpriteBase.Add(fbid, image.sprite);
 		
 	}
 }

@@ -145,7 +145,7 @@ public class PlayerSearch : MonoBehaviour {
 	{
 		foreach(GSData data in players)
 		{
-			GameObject entry = Instantiate(entryPrefab) as GameObject;
+			GameObject entry = Instantiate(entryPrefab);
 			// Entries go to the profile panel when it is open, otherwise to the side panel.
 			if(profileSearchOpen)
 				entry.transform.SetParent(profileSearchParent.transform);

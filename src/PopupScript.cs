@@ -32,7 +32,7 @@ public class PopupScript : MonoBehaviour {
 
 		for(int i=0;i<length;i++)
 		{
-			GameObject letter = Instantiate(Letter) as GameObject;
+			GameObject letter = Instantiate(Letter);
 			letter.transform.SetParent(parent);
 			letter.transform.localScale = Vector3.one;
 			letter.GetComponent<AlphabetElement>().letter = characters[i];

@@ -195,7 +195,7 @@ public class ProfileView : MonoBehaviour
 								// The favoured partner is looked up only when this id is longer
 								// than 5 characters. Anything shorter is treated as having no
 								// partner.
-								favouredPartnerId = (string)ScriptData.GetString ("favoured_partner");
+								favouredPartnerId = ScriptData.GetString ("favoured_partner");
 
 								wins.text = (winCount).ToString ();
 								losses.text = (lossCount).ToString ();
@@ -211,7 +211,7 @@ public class ProfileView : MonoBehaviour
 								int leveledExperience = (int)ScriptData.GetInt ("exp");
 								int experienceNeeded = level * (level + 1) * 50;
 
-								currentExpText.text = ((int)leveledExperience + experienceNeeded).ToString ();
+								currentExpText.text = (leveledExperience + experienceNeeded).ToString ();
 								reqdExpText.text = "/ " + (100 * (level + 1) + experienceNeeded).ToString ();
 								expImage.fillAmount = (float)leveledExperience / (100 * (level + 1));
 
@@ -477,20 +477,20 @@ public class ProfileView : MonoBehaviour
 		{
 				// Requests a 100×100 picture. The texture is created at that size, and
 				// LoadImageIntoTexture then resizes it to the image that is actually downloaded.
-				int x = 100;
-				WWW www = new WWW ("http://graph.facebook.com/" + facebookId + "/picture?width=" + x + "&height=" + x);
+				int dimensions = 100;
+				WWW www = new WWW ("http://graph.facebook.com/" + facebookId + "/picture?width=" + dimensions + "&height=" + dimensions);
 				yield return www;
-				Texture2D tempPic = new Texture2D (x, x);
+				Texture2D tempPic = new Texture2D (dimensions, dimensions);
 				www.LoadImageIntoTexture (tempPic);
 				profilePicture.sprite = Sprite.Create (tempPic, new Rect (0, 0, tempPic.width, tempPic.height), new Vector2 (.5f, .5f));
 		}
 
 		IEnumerator GetPreferredPartnerPicture ()
 		{
-				int x = 100;
-				WWW www = new WWW ("http://graph.facebook.com/" + favouredPartnerFbId + "/picture?width=" + x + "&height=" + x);
+				int dimensions = 100;
+				WWW www = new WWW ("http://graph.facebook.com/" + favouredPartnerFbId + "/picture?width=" + dimensions + "&height=" + dimensions);
 				yield return www;
-				Texture2D tempPic = new Texture2D (x, x);
+				Texture2D tempPic = new Texture2D (dimensions, dimensions);
 				www.LoadImageIntoTexture (tempPic);
 				profilePicture_PreferredPartner.sprite = Sprite.Create (tempPic, new Rect (0, 0, tempPic.width, tempPic.height), new Vector2 (.5f, .5f));
 				// This is the point where the view opens when a favoured partner exists.

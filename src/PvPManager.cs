@@ -155,24 +155,24 @@ public class PvPManager : MonoBehaviour {
 				if (challenge.Challenger.Id == UserManager.instance.userId) 
 				{
 					isChallenger = true;
-					List<ChallengeStartedMessage._Challenge._PlayerDetail> p1 = new List<ChallengeStartedMessage._Challenge._PlayerDetail>(challenge.Accepted);
+					List<ChallengeStartedMessage._Challenge._PlayerDetail> acceptedPlayers = new List<ChallengeStartedMessage._Challenge._PlayerDetail>(challenge.Accepted);
 					// Accepted lists both players. The opponent is whichever entry is not the
 					// local user.
-					int player = 1;
-					if (p1[0].Id == UserManager.instance.userId) {
-						player = 1;
+					int opponentIndex = 1;
+					if (acceptedPlayers[0].Id == UserManager.instance.userId) {
+						opponentIndex = 1;
 					} else {
-						player = 0;
+						opponentIndex = 0;
 					}
-					if (p1[player].ExternalIds != null && p1[player].ExternalIds.ContainsKey("FB")) {
-						opponentFbId = p1[player].ExternalIds.GetString("FB");
+					if (acceptedPlayers[opponentIndex].ExternalIds != null && acceptedPlayers[opponentIndex].ExternalIds.ContainsKey("FB")) {
+						opponentFbId = acceptedPlayers[opponentIndex].ExternalIds.GetString("FB");
 						StartCoroutine(getFBPicture());
 					} else {
 						opponentFbId = "X";
 						profilePicOpponent.sprite = UserManager.instance.defaultSprite;
 					}
-					opponentId = p1[player].Id;
-					nameOpponent.text = p1[player].Name;
+					opponentId = acceptedPlayers[opponentIndex].Id;
+					nameOpponent.text = acceptedPlayers[opponentIndex].Name;
 				}
 				//this player is the opponent
 				else 
@@ -1060,7 +1060,7 @@ public class PvPManager : MonoBehaviour {
 		if (opponentId == "Bot") {
 			new CreateChallengeRequest()
 				.SetChallengeShortCode("pvp")
-					.SetMaxPlayers((long)2)
+					.SetMaxPlayers(2)
 					.SetAccessType("PUBLIC")
 					.SetAutoStartJoinedChallengeOnMaxPlayers(true)
 					.SetEndTime(DateTime.Now.AddHours(1)).Send((challengeResponse) => {
@@ -1100,7 +1100,7 @@ public class PvPManager : MonoBehaviour {
 
 		new CreateChallengeRequest()
 			.SetChallengeShortCode("pvp")
-				.SetMaxPlayers((long)2)
+				.SetMaxPlayers(2)
 				.SetAccessType("PUBLIC")
 				.SetAutoStartJoinedChallengeOnMaxPlayers(true)
 				.SetEndTime(DateTime.Now.AddHours(1)).Send((challengeResponse) => {
@@ -1233,11 +1233,11 @@ public class PvPManager : MonoBehaviour {
 	}
 
 	IEnumerator getFBPicture() {
-		// x is both the requested width and height in pixels, and the texture size.
-		int x = 100;	//width and height
-		WWW www = new WWW("http://graph.facebook.com/"+opponentFbId+"/picture?width="+x+"&height="+x);
+		// dimensions is both the requested width and height in pixels, and the texture size.
+		int dimensions = 100;	//width and height
+		WWW www = new WWW("http://graph.facebook.com/"+opponentFbId+"/picture?width="+dimensions+"&height="+dimensions);
 		yield return www;
-		Texture2D tempPic = new Texture2D(x,x);
+		Texture2D tempPic = new Texture2D(dimensions,dimensions);
 		www.LoadImageIntoTexture(tempPic);
 		profilePicOpponent.sprite = Sprite.Create(tempPic, new Rect(0, 0, tempPic.width, tempPic.height), new Vector2(.5f, .5f));
 	}

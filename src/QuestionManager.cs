@@ -592,9 +592,9 @@ public class QuestionManager : MonoBehaviour
         }
     }
 
-    string GetOptionText(int o)
+    string GetOptionText(int index)
     {
-        switch (o)
+        switch (index)
         {
             case 0:
                 {
@@ -648,8 +648,8 @@ public class QuestionManager : MonoBehaviour
             buttonImages[answer - 1].color = green;
             // Seconds left on the clock, not seconds used. E.g. with maxTime 10 and sixTime 7, an
             // answer 3 s after the options appear leaves 7 and scores 6.
-            float timeElapsed = maxTime - (Time.time - startTime);
-            if (timeElapsed >= sixTime)
+            float timeLeft = maxTime - (Time.time - startTime);
+            if (timeLeft >= sixTime)
             {
                 runs = 6;
                 scoreCardImage.sprite = scoreCards[5];
@@ -657,7 +657,7 @@ public class QuestionManager : MonoBehaviour
             }
             else
             {
-                if (timeElapsed >= fourTime)
+                if (timeLeft >= fourTime)
                 {
                     runs = 4;
                     scoreCardImage.sprite = scoreCards[4];
@@ -665,7 +665,7 @@ public class QuestionManager : MonoBehaviour
                 }
                 else
                 {
-                    if (timeElapsed >= threeTime)
+                    if (timeLeft >= threeTime)
                     {
                         runs = 3;
                         scoreCardImage.sprite = scoreCards[3];
@@ -673,7 +673,7 @@ public class QuestionManager : MonoBehaviour
                     }
                     else
                     {
-                        if (timeElapsed >= twoTime)
+                        if (timeLeft >= twoTime)
                         {
                             runs = 2;
                             scoreCardImage.sprite = scoreCards[2];
@@ -826,9 +826,9 @@ public class QuestionManager : MonoBehaviour
         continueGame = true;
     }
 
-    bool CorrectAnswerSelected(int selectedText)
+    bool CorrectAnswerSelected(int answer)
     {
-        return (selectedText - 1) == correctAnswer;
+        return (answer - 1) == correctAnswer;
     }
 
     public string GetCorrectAnswerText()

@@ -18,10 +18,10 @@ public class SearchEntry : MonoBehaviour {
     /// rect reads its final size.
     /// </summary>
     public IEnumerator getFBPicture() {
-        int x = 100;
-        WWW www = new WWW("http://graph.facebook.com/" + facebookId + "/picture?width=" + x + "&height=" + x);
+        int dimensions = 100;
+        WWW www = new WWW("http://graph.facebook.com/" + facebookId + "/picture?width=" + dimensions + "&height=" + dimensions);
         yield return www;
-        Texture2D tempPic = new Texture2D(x, x);
+        Texture2D tempPic = new Texture2D(dimensions, dimensions);
         www.LoadImageIntoTexture(tempPic);
         playerPic.sprite = Sprite.Create(tempPic, new Rect(0, 0, tempPic.width, tempPic.height), new Vector2(0.5f, 0.5f));
     }

@@ -407,7 +407,7 @@ public class UserManager : MonoBehaviour {
 
 		initialExpInt += baseExp;
 
-        int incAmountInt = (int)e / 40;
+        int incAmountInt = e / 40;
         
 
         pvpCurqExpText.text = initialExpInt.ToString();
@@ -520,7 +520,7 @@ public class UserManager : MonoBehaviour {
 
         initialExpInt += baseExp;
 
-        int incAmountInt = (int)e / 40;
+        int incAmountInt = e / 40;
 
 
         pvpCurqExpText_Pship.text = initialExpInt.ToString();
@@ -912,8 +912,8 @@ public class UserManager : MonoBehaviour {
 
     public IEnumerator getFBPicture() {
 
-		int x = 100;
-		WWW www = new WWW ("http://graph.facebook.com/" + facebookId + "/picture?width=" + x + "&height=" + x);
+		int dimensions = 100;
+		WWW www = new WWW ("http://graph.facebook.com/" + facebookId + "/picture?width=" + dimensions + "&height=" + dimensions);
 
 		yield return www;
 
@@ -921,7 +921,7 @@ public class UserManager : MonoBehaviour {
 			yield break;
 		}
 
-		Texture2D tempPic = new Texture2D (x, x);
+		Texture2D tempPic = new Texture2D (dimensions, dimensions);
 		www.LoadImageIntoTexture (tempPic);
         
         profilePicture.sprite = Sprite.Create (tempPic, new Rect(0, 0, tempPic.width, tempPic.height), new Vector2(0.5f, 0.5f));
